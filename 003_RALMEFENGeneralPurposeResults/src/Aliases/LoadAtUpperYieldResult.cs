@@ -1,0 +1,13 @@
+using System;
+
+namespace RALMEFEN.GeneralPurposeResults.Aliases
+{
+    /// <summary>
+    /// Also used by WorkToUpperYieldResult to find the upper-yield reference point.
+    /// </summary>
+    [Serializable]
+    public class LoadAtUpperYieldResult : UpperYieldAlias
+    {
+        public static Guid ResultId { get { return new Guid("E5D89DFF-0BD0-4E25-8906-D741F998EA21"); } }
+    }
+}

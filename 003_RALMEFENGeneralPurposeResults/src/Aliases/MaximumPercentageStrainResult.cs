@@ -1,0 +1,16 @@
+using RALMEFEN.ResultManager;
+using System;
+using TypedUnits;
+
+namespace RALMEFEN.GeneralPurposeResults.Aliases
+{
+    [Serializable]
+    public class MaximumPercentageStrainResult : SimpleAliasWithResultSelector<ResultsAtMax>
+    {
+        public override EResultError Calculate(IResultData source, Amount limitStart, Amount limitEnd, CalculationValues retValues = null)
+        {
+            ((dynamic)AliasOf).Properties[0].Value = Properties[0].Value;
+            return base.Calculate(source, limitStart, limitEnd, retValues);
+        }
+    }
+}

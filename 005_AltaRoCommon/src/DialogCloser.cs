@@ -1,0 +1,29 @@
+using System.Windows;
+
+namespace AltaRo.Common
+{
+    public static class DialogCloser
+    {
+        public static readonly DependencyProperty DialogResultProperty =
+            DependencyProperty.RegisterAttached(
+                "DialogResult",
+                typeof(bool?),
+                typeof(DialogCloser),
+                new PropertyMetadata(OnDialogResultChanged));
+
+        private static void OnDialogResultChanged(
+            DependencyObject d,
+            DependencyPropertyChangedEventArgs e)
+        {
+            // Setting DialogResult on a window not shown as a dialog throws, so inactive windows
+            // are skipped.
+            if (d is Window window)
+                if (window.IsActive)
+                    window.DialogResult = e.NewValue as bool?;
+        }
+        public static void SetDialogResult(Window target, bool? value)
+        {
+            target.SetValue(DialogResultProperty, value);
+        }
+    }
+}

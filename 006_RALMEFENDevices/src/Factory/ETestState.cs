@@ -1,0 +1,12 @@
+namespace RALMEFEN.Devices.Factory
+{
+    /// <summary>
+    /// Order of states a test moves through.
+    /// </summary>
+    public enum ETestState
+    {
+        Started,
+        Running,
+        Completed
+    }
+}

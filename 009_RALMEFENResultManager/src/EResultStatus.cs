@@ -1,0 +1,13 @@
+namespace RALMEFEN.ResultManager
+{
+    /// <summary>
+    /// Status of a result calculation.
+    /// </summary>
+    public enum EResultStatus
+    {
+        Completed = 0,
+        Error = 1,
+        InProgress = 2,
+        Cancelled = 3,
+    }
+}

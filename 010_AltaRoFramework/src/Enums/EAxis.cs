@@ -1,0 +1,10 @@
+namespace AltaRo.Framework.Enums
+{
+    public enum EAxis
+    {
+        PrimaryX,
+        PrimaryY,
+        SecondaryX,
+        SecondaryY
+    }
+}

@@ -1,0 +1,12 @@
+namespace AltaRo.Framework.Utilities
+{
+    /// <summary>
+    /// Application colour theme.
+    /// </summary>
+    public enum ETheme
+    {
+        Light,
+
+        Dark
+    }
+}

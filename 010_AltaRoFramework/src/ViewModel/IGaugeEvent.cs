@@ -1,0 +1,11 @@
+using System;
+
+namespace AltaRo.Framework.ViewModel {
+    /// <summary>
+    /// Raised when a gauge changes.
+    /// </summary>
+    public interface IGaugeEvent 
+    {
+        event EventHandler<GaugeUpdatedEventArgs> GaugeUpdated;
+    }
+}

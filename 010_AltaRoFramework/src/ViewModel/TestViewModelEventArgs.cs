@@ -1,0 +1,34 @@
+using JallatixDataAccess.MasterDB;
+using JallatixDataAccess.Mongo.Entities.ForceTest;
+using System;
+using JallatixCommon;
+using AltaRo.Common;
+using JallatixCommunicator;
+using System.Windows.Threading;
+using System.Windows;
+using NLog;
+using System.Windows.Controls;
+using AltaRo.Framework.Model;
+using TestResultManager.Translators;
+using static RALMEFEN.Common.RALMEFENLogManager;
+using RALMEFEN.Common;
+
+namespace AltaRo.Framework.ViewModel
+{
+    /// <summary>
+    /// Carries the TestViewModel that an event refers to. The property can be set only through the
+    /// constructor.
+    /// </summary>
+    public class TestViewModelEventArgs : EventArgs
+    {
+        public TestViewModelEventArgs(TestViewModel vm)
+        {
+            TestVM = vm;
+        }
+
+        public TestViewModel TestVM
+        {
+            get; private set;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using AltaRo.Framework.Models.QC;
+using AltaRo.Framework.ReportModels.ViewModels;
+using AltaRo.Framework.Services;
+using AltaRo.Framework.ViewModels.QCReview;
+using AltaRo.Framework.Views.Mahapps.Events;
+using AltaRo.Framework.Views.Report.ReportContainers;
+using AltaRo.Framework.Views.Report.ShowReport;
+using AltaRo.Framework.Views.ThemeFramework.Controls.Report;
+using DevExpress.Utils;
+using DevExpress.Xpf.Printing;
+using DevExpress.Xpf.Reports.UserDesigner.ReportWizard;
+using DevExpress.XtraReports.Parameters;
+using DevExpress.XtraReports.UI;
+using MahApps.Metro.Controls.Dialogs;
+using RALMEFEN.Common.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AltaRo.Framework.Views.Report
+{
+    /// <summary>
+    /// Interaction logic for TestReportViewer.xaml
+    /// </summary>
+    public partial class TestReportViewer : MahApps.Metro.Controls.MetroWindow
+    {
+        /// <summary>
+        /// Window with an empty grid; the constructor only loads the XAML.
+        /// </summary>
+        public TestReportViewer()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Empty handler; loading the window runs no extra setup.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+    }
+}

@@ -1,0 +1,22 @@
+using RALMEFEN.Devices;
+using RALMEFEN.Test.CreationClasses;
+using RALMEFEN.Test.DefinitionClasses;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AltaRo.Framework.Views.Test
+{
+	/// <summary>
+	/// Interaction logic for StartConditionUI.xaml
+	/// </summary>
+	public partial class StartConditionUI : UserControl
+	{
+		/// <summary>
+		/// InitializeComponent loads the markup that holds the start-condition limits.
+		/// </summary>
+		public StartConditionUI()
+		{
+			InitializeComponent();
+		}
+	}
+}
