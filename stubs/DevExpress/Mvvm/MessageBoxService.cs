@@ -1,0 +1,51 @@
+// Stand-in for DevExpress.Mvvm's message box service interface, its extensions and its enums
+// (DevExpress MVVM framework). The view registers the service; ShowMessage funnels every overload
+// into IMessageBoxService.Show with no default result.
+namespace DevExpress.Mvvm
+{
+    public enum MessageButton
+    {
+        OK = 0,
+        OKCancel = 1,
+        YesNoCancel = 3,
+        YesNo = 4
+    }
+
+    public enum MessageIcon
+    {
+        None = 0,
+        Error = 16,
+        Hand = 16,
+        Question = 32,
+        Warning = 48,
+        Information = 64,
+        Asterisk = 64
+    }
+
+    public enum MessageResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel = 2,
+        Yes = 6,
+        No = 7
+    }
+
+    public interface IMessageBoxService
+    {
+        MessageResult Show(string messageBoxText, string caption, MessageButton button, MessageIcon icon, MessageResult defaultResult);
+    }
+
+    public static class MessageBoxServiceExtensions
+    {
+        public static MessageResult ShowMessage(this IMessageBoxService service, string messageBoxText, string caption, MessageButton button)
+        {
+            return ShowMessage(service, messageBoxText, caption, button, MessageIcon.None);
+        }
+
+        public static MessageResult ShowMessage(this IMessageBoxService service, string messageBoxText, string caption, MessageButton button, MessageIcon icon)
+        {
+            return service.Show(messageBoxText, caption, button, icon, MessageResult.None);
+        }
+    }
+}
