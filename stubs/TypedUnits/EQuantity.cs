@@ -1,0 +1,65 @@
+// Stand-in for StandardUnits.EQuantity of the TypedUnits units library (not served by any
+// registry). The program stores both the numbers (None is 0, channel quantities stay below 24)
+// and the names ('Time', 'Force', 'Torque', 'Length' are matched in SQL views) of this enum.
+// Where the program uses a second name for the same quantity (QFORCE, Load, FORCE for Force;
+// Distance, Extension, POSITION for Length ...), that name is an alias with the same number,
+// declared after the stored name, so ToString gives the stored name (checked by a test).
+namespace StandardUnits
+{
+    public enum EQuantity
+    {
+        None = 0,
+        Time = 1,
+        Force = 2,
+        Length = 3,
+        Torque = 4,
+        Stress = 5,
+        Strain = 6,
+        Speed = 7,
+        LoadRate = 8,
+        StressRate = 9,
+        StrainRate = 10,
+        Stiffness = 11,
+        Frequency = 12,
+        Electric = 13,
+        Current = 14,
+        Energy = 15,
+        Power = 16,
+        Mass = 17,
+        Area = 18,
+        Volume = 19,
+        Temperature = 20,
+        Substance = 21,
+        LuminousIntensity = 22,
+        Absolute = 23,
+        TestParameterValue = 24,
+
+        NONE = None,
+        NULL_VALUE = None,
+        NoValue = None,
+        Unknown = None,
+        QTIME = Time,
+        Load = Force,
+        FORCE = Force,
+        QFORCE = Force,
+        PullMasterForce = Force,
+        PullSpecimenForce = Force,
+        Distance = Length,
+        Displacement = Length,
+        Extension = Length,
+        Travel = Length,
+        POSITION = Length,
+        QDISTANCE = Length,
+        TORQUE = Torque,
+        QTORQUE = Torque,
+        STRESS = Stress,
+        Unitless = Strain,
+        UNITLESS = Strain,
+        Dimensionless = Strain,
+        SpringRate = Stiffness,
+        LinearForceDensity = Stiffness,
+        LoadPerUnitWidth = Stiffness,
+        Voltage = Electric,
+        MASS = Mass,
+    }
+}

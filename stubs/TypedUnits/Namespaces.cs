@@ -1,0 +1,16 @@
+// Stand-in namespaces of the TypedUnits units library (not served by any registry) that the
+// program imports without using any of their members: TypedUnits.Extensions and
+// UnitsNValues.Localization.Translations. Each holds one empty class so that the namespace exists.
+namespace TypedUnits.Extensions
+{
+    public static class UnitExtensions
+    {
+    }
+}
+
+namespace UnitsNValues.Localization.Translations
+{
+    public static class UnitTranslations
+    {
+    }
+}
