@@ -68,7 +68,7 @@ namespace AltaRo.Framework.Model
 
         /// <summary>
         /// Any existing file with this name plus ".ft" is deleted here, so each instance starts
-        /// without that file. No database is created; the caller opens the connection.
+        /// with a new file holding only the schema; the caller opens the connection.
         /// </summary>
         public DataSource(string fileName)
         {
@@ -78,6 +78,7 @@ namespace AltaRo.Framework.Model
             {
                 File.Delete(CONNECTIONSTR);
             }
+            InitializeDatabase();
         }
 
         #endregion
