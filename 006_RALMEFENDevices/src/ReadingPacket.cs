@@ -28,9 +28,9 @@ namespace RALMEFEN.Devices
         /// <summary>
         /// Duplicate identifiers throw ArgumentException while the dictionary is built.
         /// </summary>
-        public ReadingPacket(IEnumerable<KeyValuePair<string, Amount>> readingPackets)
+        public ReadingPacket(params IEnumerable<KeyValuePair<string, Amount>> readingPackets)
         {
-            Readings = new Dictionary<string, Amount>(readingPackets);
+            Readings = readingPackets.ToDictionary(p => p.Key, p => p.Value);
         }
 
 
