@@ -14,6 +14,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class AverageResult : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public AverageResult()
+            : base(_resultId, "Average", "Avg", "Average of a data source", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false, false, new[] { "Average" })
+        {
+            Properties[(int)EProp.AverageDS] = new DataPointResultProperty("Average Of", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
         #region members
         /// <summary>
         /// ResultId (a util result that isn't tagged in the xml)
@@ -36,6 +45,7 @@ namespace RALMEFEN.GeneralPurposeResults
             /// Data source for which to calculate the average
             /// </summary>
             AverageDS,
+            Report = AverageDS,
         }
         #endregion
 

@@ -15,6 +15,16 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class LastCycleWork : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public LastCycleWork()
+            : base(_resultId, "Last Cycle Work", "Work N", "Work done in the last cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
+        {
+            Properties[(int)EProp.LoadAxis] = new DataPointResultProperty("Load Axis", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.ExtensionAxis] = new DataPointResultProperty("Extension Axis", ResultDataPointHelper.CrossheadDataPoint, null, true);
+        }
+
         #region members
         /// <summary>
         /// ResultId for nontypical result, it is defined here, in the code, and not in the xml

@@ -12,6 +12,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ModulusOfElasticity : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ModulusOfElasticity()
+            : base(_resultId, "Modulus of Elasticity", "E", "Modulus of elasticity from stress and strain", new CategoryList { "Modulus" }, new ResultIdCollection(), GetCalculations(), null, false, false, ModulusConfig.EventNames)
+        {
+            Aliases.ModulusAlias.Initialize(this);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("EEFA622A-2582-40F4-A803-B1C11BF5F4AA");

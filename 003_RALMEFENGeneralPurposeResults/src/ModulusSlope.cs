@@ -11,6 +11,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ModulusSlope : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ModulusSlope()
+            : base(_resultId, "Slope", "Slope", "Slope of load over extension", new CategoryList { "Modulus" }, new ResultIdCollection(), GetCalculations(), null, false, false, ModulusConfig.EventNames)
+        {
+            Aliases.ModulusAlias.Initialize(this);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("A0236A75-034B-4787-9878-5F76B8AF044B");

@@ -13,6 +13,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class NonProportionalExtension : ResultFromPoint
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public NonProportionalExtension()
+            : base(_resultId, "Non Proportional Extension", "NPE", "Extension at the chosen point less its elastic part", new CategoryList { "Elongation" }, new ResultIdCollection { ModulusSlope.ResultId }, GetCalculations(), null, false, false, null)
+        {
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<ModulusConfig>(this, "Configuration", (int)ModulusSlope.EProp.Configuration, true);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("2A2ABAE7-8B04-4BF0-A6BC-F51BBC6E33D8");

@@ -13,6 +13,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class PercentageNonProportionalElongation : ResultFromPoint
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public PercentageNonProportionalElongation()
+            : base(_resultId, "Percentage Non-Proportional Elongation", "PNPE", "Percentage strain at the chosen point less its elastic part", new CategoryList { "Elongation" }, new ResultIdCollection { ModulusOfElasticity.ResultId }, GetCalculations(), null, false, false, null)
+        {
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<ModulusConfig>(this, "Configuration", (int)ModulusOfElasticity.EProp.Configuration, true);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("AA2D8CA7-A03B-40BE-AD19-ADBB16B18F17");

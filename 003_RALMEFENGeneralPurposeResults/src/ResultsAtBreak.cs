@@ -13,6 +13,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtBreak : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtBreak()
+            : base(_resultId, "Break", "Break", "Value of the chosen channel at break", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Break" })
+        {
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("C62800D1-9968-4E5C-A9F1-31EDFDB4BDB9");
@@ -23,7 +32,7 @@ namespace RALMEFEN.GeneralPurposeResults
 
         #region Enums
 
-        public enum EProp { ResultDS }
+        public enum EProp { ResultDS, Report = ResultDS }
 
         #endregion
 

@@ -13,6 +13,15 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtEnd : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtEnd()
+            : base(_resultId, "End", "End", "Value of the chosen channel at the end of the test", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "End" })
+        {
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
         #region Private Variables
 
         private static readonly Guid _resultId = new Guid("C335EAE1-5F4B-4B59-AC87-9A857D26A8CA");

@@ -15,6 +15,15 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtFirstCycle : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtFirstCycle()
+            : base(_resultId, "First Cycle", "Cycle 1", "Values at first cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "First Cycle" })
+        {
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
+        /// <summary>
         /// These two ids are the fixed identities of this result and its calculation. Stored
         /// results are looked up by them, so changing either one detaches values already stored.
         /// </summary>

@@ -15,6 +15,15 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtLastCycle : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtLastCycle()
+            : base(_resultId, "Last Cycle", "Cycle N", "Values at last cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Last Cycle" })
+        {
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
+        /// <summary>
         /// These ids identify this result and its calculation in stored results. Changing either
         /// one detaches values already stored.
         /// </summary>

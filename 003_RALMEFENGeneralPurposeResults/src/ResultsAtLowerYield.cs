@@ -15,6 +15,16 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtLowerYield : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtLowerYield()
+            : base(_resultId, "Lower Yield", "Lower Yield", "Value of the chosen channel at the lower yield point", new CategoryList { "Yield" }, new ResultIdCollection { YieldDefinition.ResultId }, GetCalculations(), null, true, false, new[] { "Lower Yield" })
+        {
+            Properties[(int)EProp.YieldResult] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<YieldConfig>(this, "Configuration", (int)YieldDefinition.EProp.Configuration, true);
+        }
+
+        /// <summary>
         /// These ids identify this result and its calculation in stored results. Changing either
         /// one detaches values already stored.
         /// </summary>
@@ -50,7 +60,8 @@ namespace RALMEFEN.GeneralPurposeResults
             /// <summary>
             /// configuration
             /// </summary>
-            Configuration
+            Configuration,
+            Report = YieldResult
         }
 
         /// <summary>

@@ -15,6 +15,16 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtMax : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtMax()
+            : base(_resultId, "Maximum", "Max", "Value at max load or extension", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Maximum" })
+        {
+            Properties[(int)EProp.MaxDS] = new DataPointResultProperty("Maximum Of", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
+        /// <summary>
         /// These ids identify this result and its calculation in stored results. Changing either
         /// one detaches values already stored.
         /// </summary>
@@ -50,7 +60,9 @@ namespace RALMEFEN.GeneralPurposeResults
             /// <summary>
             /// resut data source
             /// </summary>
-            ResultDS
+            ResultDS,
+            Max = MaxDS,
+            Report = ResultDS
         }
 
         /// <summary>

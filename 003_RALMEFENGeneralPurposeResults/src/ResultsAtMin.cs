@@ -15,6 +15,16 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtMin : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtMin()
+            : base(_resultId, "Minimum", "Min", "Value at min load or extension", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Minimum" })
+        {
+            Properties[(int)EProp.MinDS] = new DataPointResultProperty("Minimum Of", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.ResultDS] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+        }
+
+        /// <summary>
         /// These ids identify this result and its calculation in stored results. Changing either
         /// one detaches values already stored.
         /// </summary>

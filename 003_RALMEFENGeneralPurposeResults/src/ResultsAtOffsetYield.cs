@@ -15,6 +15,17 @@ namespace RALMEFEN.GeneralPurposeResults
     public class ResultsAtOffsetYield : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtOffsetYield()
+            : base(_resultId, "Offset Yield", "Offset Yield", "Offset yield results", new CategoryList { "Yield" }, new ResultIdCollection { ModulusSlope.ResultId }, GetCalculations(), null, true, false, new[] { "Offset Yield" })
+        {
+            Properties[(int)EProp.Offset] = new FloatResultProperty("Offset", 0.2f, 0.0f, 100.0f, true);
+            Properties[(int)EProp.Result] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<ModulusConfig>(this, "Configuration", (int)ModulusSlope.EProp.Configuration, true);
+        }
+
+        /// <summary>
         /// Fills {0} from the Result property. This id must match _calculationId, because Calculate
         /// looks the calculation up by that id.
         /// </summary>

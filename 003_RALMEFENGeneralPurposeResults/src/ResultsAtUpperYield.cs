@@ -15,6 +15,16 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtUpperYield : ResultBase
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public ResultsAtUpperYield()
+            : base(_resultId, "Upper Yield", "Upper Yield", "Value of the chosen channel at the upper yield point", new CategoryList { "Yield" }, new ResultIdCollection { YieldDefinition.ResultId }, GetCalculations(), null, true, false, new[] { "Upper Yield" })
+        {
+            Properties[(int)EProp.YieldResult] = new DataPointResultProperty("Result", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<YieldConfig>(this, "Configuration", (int)YieldDefinition.EProp.Configuration, true);
+        }
+
         static private readonly Guid _resultId = new Guid("E858CEDF-9755-4B49-860F-889CDEDFE48C");
         public static Guid ResultId { get { return _resultId; } }
 

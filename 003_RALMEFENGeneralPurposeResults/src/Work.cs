@@ -12,6 +12,16 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class Work : ResultFromPoint
     {
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public Work()
+            : base(_resultId, "Work", "Work", "Work done as the integral of load over extension", new CategoryList { "Work" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
+        {
+            Properties[(int)EProp.LoadAxis] = new DataPointResultProperty("Load Axis", ResultDataPointHelper.LoadDataPoint, null, true);
+            Properties[(int)EProp.ExtensionAxis] = new DataPointResultProperty("Extension Axis", ResultDataPointHelper.CrossheadDataPoint, null, true);
+        }
+
         static private readonly Guid _resultId = new Guid("651545C1-7C5E-4230-816A-C2F2864D8793");
         public static Guid ResultId { get { return _resultId; } }
         static private readonly Guid _calculationId = new Guid("6D8E7EA2-0BD4-422C-970D-1D92ED96F703");

@@ -15,6 +15,17 @@ namespace RALMEFEN.GeneralPurposeResults
     public class YieldPointElongation : ResultBase
     {
         /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public YieldPointElongation()
+            : base(_resultId, "Yield Point Elongation", "YPE", "Extension between the upper and lower yield points", new CategoryList { "Yield" }, new ResultIdCollection { YieldDefinition.ResultId }, GetCalculations(), null, false, false, null)
+        {
+            Properties[(int)EProp.UpperYieldPoint] = new ResultSelectorProperty("Upper Yield Point", null, true);
+            Properties[(int)EProp.LowerYieldPoint] = new ResultSelectorProperty("Lower Yield Point", null, true);
+            Properties[(int)EProp.ExtensionSource] = new DataPointResultProperty("Extension", ResultDataPointHelper.CrossheadDataPoint, null, true);
+        }
+
+        /// <summary>
         /// Members index Properties by position, so their order must match the order the properties
         /// are set up in.
         /// </summary>

@@ -25,7 +25,7 @@ namespace RALMEFEN.ResultManager
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
-        public Calculation(Guid id, string name, bool isSelected, ITestParameterConstraints constraints)
+        public Calculation(Guid id, string name, bool isSelected = true, ITestParameterConstraints constraints = null)
         {
             _id = id;
             _name = name;

@@ -1,5 +1,4 @@
 using NLog;
-using RALMEFEN.ResultManager.StandardSRF;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using System;

@@ -12,5 +12,9 @@ namespace RALMEFEN.ResultManager
         DataPoint = 4,
         PointResult = 5,
         Custom = 6,
+        RangeCustom = 7,
+        ResultReference = 8,
+        // The modulus settings are a custom property.
+        ModulusConfiguration = Custom,
     }
 }

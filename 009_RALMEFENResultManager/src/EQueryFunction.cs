@@ -17,5 +17,20 @@ namespace RALMEFEN.ResultManager
         LastCycle = 9,
         CompleteFirstCycle = 10,
         CompleteLastCycle = 11,
+        AbsMax = 12,
+        LastMinimum = 13,
+        NormalizedArea = 14,
+        // Names the results use for the same functions.
+        Average = Avg,
+        AVG = Avg,
+        Maximum = Max,
+        Minimum = Min,
+        AbsoluteMaximum = AbsMax,
+        FirstMaximum = FirstCycle,
+        LastMaximum = LastCycle,
+        MaximumByThreshold = Detector,
+        AtStart = First,
+        AtEnd = Last,
+        ValueAtEnd = Last,
     }
 }

@@ -29,5 +29,22 @@ namespace RALMEFEN.ResultManager
         ExpectedPointResult = 21,
         DataSetTooLarge = 22,
         DataPointValidation = 23,
+        InvalidConfiguration = 24,
+        InvalidCalculation = 25,
+        NotSupported = 26,
+        MissingEvents = 27,
+        FunctionFailed = 28,
+        BadOrMissingResults = 29,
+        DependencyNotFound = 30,
+        ValueNotFound = 31,
+        DependencyAliasError = 32,
+        NoValue = 33,
+        NotApplicable = 34,
+        NoDependentResult = 35,
+        // Other names the results give to success.
+        None = Success,
+        NoError = Success,
+        OK = Success,
+        Ok = Success,
     }
 }

@@ -9,5 +9,11 @@ namespace RALMEFEN.ResultManager
         Error = 1,
         InProgress = 2,
         Cancelled = 3,
+        // Names the callers use for the same states.
+        Ready = Completed,
+        None = Completed,
+        UpdateCompleted = Completed,
+        Calculating = InProgress,
+        Updating = InProgress,
     }
 }

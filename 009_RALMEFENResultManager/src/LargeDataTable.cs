@@ -1,5 +1,4 @@
 using NLog;
-using RALMEFEN.ResultManager.StandardSRF;
 using System;
 using System.Collections.Concurrent;
 using System.Data;

@@ -1,4 +1,3 @@
-using RALMEFEN.ResultManager.StandardSRF;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using System;

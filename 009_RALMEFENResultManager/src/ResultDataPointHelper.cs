@@ -20,9 +20,9 @@ public class ResultDataPointHelper
 		{
 			var dataPoints = DataSourceDataPoint.GetDataSourceDataPoints( new []
 			{
-				new DataSourceDescriptor( "Crosshead", EDataSource.COMPUTED ,
+				new DataSourceDescriptor( "Crosshead", EDataSource.Derived ,
 					EQuantity.POSITION ) ,
-				new DataSourceDescriptor( "Load", EDataSource.COMPUTED ,
+				new DataSourceDescriptor( "Load", EDataSource.Derived ,
 					EQuantity.FORCE ) ,
 			} );
 
@@ -40,7 +40,7 @@ public class ResultDataPointHelper
 		{
 			var crossheadDsds = new[]
 			{
-				new DataSourceDescriptor( "Crosshead" , EDataSource.COMPUTED ,
+				new DataSourceDescriptor( "Crosshead" , EDataSource.Derived ,
 					EQuantity.POSITION ) ,
 			} ;
 			var crossheadDataPoints = DataSourceDataPoint.GetDataSourceDataPoints( crossheadDsds );
@@ -55,7 +55,7 @@ public class ResultDataPointHelper
 		{
 			var loadDsds = new[]
 			{
-				new DataSourceDescriptor( "Load" , EDataSource.COMPUTED ,
+				new DataSourceDescriptor( "Load" , EDataSource.Derived ,
 					EQuantity.FORCE ) ,
 			} ;
 			var loadDataPoint = DataSourceDataPoint.GetDataSourceDataPoints(loadDsds)?.FirstOrDefault();
@@ -69,7 +69,7 @@ public class ResultDataPointHelper
 		{
 			var torqueDsds = new[]
 			{
-				new DataSourceDescriptor( "Torque" , EDataSource.COMPUTED ,
+				new DataSourceDescriptor( "Torque" , EDataSource.Derived ,
 					EQuantity.TORQUE ) ,
 			} ;
 			var torqueDataPoints = DataSourceDataPoint.GetDataSourceDataPoints(torqueDsds);
@@ -92,11 +92,11 @@ public class ResultDataPointHelper
 		{
 			var stressDsds = new[]
 			{
-				new DataSourceDescriptor( $"{EQuantity.STRESS}" , EDataSource.CALCULATED , EQuantity.STRESS ,
+				new DataSourceDescriptor( $"{EQuantity.STRESS}" , EDataSource.Derived , EQuantity.STRESS ,
 					false,
 					new[]
 					{
-						new DataSourceDescriptor( "Load" , EDataSource.COMPUTED , EQuantity.FORCE ) ,
+						new DataSourceDescriptor( "Load" , EDataSource.Derived , EQuantity.FORCE ) ,
 					} ) ,
 			} ;
 			var stressDataPoints = DataSourceDataPoint.GetDataSourceDataPoints(stressDsds);
@@ -114,9 +114,9 @@ public class ResultDataPointHelper
 		{
 			var strengthDsds = new[]
 			{
-				new DataSourceDescriptor( "Strength" , EDataSource.CALCULATED , EQuantity.MASS , false , new []
+				new DataSourceDescriptor( "Strength" , EDataSource.Derived , EQuantity.MASS , false , new []
 				{
-					new DataSourceDescriptor( "Load" , EDataSource.COMPUTED , EQuantity.FORCE ) ,
+					new DataSourceDescriptor( "Load" , EDataSource.Derived , EQuantity.FORCE ) ,
 				} ) ,
 			} ;
 			var strengthDataPoints = DataSourceDataPoint.GetDataSourceDataPoints(strengthDsds);
@@ -135,10 +135,10 @@ public class ResultDataPointHelper
 		{
 			var crossheadStrainDsds = new[]
 			{
-				new DataSourceDescriptor( "CrossheadStrain" , EDataSource.CALCULATED ,
+				new DataSourceDescriptor( "CrossheadStrain" , EDataSource.Derived ,
 					EQuantity.UNITLESS , false , new []
 					{
-						new DataSourceDescriptor( "Crosshead" , EDataSource.COMPUTED ,
+						new DataSourceDescriptor( "Crosshead" , EDataSource.Derived ,
 							EQuantity.POSITION ) ,
 					} ) ,
 			} ;
@@ -155,9 +155,9 @@ public class ResultDataPointHelper
 			var crossheadPercentageStrainDsds = new[]
 			{
 				new DataSourceDescriptor( "CrossheadPercentageStrain" ,
-					EDataSource.CALCULATED , EQuantity.UNITLESS , false , new []
+					EDataSource.Derived , EQuantity.UNITLESS , false , new []
 					{
-						new DataSourceDescriptor( "Crosshead" , EDataSource.COMPUTED ,
+						new DataSourceDescriptor( "Crosshead" , EDataSource.Derived ,
 							EQuantity.POSITION ) ,
 					} ) ,
 			} ;
@@ -178,10 +178,10 @@ public class ResultDataPointHelper
 		{
 			var extensometerStrainDsds = new[]
 			{
-				new DataSourceDescriptor( "ExtensometerStrain" , EDataSource.CALCULATED ,
+				new DataSourceDescriptor( "ExtensometerStrain" , EDataSource.Derived ,
 					EQuantity.UNITLESS , false , new []
 					{
-						new DataSourceDescriptor( "Extensometer" , EDataSource.EXTERNAL ,
+						new DataSourceDescriptor( "Extensometer" , EDataSource.Auxiliary ,
 							EQuantity.POSITION ) ,
 					} ) ,
 			} ;
@@ -197,9 +197,9 @@ public class ResultDataPointHelper
 			var extensometerPercentageStrainDsds = new[]
 			{
 				new DataSourceDescriptor( "ExtensometerPercentageStrain" ,
-					EDataSource.CALCULATED , EQuantity.UNITLESS , false , new []
+					EDataSource.Derived , EQuantity.UNITLESS , false , new []
 					{
-						new DataSourceDescriptor( "Extensometer" , EDataSource.EXTERNAL ,
+						new DataSourceDescriptor( "Extensometer" , EDataSource.Auxiliary ,
 							EQuantity.POSITION ) ,
 					} ) ,
 			} ;
@@ -222,7 +222,7 @@ public class ResultDataPointHelper
 		{
 			var auxTorqueDsds = new[]
 			{
-				new DataSourceDescriptor( "Auxiliary Torque" , EDataSource.EXTERNAL ,
+				new DataSourceDescriptor( "Auxiliary Torque" , EDataSource.Auxiliary ,
 					EQuantity.TORQUE ) ,
 			} ;
 			var auxTorqueDataPoint = DataSourceDataPoint.GetDataSourceDataPoints(auxTorqueDsds);
@@ -237,7 +237,7 @@ public class ResultDataPointHelper
 		{
 			var extensionDsds = new[]
 			{
-				new DataSourceDescriptor( "Extensometer" , EDataSource.EXTERNAL ,
+				new DataSourceDescriptor( "Extensometer" , EDataSource.Auxiliary ,
 					EQuantity.POSITION ) ,
 			};
 			var extensionDataPoint =DataSourceDataPoint.GetDataSourceDataPoints(extensionDsds);
@@ -255,10 +255,10 @@ public class ResultDataPointHelper
 		{
 			var heightDsds = new[]
 			{
-				new DataSourceDescriptor( "Height" , EDataSource.CALCULATED , EQuantity.POSITION , false ,
+				new DataSourceDescriptor( "Height" , EDataSource.Derived , EQuantity.POSITION , false ,
 					new []
 					{
-						new DataSourceDescriptor( "Crosshead" , EDataSource.COMPUTED ,
+						new DataSourceDescriptor( "Crosshead" , EDataSource.Derived ,
 							EQuantity.POSITION ) ,
 					} ) ,
 			} ;

@@ -33,7 +33,7 @@ namespace RALMEFEN.ResultManager
         public ResultSimpleAlias(string name, CategoryList catg, string description, Guid resultId, Guid calculationId, bool isPointResult, 
             ITestParameterConstraints constraints = null, ResultIdCollection dependencies = null, bool canShow = false)
         : base(resultId, name, name, description, catg, dependencies, new CalculationCollection() { new Calculation(calculationId, name, true, null) },
-            constraints, isPointResult, canShow | isPointResult, name)
+            constraints, isPointResult, canShow | isPointResult, new[] { name })
         {
             _resultId = resultId;
             _calculationId = calculationId;

@@ -13,7 +13,7 @@ namespace RALMEFEN.ResultManager
         /// <summary>
         /// The selector value is stored at index 0 of this result's own Properties.
         /// </summary>
-        public enum EProp { Result }
+        public enum EProp { Result, Report = Result }
         private int _baseProperty;
 
         #region Constructor

@@ -1,5 +1,4 @@
 using RALMEFEN.Test.Common;
-using RALMEFEN.Test.Common.Exceptions;
 using System;
 using System.Xml.Serialization;
 using TypedUnits;

@@ -7,6 +7,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     public abstract class LowerYieldAlias : ResultSimpleAlias<ResultsAtLowerYield>
     {
         /// <summary>
+        /// Each lower-yield result passes its own name and id; all depend on the yield definition.
+        /// </summary>
+        protected LowerYieldAlias(string name, string description, Guid resultId)
+            : base(name, new CategoryList { "Yield" }, description, resultId, resultId, true, null, new ResultIdCollection { YieldDefinition.ResultId })
+        {
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<YieldConfig>(this, "Configuration", (int)YieldDefinition.EProp.Configuration, true);
+        }
+
+        /// <summary>
         /// Index 0 is the configuration; subclasses that add properties redeclare the enum and keep
         /// Configuration first.
         /// </summary>
@@ -26,12 +35,29 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public LoadAtLowerYieldResult()
+            : base("Load At Lower Yield", "Load at the lower yield point", ResultId)
+        {
+        }
+
         public static Guid ResultId => new Guid("B5FE16C3-8C9C-47BA-AB25-99A3C9728A7E");
     }
 
     [Serializable]
     public class ExtensionAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public ExtensionAtLowerYieldResult()
+            : base("Extension At Lower Yield", "Extension at the lower yield point", ResultId)
+        {
+            Properties[(int)EProp.ExtensionDS] = new DataPointResultProperty("Extension", ResultDataPointHelper.CrossheadDataPoint, null, true);
+        }
+
         /// <summary>
         /// Hides the base enum to add the channel at index 1 while Configuration stays at index 0.
         /// </summary>
@@ -58,12 +84,30 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StressAtLowerYieldResult()
+            : base("Stress At Lower Yield", "Stress at the lower yield point", ResultId)
+        {
+            AliasOf.Properties[(int)ResultsAtLowerYield.EProp.YieldResult].Value = ResultDataPointHelper.StressDataPoint;
+        }
+
         public static Guid ResultId => new Guid("6CF2FE57-B0AB-481E-8549-53CDD203CD3E");
     }
 
     [Serializable]
     public class PercentStrainAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public PercentStrainAtLowerYieldResult()
+            : base("Percent Strain At Lower Yield", "Percentage strain at the lower yield point", ResultId)
+        {
+            Properties[(int)EProp.StrainResult] = new DataPointResultProperty("Strain", ResultDataPointHelper.CrossheadPercentageStrainDataPoint, null, true);
+        }
+
         new public enum EProp
         {
             Configuration,
@@ -85,6 +129,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrainAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StrainAtLowerYieldResult()
+            : base("Strain At Lower Yield", "Strain at the lower yield point", ResultId)
+        {
+            Properties[(int)EProp.StrainResult] = new DataPointResultProperty("Strain", ResultDataPointHelper.CrossheadStrainDataPoint, null, true);
+        }
+
         new public enum EProp
         {
             Configuration,
@@ -107,6 +160,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrengthAtLowerYieldResult : LowerYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StrengthAtLowerYieldResult()
+            : base("Strength At Lower Yield", "Strength at the lower yield point", ResultId)
+        {
+            AliasOf.Properties[(int)ResultsAtLowerYield.EProp.YieldResult].Value = ResultDataPointHelper.StrengthDataPoint;
+        }
+
         public static Guid ResultId => new Guid("365D4BBA-5DD2-490E-A712-981BEC12DFAE");
     }
 }

@@ -10,6 +10,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class ExtensionAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public ExtensionAtUpperYieldResult()
+            : base("Extension At Upper Yield", "Extension at the upper yield point", ResultId)
+        {
+            Properties[(int)EProp.ExtensionDS] = new DataPointResultProperty("Extension", ResultDataPointHelper.CrossheadDataPoint, null, true);
+        }
+
         public static Guid ResultId { get { return new Guid("F26A2D30-CA97-49A6-8657-1F5F98510878"); } }
 
         public enum EProp

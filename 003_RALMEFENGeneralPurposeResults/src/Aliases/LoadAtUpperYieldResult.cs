@@ -8,6 +8,14 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public LoadAtUpperYieldResult()
+            : base("Load At Upper Yield", "Load at the upper yield point", ResultId)
+        {
+        }
+
         public static Guid ResultId { get { return new Guid("E5D89DFF-0BD0-4E25-8906-D741F998EA21"); } }
     }
 }

@@ -11,6 +11,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MOE : ResultSimpleAlias<ModulusOfElasticity>
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public MOE()
+            : base("MOE", new CategoryList { "Modulus" }, "Modulus of elasticity", ResultId, CalculationId, false, null, new ResultIdCollection())
+        {
+            ModulusAlias.Initialize(this);
+        }
+
         public static Guid ResultId { get { return new Guid("FF29FB9C-43A5-48BC-911A-6DDE25F3FD7B"); } }
         public static Guid CalculationId { get { return new Guid("1B19C3A8-EDBD-46C0-B42C-F72FA6C44BBF"); } }
         public override EResultError Calculate(IResultData source, Amount limitStart, Amount limitEnd, CalculationValues retValues = null)

@@ -12,6 +12,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     public class ModulusStiffness : ResultSimpleAlias<ModulusSlope>
     {
         /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public ModulusStiffness()
+            : base("Stiffness", new CategoryList { "Modulus" }, "Slope of load over extension", ResultId, CalculationId, false, null, new ResultIdCollection())
+        {
+            ModulusAlias.Initialize(this);
+        }
+
+        /// <summary>
         /// Fixed identifiers. Changing them would break the link to stored results and calculations
         /// that refer to them.
         /// </summary>

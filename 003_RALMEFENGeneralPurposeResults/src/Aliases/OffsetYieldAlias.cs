@@ -11,6 +11,16 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public abstract class OffsetYieldAlias : ResultSimpleAlias<ResultsAtOffsetYield>
     {
+        /// <summary>
+        /// Each offset-yield result passes its own name and id; all depend on the modulus slope.
+        /// </summary>
+        protected OffsetYieldAlias(string name, string description, Guid resultId)
+            : base(name, new CategoryList { "Yield" }, description, resultId, resultId, true, null, new ResultIdCollection { ModulusSlope.ResultId })
+        {
+            Properties[(int)EProp.Offset] = new FloatResultProperty("Offset", 0.2f, 0.0f, 100.0f, true);
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<ModulusConfig>(this, "Configuration", (int)ModulusSlope.EProp.Configuration, true);
+        }
+
         public enum EProp
         {
             Offset,

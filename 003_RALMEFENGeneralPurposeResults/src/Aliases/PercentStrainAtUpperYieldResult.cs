@@ -10,6 +10,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentStrainAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public PercentStrainAtUpperYieldResult()
+            : base("Percent Strain At Upper Yield", "Percentage strain at the upper yield point", ResultId)
+        {
+            Properties[(int)EProp.StrainResult] = new DataPointResultProperty("Strain", ResultDataPointHelper.CrossheadPercentageStrainDataPoint, null, true);
+        }
+
         public static Guid ResultId { get { return new Guid("C8BFFA31-EDF4-4029-BDCF-009D8F415795"); } }
         public enum EProp
         {

@@ -11,6 +11,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrainAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StrainAtUpperYieldResult()
+            : base("Strain At Upper Yield", "Strain at the upper yield point", ResultId)
+        {
+            Properties[(int)EProp.StrainResult] = new DataPointResultProperty("Strain", ResultDataPointHelper.CrossheadStrainDataPoint, null, true);
+        }
+
         public static Guid ResultId { get { return new Guid("706E1302-68BF-46B8-800D-D3FE3E0C3A1F"); } }
 
         public enum EProp

@@ -1,4 +1,5 @@
 using System;
+using RALMEFEN.ResultManager;
 
 namespace RALMEFEN.GeneralPurposeResults.Aliases
 {
@@ -8,6 +9,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrengthAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StrengthAtUpperYieldResult()
+            : base("Strength At Upper Yield", "Strength at the upper yield point", ResultId)
+        {
+            AliasOf.Properties[(int)ResultsAtUpperYield.EProp.YieldResult].Value = ResultDataPointHelper.StrengthDataPoint;
+        }
+
         public static Guid ResultId { get { return new Guid("FB43A283-A984-4DE7-869F-3764F213A84B"); } }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using RALMEFEN.ResultManager;
 
 namespace RALMEFEN.GeneralPurposeResults.Aliases
 {
@@ -8,6 +9,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtUpperYieldResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public StressAtUpperYieldResult()
+            : base("Stress At Upper Yield", "Stress at the upper yield point", ResultId)
+        {
+            AliasOf.Properties[(int)ResultsAtUpperYield.EProp.YieldResult].Value = ResultDataPointHelper.StressDataPoint;
+        }
+
         public static Guid ResultId { get { return new Guid("E4AC55AA-B348-4F8C-9F3D-088F7B7FA073"); } }
     }
 }

@@ -11,6 +11,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public abstract class UpperYieldAlias : ResultSimpleAlias<ResultsAtUpperYield>
     {
+        /// <summary>
+        /// Each upper-yield result passes its own name and id; all depend on the yield definition.
+        /// </summary>
+        protected UpperYieldAlias(string name, string description, Guid resultId)
+            : base(name, new CategoryList { "Yield" }, description, resultId, resultId, true, null, new ResultIdCollection { YieldDefinition.ResultId })
+        {
+            Properties[(int)EProp.Configuration] = new DependencyResultConfigProperty<YieldConfig>(this, "Configuration", (int)YieldDefinition.EProp.Configuration, true);
+        }
+
         public enum EProp
         {
             Configuration

@@ -1,4 +1,5 @@
 using System;
+using RALMEFEN.ResultManager;
 
 namespace RALMEFEN.GeneralPurposeResults.Aliases
 {
@@ -8,6 +9,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class UpperYieldStrengthResult : UpperYieldAlias
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public UpperYieldStrengthResult()
+            : base("Upper Yield Strength", "Stress at the upper yield point", ResultId)
+        {
+            AliasOf.Properties[(int)ResultsAtUpperYield.EProp.YieldResult].Value = ResultDataPointHelper.StressDataPoint;
+        }
+
         public static Guid ResultId { get { return new Guid("5CDD7D3C-1DA7-425F-B0C5-E5CB7CEE8164"); } }
     }
 }

@@ -7,6 +7,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public abstract class WorkToOffsetYieldAlias : ResultSimpleAlias<Work>
     {
+        /// <summary>
+        /// Each work-to-offset-yield result passes its own name and id.
+        /// </summary>
+        protected WorkToOffsetYieldAlias(string name, string description, Guid resultId)
+            : base(name, new CategoryList { "Work" }, description, resultId, resultId, false, null, new ResultIdCollection { ModulusSlope.ResultId })
+        {
+            Properties[(int)EProp.Offset] = new FloatResultProperty("Offset", 0.2f, 0.0f, 100.0f, true);
+        }
+
         public enum EProp
         {
             Offset

@@ -10,6 +10,15 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class YoungsModulus : ResultSimpleAlias<ModulusOfElasticity>
     {
+        /// <summary>
+        /// Identity and default settings of the alias; the result manager creates it through this constructor.
+        /// </summary>
+        public YoungsModulus()
+            : base("Young's Modulus", new CategoryList { "Modulus" }, "Modulus of elasticity", ResultId, CalculationId, false, null, new ResultIdCollection())
+        {
+            ModulusAlias.Initialize(this);
+        }
+
         public static Guid ResultId { get { return new Guid("676D40AA-AF53-498D-B618-3C9F49D639B6"); } }
         public static Guid CalculationId { get { return new Guid("D91BA754-98F0-4781-8F1E-0B6E1375E237"); } }
         public override EResultError Calculate(IResultData source, Amount limitStart, Amount limitEnd, CalculationValues retValues = null)

@@ -15,6 +15,14 @@ namespace RALMEFEN.ResultManager.Force
         GaugeLength,
         SledWeight,
         SampleThickness,
-        SampleHeight
+        SampleHeight,
+        // Names the callers use for the same parameters.
+        Area = SampleArea,
+        Stress = SampleArea,
+        Length = GripSeparation,
+        ExtnGageLen = GaugeLength,
+        SpecimenWidth = SampleWidth,
+        Load = SledWeight,
+        LoadCapacity = SledWeight
     }
 }

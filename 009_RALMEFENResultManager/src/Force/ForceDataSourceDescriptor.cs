@@ -1,7 +1,6 @@
 #region /// Using
 using System.Linq.Expressions;
 using RALMEFEN.Test.Common;
-using RALMEFEN.Test.Common.Exceptions;
 using StandardUnits;
 using TypedUnits;
 #endregion

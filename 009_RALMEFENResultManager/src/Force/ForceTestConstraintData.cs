@@ -3,7 +3,6 @@ using System.Linq;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using TypedUnits;
-using RALMEFEN.Test.Common.Exceptions;
 
 namespace RALMEFEN.ResultManager.Force
 {
@@ -96,7 +95,7 @@ namespace RALMEFEN.ResultManager.Force
                         {
                             ForceDataSourceDescriptor strain = new ForceDataSourceDescriptor(
                                 "CrossheadStrain",
-                                EDataSource.Calculated,
+                                EDataSource.Derived,
                                 EQuantity.Strain,
                                 ds.Name + " / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
                                 false,
@@ -105,7 +104,7 @@ namespace RALMEFEN.ResultManager.Force
 
                             ForceDataSourceDescriptor percentageStrain = new ForceDataSourceDescriptor(
                                 "CrossheadPercentageStrain",
-                                EDataSource.Calculated,
+                                EDataSource.Derived,
                                 EQuantity.Strain,
                                 ds.Name + " * 100 / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
                                 false,
@@ -122,7 +121,7 @@ namespace RALMEFEN.ResultManager.Force
                         {
                             ForceDataSourceDescriptor height = new ForceDataSourceDescriptor(
                             "Height",
-                            EDataSource.Calculated,
+                            EDataSource.Derived,
                             EQuantity.Displacement,
                             GetValue(ETestParameter.SampleHeight).ConvertedTo(LengthUnits.MilliMeter).Value.ToString() + " - " + ds.Name,
                             false,
@@ -140,7 +139,7 @@ namespace RALMEFEN.ResultManager.Force
                             // The stress channel has no name; the load is divided by the area in
                             // square millimetres, so 1000 over 10 gives 100.
                             ForceDataSourceDescriptor stress = new ForceDataSourceDescriptor(
-                                EDataSource.Calculated,
+                                EDataSource.Derived,
                                 EQuantity.Stress,
                                 ds.Name + " / " + GetValue(ETestParameter.SampleArea).ConvertedTo(SurfaceUnits.Millimetre2).Value.ToString(),
                                 ds);
@@ -152,7 +151,7 @@ namespace RALMEFEN.ResultManager.Force
                         {
                             ForceDataSourceDescriptor stress = new ForceDataSourceDescriptor(
                                 "Strength",
-                                    EDataSource.Calculated,
+                                    EDataSource.Derived,
                                     EQuantity.LoadPerUnitWidth,
                                     ds.Name + " / " + GetValue(ETestParameter.SampleWidth).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
                                     false,
@@ -169,7 +168,7 @@ namespace RALMEFEN.ResultManager.Force
                         {
                             ForceDataSourceDescriptor strain = new ForceDataSourceDescriptor(
                                 "ExtensometerStrain",
-                                EDataSource.Calculated,
+                                EDataSource.Derived,
                                 EQuantity.Strain,
                                 ds.Name + " / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
                                 false,
@@ -178,7 +177,7 @@ namespace RALMEFEN.ResultManager.Force
 
                             ForceDataSourceDescriptor percentageStrain = new ForceDataSourceDescriptor(
                                 "ExtensometerPercentageStrain",
-                                EDataSource.Calculated,
+                                EDataSource.Derived,
                                 EQuantity.Strain,
                                 ds.Name + " * 100 / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
                                 false,
