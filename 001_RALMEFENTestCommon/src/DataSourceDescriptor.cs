@@ -19,10 +19,10 @@ namespace RALMEFEN.Test.Common
         /// </summary>
         Auxiliary = Primary + 24,
         /// <summary>
-        /// Not a category: AutoZero adds it to a channel's quantity and EZero.Enabled (1) to get
+        /// Not a category: AutoZero adds it to a channel's quantity and EZero.Enabled (5) to get
         /// the single-channel EAutoZero option (Length 3 -> 50, Force 10 -> 57, Torque 21 -> 68).
         /// </summary>
-        Zero = Primary + 46,
+        Zero = Primary + 42,
         /// <summary>
         /// Indirect or inferred quantities. Can be derived from primary or auxiliary sources.
         /// </summary>

@@ -52,6 +52,9 @@ namespace TypedUnits
 
         public Unit Unit { get; }
 
+        /// <summary>An amount made with a null unit (a quantity without base unit) counts as a plain number.</summary>
+        private Unit UnitOrNone => Unit ?? Unit.None;
+
         public static Amount Zero(Unit unit) => new Amount(0.0, unit);
 
         public static Amount Zero(string unitSymbol) => new Amount(0.0, unitSymbol);
@@ -67,9 +70,9 @@ namespace TypedUnits
                 throw new ArgumentNullException(nameof(unit));
             if (unit == Unit)
                 return this;
-            if (!Unit.IsCompatibleTo(unit))
-                throw new InvalidOperationException($"Cannot convert {Unit.Name} ({Unit.Symbol}) to {unit.Name} ({unit.Symbol}).");
-            return new Amount(unit.FromSI(Unit.ToSI(Value)), unit);
+            if (!UnitOrNone.IsCompatibleTo(unit))
+                throw new InvalidOperationException($"Cannot convert {UnitOrNone.Name} ({UnitOrNone.Symbol}) to {unit.Name} ({unit.Symbol}).");
+            return new Amount(unit.FromSI(UnitOrNone.ToSI(Value)), unit);
         }
 
         public Amount ConvertedTo(string unitSymbol) => ConvertedTo(UnitManager.GetUnitBySymbol(unitSymbol));
@@ -88,15 +91,15 @@ namespace TypedUnits
 
         public override int GetHashCode()
         {
-            double si = Unit.ToSI(Value);
-            return unchecked(Unit.UnitType.GetHashCode() * 397 ^ double.Parse(si.ToString("G12", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture).GetHashCode());
+            double si = UnitOrNone.ToSI(Value);
+            return unchecked(UnitOrNone.UnitType.GetHashCode() * 397 ^ double.Parse(si.ToString("G12", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture).GetHashCode());
         }
 
         public static bool operator ==(Amount a, Amount b)
         {
             if (a is null || b is null)
                 return a is null && b is null;
-            if (!a.Unit.IsCompatibleTo(b.Unit))
+            if (!a.UnitOrNone.IsCompatibleTo(b.UnitOrNone))
                 return false;
             return a.Unit == b.Unit ? a.Value == b.Value : Compare(a, b) == 0;
         }
@@ -111,9 +114,9 @@ namespace TypedUnits
 
         public static bool operator >=(Amount a, Amount b) => a is not null && b is not null && Compare(a, b) >= 0;
 
-        public static Amount operator +(Amount a, Amount b) => new Amount(a.Value + b.ConvertedTo(a.Unit).Value, a.Unit);
+        public static Amount operator +(Amount a, Amount b) => new Amount(a.Value + b.ConvertedTo(a.UnitOrNone).Value, a.Unit);
 
-        public static Amount operator -(Amount a, Amount b) => new Amount(a.Value - b.ConvertedTo(a.Unit).Value, a.Unit);
+        public static Amount operator -(Amount a, Amount b) => new Amount(a.Value - b.ConvertedTo(a.UnitOrNone).Value, a.Unit);
 
         public static Amount operator *(Amount a, double b) => new Amount(a.Value * b, a.Unit);
 
@@ -122,9 +125,9 @@ namespace TypedUnits
         public static Amount operator /(Amount a, double b) => new Amount(a.Value / b, a.Unit);
 
         /// <summary>Compound unit of the two; units that cancel out (N / N) give a plain number.</summary>
-        public static Amount operator *(Amount a, Amount b) => Combine(a.Value * b.Value, a.Unit.Factor * b.Unit.Factor, Unit.Multiply(a.Unit, b.Unit));
+        public static Amount operator *(Amount a, Amount b) => Combine(a.Value * b.Value, a.UnitOrNone.Factor * b.UnitOrNone.Factor, Unit.Multiply(a.UnitOrNone, b.UnitOrNone));
 
-        public static Amount operator /(Amount a, Amount b) => Combine(a.Value / b.Value, a.Unit.Factor / b.Unit.Factor, Unit.Divide(a.Unit, b.Unit));
+        public static Amount operator /(Amount a, Amount b) => Combine(a.Value / b.Value, a.UnitOrNone.Factor / b.UnitOrNone.Factor, Unit.Divide(a.UnitOrNone, b.UnitOrNone));
 
         public static explicit operator Amount(double value) => new Amount(value);
 
@@ -136,7 +139,7 @@ namespace TypedUnits
         /// <summary>Compares after converting the right operand into the left operand's unit.</summary>
         private static int Compare(Amount a, Amount b)
         {
-            double right = b.ConvertedTo(a.Unit).Value;
+            double right = b.ConvertedTo(a.UnitOrNone).Value;
             if (a.Unit != b.Unit && Math.Abs(a.Value - right) <= 1e-12 * Math.Max(Math.Abs(a.Value), Math.Abs(right)))
                 return 0;
             return a.Value.CompareTo(right);
