@@ -50,7 +50,8 @@ namespace TypedUnits
         }
 
         /// <summary>
-        /// The unit registered under the symbol; an empty or null symbol is Unit.None, and a
+        /// The unit registered under the symbol; an empty or null symbol, or the name "None" (the
+        /// program writes EQuantity.None as the unit of an axis without channel), is Unit.None; a
         /// compound symbol such as "N/mm" or "(N*mm)/s" is built from its parts. Throws
         /// ArgumentException when the symbol is unknown.
         /// </summary>
@@ -70,7 +71,7 @@ namespace TypedUnits
 
         private static Unit Find(string symbol)
         {
-            if (string.IsNullOrEmpty(symbol))
+            if (string.IsNullOrEmpty(symbol) || symbol == Unit.None.Name)
                 return Unit.None;
             lock (Sync)
             {
