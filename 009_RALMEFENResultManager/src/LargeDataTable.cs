@@ -254,10 +254,10 @@ namespace RALMEFEN.ResultManager
             if (t != null)
             {
                 DataTable dt = new DataTable(t.Name);
-                // Item is skipped so indexer properties do not become columns; all columns are
+                // Indexers are skipped so they do not become columns; all columns are
                 // untyped.
                 foreach (var prop in t.GetProperties())
-                    if (prop.Name != "Item")
+                    if (prop.GetIndexParameters().Length == 0)
                         dt.Columns.Add(new DataColumn(prop.Name));
 
                 // now load the records

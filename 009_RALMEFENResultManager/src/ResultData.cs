@@ -639,6 +639,14 @@ namespace RALMEFEN.ResultManager
                                                     .FirstOrDefault();
                     fReference = true;
                     break;
+                case EQueryFunction.AbsMax:
+                    // The row of largest magnitude, whatever its sign; its signed value is returned.
+                    qResult = _dataPovider.All().Where(where)
+                                                    .OrderBy(string.Format("({0} < 0 ? -{0} : {0}) descending", GetPrimaryFieldName(actualDp)))
+                                                    .Select(select)
+                                                    .FirstOrDefault();
+                    fReference = true;
+                    break;
                 case EQueryFunction.Sum:
                     query = _dataPovider.All().Where(where)
                                                     .Select(actualDp.FieldName);
