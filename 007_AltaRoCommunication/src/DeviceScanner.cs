@@ -150,7 +150,7 @@ namespace AltaRo.Communication
                 _logger.Debug($"Found {tcmReponse.Devices.Count()} devices from CYRIVIK Device Agent");
                 if (tcmReponse.Devices.Any())
                 {
-                    var gaugeDevices = tcmReponse.Devices.Select(tcmDeviceInfo => new SerialPortGaugeDevice(port: ExtractTcmPortName(tcmDeviceInfo), name: tcmDeviceInfo.Name)
+                    var gaugeDevices = tcmReponse.Devices.Select(tcmDeviceInfo => new SerialPortGaugeDevice(portName: ExtractTcmPortName(tcmDeviceInfo), deviceName: tcmDeviceInfo.Name)
                     { DeviceInfo = tcmDeviceInfo, DataSource = DataSourceDescriptor.PrimaryExtension }).ToArray();
 
                     if (gaugeDevices.Any())
