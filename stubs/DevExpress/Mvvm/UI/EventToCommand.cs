@@ -1,0 +1,56 @@
+// Stand-in for DevExpress.Mvvm.UI.EventToCommand (DevExpress MVVM framework): runs Command with
+// CommandParameter each time the named event of the element it is declared on is raised.
+using System.Reflection;
+using System.Windows;
+using System.Windows.Input;
+using DevExpress.Mvvm.UI.Interactivity;
+
+namespace DevExpress.Mvvm.UI
+{
+    public class EventToCommand : Behavior
+    {
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(EventToCommand), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty CommandParameterProperty =
+            DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(EventToCommand), new PropertyMetadata(null));
+
+        private EventInfo _event;
+        private Delegate _handler;
+
+        public string EventName { get; set; } = "Loaded";
+
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        public object CommandParameter
+        {
+            get => GetValue(CommandParameterProperty);
+            set => SetValue(CommandParameterProperty, value);
+        }
+
+        protected override void OnAttached()
+        {
+            _event = AssociatedObject.GetType().GetEvent(EventName)
+                ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {EventName}.");
+            var method = typeof(EventToCommand).GetMethod(nameof(OnEvent), BindingFlags.Instance | BindingFlags.NonPublic);
+            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, method);
+            _event.AddEventHandler(AssociatedObject, _handler);
+        }
+
+        protected override void OnDetaching()
+        {
+            _event?.RemoveEventHandler(AssociatedObject, _handler);
+        }
+
+        private void OnEvent(object sender, EventArgs e)
+        {
+            var command = Command;
+            if (command != null && command.CanExecute(CommandParameter))
+                command.Execute(CommandParameter);
+        }
+    }
+}
