@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RALMEFEN.ResultManager;
+using RALMEFEN.ResultManager.Force;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using TypedUnits;
@@ -36,6 +37,7 @@ namespace RALMEFEN.ResultManager.Tests
         public Curve(IEnumerable<Reading> readings)
             : base(1, new Provider { Readings = readings.ToList() }, new[] { Time, Load, Extension })
         {
+            TestConstraintData = new ForceTestConstraintData(new Dictionary<ETestParameter, Amount>());
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using RALMEFEN.GeneralPurposeResults;
+using RALMEFEN.GeneralPurposeResults.Aliases;
 using Xunit;
 
 namespace RALMEFEN.ResultManager.Tests
@@ -14,13 +15,37 @@ namespace RALMEFEN.ResultManager.Tests
         /// As the program does: wait for the plug-in scan, then create a fresh result from the
         /// metadata the scan found, with its data point properties on the run's channels.
         /// </summary>
-        private static IResult Create(Guid id, params DataSourceDataPoint[] points)
+        private static IResult Create(Guid id)
         {
             while (Manager.ReadyStatus != EResultStatus.Ready)
                 Thread.Sleep(10);
             var result = Manager.CreateResult(Manager.GetResults()[id]);
-            for (int i = 0; i < points.Length; i++)
-                result.Properties[i].Value = points[i];
+            OnChannels(result.Properties);
+            if (result is IAlias alias)
+                OnChannels(alias.AliasResult.Properties);
+            return result;
+        }
+
+        /// <summary>
+        /// As ForceResult.UpdateProperties (008): a data point takes the channel of its quantity.
+        /// </summary>
+        private static void OnChannels(PropertiesCollection properties)
+        {
+            var channels = DataSourceDataPoint.GetDataSourceDataPoints(new[] { Curve.Time, Curve.Load, Curve.Extension });
+            foreach (var property in properties.Values)
+            {
+                if (property.Value is DataSourceDataPoint dp)
+                    property.Value = channels.FirstOrDefault(p => p.QuantityType == dp.QuantityType) ?? channels[1];
+                else if (property.Value is IResult sub)
+                    OnChannels(sub.Properties);
+            }
+        }
+
+        private static IResult Create(Guid id, params object[] values)
+        {
+            var result = Create(id);
+            for (int i = 0; i < values.Length; i++)
+                result.Properties[i].Value = values[i];
             return result;
         }
 
@@ -38,10 +63,54 @@ namespace RALMEFEN.ResultManager.Tests
             var load = Curve.Point(Curve.Load);
             var extension = Curve.Point(Curve.Extension);
 
-            Assert.Equal(100, Value(curve, Create(ResultsAtMax.ResultId, load, load)), 3);
+            Assert.Equal(100, Value(curve, Create(ResultsAtMax.ResultId)), 3);
             Assert.Equal(0.5, Value(curve, Create(ResultsAtMax.ResultId, load, extension)), 3);
-            Assert.Equal(0, Value(curve, Create(ResultsAtMin.ResultId, load, load)), 3);
-            Assert.Equal(60, Value(curve, Create(ResultsAtBreak.ResultId, load)), 3);
+            Assert.Equal(0, Value(curve, Create(ResultsAtMin.ResultId)), 3);
+            Assert.Equal(60, Value(curve, Create(ResultsAtBreak.ResultId)), 3);
+        }
+    
+
+        [Fact]
+        public void NonProportionalExtensionTakesTheElasticPartAtTheModulusSlopeOff()
+        {
+            var curve = Curve.Of(101, x => x <= 0.5 ? 200 * x : 100 + 20 * (x - 0.5));
+            var load = Curve.Point(Curve.Load);
+            var slope = Create(ModulusSlope.ResultId);
+            var config = (ModulusConfig)slope.Properties[0].Value;
+            config.LoadDataSource = load;
+            config.ExtensionDataSource = Curve.Point(Curve.Extension);
+
+            Assert.Equal(200, Value(curve, slope), 0);
+
+            var npe = Create(NonProportionalExtension.ResultId, Create(ResultsAtMax.ResultId));
+            npe.Dependency = slope;
+            Assert.Equal(1.0 - 110.0 / 200, Value(curve, npe), 2);
+        }
+    
+
+        [Fact]
+        public void YieldIsThePeakBeforeTheDropAndTheLowestPointBeforeTheRise()
+        {
+            var curve = Curve.Of(101, x => x <= 0.5 ? 200 * x : x <= 0.6 ? 100 - 100 * (x - 0.5) : 90 + 50 * (x - 0.6));
+            var definition = Create(YieldDefinition.ResultId);
+            ((YieldConfig)definition.Properties[0].Value).LoadDataSource = Curve.Point(Curve.Load);
+            var upper = Create(LoadAtUpperYieldResult.ResultId);
+            var lower = Create(ResultsAtLowerYield.ResultId);
+            upper.Dependency = definition;
+            lower.Dependency = definition;
+
+            Assert.Equal(100, Value(curve, upper), 3);
+            Assert.Equal(90, Value(curve, lower), 3);
+        }
+    
+
+        [Fact]
+        public void WorkIsTheAreaUnderLoadOverExtensionUpToThePointChosen()
+        {
+            // In joules: 100 N over 1 mm gives 0.05 J; to the peak of the triangle, 0.025 J.
+            Assert.Equal(0.05, Value(Curve.Of(101, x => 100 * x), Create(Work.ResultId)), 6);
+            var triangle = Curve.Of(101, x => x <= 0.5 ? 200 * x : 200 * (1 - x));
+            Assert.Equal(0.025, Value(triangle, Create(Work.ResultId, Create(ResultsAtMax.ResultId))), 6);
         }
     }
 }
