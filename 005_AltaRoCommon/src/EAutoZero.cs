@@ -27,5 +27,15 @@ namespace AltaRo.Common
         /// Reset all readings and internal variables
         /// </summary>
         All = 3,
+        /// <summary>
+        /// Zero every channel at the beginning only (EZero.Beginning)
+        /// </summary>
+        Beginning = 4,
+        /// <summary>
+        /// The single-channel options under the channel names the test setup uses
+        /// </summary>
+        Force = Load_Results,
+        Torque = Torque_Results,
+        Travel = Extension_Results,
     }
 }

@@ -93,8 +93,8 @@ namespace AltaRo.Common
         /// </summary>
         public GaugeReading(int testId, int timeInterval, float load)
             :this(testId, new ReadingPacket(
-                        new KeyValuePair<string, Amount>(((int)IdentifierExtensions.Time).ToString(), new Amount(timeInterval, TimeUnits.MilliSecond)),
-                        new KeyValuePair<string, Amount>(((int)IdentifierExtensions.Load).ToString(), new Amount(load, ForceUnits.Newton))))
+                        new KeyValuePair<string, Amount>(_timeIdentifier, new Amount(timeInterval, TimeUnits.MilliSecond)),
+                        new KeyValuePair<string, Amount>(_loadIdentifier, new Amount(load, ForceUnits.Newton))))
         { }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace AltaRo.Common
         /// </summary>
         public virtual string ToString(string separator, CultureInfo cultureInfo)
         {
-            return string.Join(',', Readings.Select(p => p.Value.Value.ToString(cultureInfo)));
+            return string.Join(",", Readings.Select(p => p.Value.Value.ToString(cultureInfo)));
         }
         #endregion
         /// <summary>
@@ -133,7 +133,7 @@ namespace AltaRo.Common
         /// </summary>
         public static IGaugeReading Zero()
         {
-            return new GaugeReading(-1, new Dictionary <string, Amount>(){ { (int)IdentifierExtensions.Time + "", new Amount(0, TimeUnits.MilliSecond) }, { (int)IdentifierExtensions.Load + "", new Amount(0, ForceUnits.Newton) } });
+            return new GaugeReading(-1, new Dictionary <string, Amount>(){ { _timeIdentifier, new Amount(0, TimeUnits.MilliSecond) }, { _loadIdentifier, new Amount(0, ForceUnits.Newton) } });
         }
 
         #region IEntity

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 
 namespace AltaRo.Common
 {
-    public class SerializationHelper
+    public static class SerializationHelper
     {
         private static Logger _logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -95,7 +95,7 @@ namespace AltaRo.Common
         /// <typeparam name="T"></typeparam>
         /// <param name="csvData">The CSV data to conver</param>
         /// <returns></returns>
-        public static IEnumerable<T> FromCsv<T>(string csvData)
+        public static IEnumerable<T> FromCsv<T>(this string csvData)
         {
             List<T> collection = new List<T>();
             // A null or blank input gives an empty list. Empty fields are dropped, so "1,,2" reads
