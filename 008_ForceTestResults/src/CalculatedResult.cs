@@ -1,6 +1,5 @@
 #nullable disable
 using AltaRo.Common;
-using ForceMetaDataLibrary;
 using System;
 using System.Data;
 using System.Linq;

@@ -1,6 +1,5 @@
 #nullable disable
 using AltaRo.Common;
-using AltaRo.WCFCommunicator.Metadata;
 using RALMEFEN.WPF.Common;
 using System;
 using System.Globalization;

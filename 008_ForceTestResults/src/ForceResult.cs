@@ -1,7 +1,6 @@
 #nullable disable
 using AltaRo.Common;
 using AltaRo.Communication;
-using AltaRo.WCFCommunicator.Metadata;
 using NLog;
 using RALMEFEN.ResultManager;
 using RALMEFEN.ResultManager.Force;

@@ -1,4 +1,3 @@
-using AltaRo.WCFCommunicator.Metadata;
 using System.Collections.Generic;
 
 namespace ForceTestResults

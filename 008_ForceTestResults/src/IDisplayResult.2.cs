@@ -1,8 +1,5 @@
 using System;
-using AltaRo.JallatixCommunicator.Common;
-using RALMEFEN.GeneralPurposeResults.TestResult;
 using RALMEFEN.Test.Common;
-using AltaRo.JallatixCommunicator.Common.Commands;
 using StandardUnits;
 using AltaRo.Common;
 

@@ -1,7 +1,5 @@
-using RALMEFEN.Constants;
 using RALMEFEN.ResultManager;
 using RALMEFEN.ResultManager.Force;
-using RALMEFEN.ResultManager.SerializeKnownTypes;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using System;
@@ -18,6 +16,14 @@ namespace ForceTestResults.PeelingResults
         private static readonly string ResultName = "Minimum Peeling Resistance";
         public static readonly Guid ResultId = Guid.Parse("07F37A8F-F003-49CA-8ABB-335F1A955949");
         public static readonly Guid CalculationId = Guid.Parse("437ECBAD-5B65-4E8F-85DE-38E15B9B604D");
+
+        /// <summary>
+        /// Identity and default settings of the result; the result manager creates it through this constructor.
+        /// </summary>
+        public MinimumPeelingResistance()
+            : base(ResultId, ResultName, "Min Peel Res.", "Smallest load over the range divided by the sample width", new CategoryList { "Peel" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.SampleWidth), false)
+        {
+        }
 
         public static CalculationCollection GetCalculations()
         {
