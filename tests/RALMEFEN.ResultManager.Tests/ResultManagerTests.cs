@@ -67,8 +67,9 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(0.5, Value(curve, Create(ResultsAtMax.ResultId, load, extension)), 3);
             Assert.Equal(0, Value(curve, Create(ResultsAtMin.ResultId)), 3);
             Assert.Equal(60, Value(curve, Create(ResultsAtBreak.ResultId)), 3);
+            // A compression run: the maximum is the load of largest magnitude.
+            Assert.Equal(-100, Value(Curve.Of(101, x => -100 * x), Create(ResultsAtMax.ResultId)), 3);
         }
-    
 
         [Fact]
         public void NonProportionalExtensionTakesTheElasticPartAtTheModulusSlopeOff()
@@ -86,7 +87,6 @@ namespace RALMEFEN.ResultManager.Tests
             npe.Dependency = slope;
             Assert.Equal(1.0 - 110.0 / 200, Value(curve, npe), 2);
         }
-    
 
         [Fact]
         public void YieldIsThePeakBeforeTheDropAndTheLowestPointBeforeTheRise()
@@ -102,7 +102,6 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(100, Value(curve, upper), 3);
             Assert.Equal(90, Value(curve, lower), 3);
         }
-    
 
         [Fact]
         public void WorkIsTheAreaUnderLoadOverExtensionUpToThePointChosen()
@@ -111,6 +110,25 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(0.05, Value(Curve.Of(101, x => 100 * x), Create(Work.ResultId)), 6);
             var triangle = Curve.Of(101, x => x <= 0.5 ? 200 * x : 200 * (1 - x));
             Assert.Equal(0.025, Value(triangle, Create(Work.ResultId, Create(ResultsAtMax.ResultId))), 6);
+        }
+
+        [Fact]
+        public void ACalculationRunReportsEachResultThatCannotBeComputedAndGoesOn()
+        {
+            var curve = Curve.Of(101, x => 100 * x);
+            var npe = Create(NonProportionalExtension.ResultId, Create(ResultsAtMax.ResultId));
+            var atBreak = Create(ResultsAtBreak.ResultId);
+            var max = Create(ResultsAtMax.ResultId);
+
+            var status = Manager.Calculate(new ResultCollection { npe, atBreak, max }, curve, null, null);
+            while (status.Code == EResultStatus.InProgress)
+                Thread.Sleep(10);
+
+            // No modulus to depend on, and no break detected in the run.
+            Assert.Equal(EResultStatus.Error, status.Code);
+            Assert.Equal(new[] { EResultError.MissingDependency, EResultError.MissingEvents },
+                status.Errors.OrderBy(e => e.Data == npe ? 0 : 1).Select(e => e.Code).ToArray());
+            Assert.Equal(100, curve.GetCalculation(ResultsAtMax.CalculationId, max.GetUniqueName(ResultsAtMax.CalculationId)).Value.Value, 3);
         }
     }
 }
