@@ -124,7 +124,7 @@ namespace AltaRo.Framework.ViewModel
 		{
 			get
 			{
-				return SelectedAnnotationType == EAnnotation.RangeXLine || SelectedAnnotationType == EAnnotation.RangeYLine;
+				return SelectedAnnotationType == EAnnotation.VerticalRangeLine || SelectedAnnotationType == EAnnotation.HorizontalRangeLine;
 			}
 		}
 
@@ -147,8 +147,8 @@ namespace AltaRo.Framework.ViewModel
 			{
 				switch (annotation)
 				{
-					case EAnnotation.Unknown:
-					case EAnnotation.Result:
+					case EAnnotation.None:
+					case EAnnotation.Marker:
 						break;
 
 					default:
@@ -159,7 +159,7 @@ namespace AltaRo.Framework.ViewModel
 
 			// Unknown and Result are kept out of AvailableAnnotations, so they are never offered
 			// for creation.
-			_selectedAnnotationType = EAnnotation.RangeYLine;
+			_selectedAnnotationType = EAnnotation.HorizontalRangeLine;
 		}
 
 		private IDataPointAnnotationProxyViewModel CreateAnnotation(String name, Point point)
@@ -168,22 +168,22 @@ namespace AltaRo.Framework.ViewModel
 
             switch (SelectedAnnotationType)
             {
-                case EAnnotation.DataParameter:
+                case EAnnotation.Line:
                     annotationViewModel = GetLineDataPointAnnotation(name, point);
                     break;
-                case EAnnotation.VerticalLine:
+                case EAnnotation.VLine:
                     annotationViewModel = GetLineDataPointAnnotation(name, point);
                     break;
-                case EAnnotation.HorizontalLine:
+                case EAnnotation.HLine:
                     annotationViewModel = GetLineDataPointAnnotation(name, point);
                     break;
-                case EAnnotation.RangeXLine:
+                case EAnnotation.VerticalRangeLine:
                     annotationViewModel = GetRangeLineDataPointAnnotation(name, point);
                     break;
-                case EAnnotation.RangeYLine:
+                case EAnnotation.HorizontalRangeLine:
                     annotationViewModel = GetRangeLineDataPointAnnotation(name, point);
                     break;
-                case EAnnotation.CustomResult:
+                case EAnnotation.Text:
                     annotationViewModel = new ResultAnnotationViewModel(null, _selectedAnnotationType, name, GetAnnotationDescription(_selectedAnnotationType), point.X, point.Y, point.X, point.Y, true, true);
                     break;
                 default:
@@ -210,7 +210,7 @@ namespace AltaRo.Framework.ViewModel
 			
 			// Anything other than RangeYLine becomes a vertical (X) range; only RangeYLine gives a
 			// horizontal (Y) range.
-			if (SelectedAnnotationType != EAnnotation.RangeYLine)
+			if (SelectedAnnotationType != EAnnotation.HorizontalRangeLine)
 			{
 				return new BindableRangeAnnotationViewModel(new VerticalResultRangeAnnotationModel(name) { Text = GetAnnotationDescription(SelectedAnnotationType), IsUserDefined = true, X1 = point.X, X2 = point.X * Incrementer });
 			}

@@ -196,7 +196,7 @@ namespace AltaRo.Framework.ViewModel
         /// <summary>
         ///     Gets or sets the service used to show the gauge selection dialog for this ViewModel.
         /// </summary>
-        internal RALMEFEN.WPF.Common.IDialogService GaugeSelectionDialogService { get; set; }
+        internal AltaRo.Common.IDialogService GaugeSelectionDialogService { get; set; }
 
         internal JallatixGaugeCommunication Communicator { get; private set; }
 
@@ -517,7 +517,7 @@ namespace AltaRo.Framework.ViewModel
             TypedUnits.Amount amt = new TypedUnits.Amount(originid.ElementAt(1).Trim());
             // The capacity value is truncated or rounded to an int by Convert.ToInt32, and the
             // gauge is marked as a serial port gauge.
-            return new Gauge(newid[0], new GaugeCapacity(Convert.ToInt32(amt.Value), amt.Unit.Symbol) { IsSelected = true }, ECommunication.SerialPort, dataSource.QuantityType);
+            return new Gauge(newid[0], new GaugeCapacity(Convert.ToInt32(amt.Value), amt.Unit.Symbol) { IsSelected = true }, ECommunication.RS232, dataSource.QuantityType);
         }
 
         private void OnBrowseExportFolder()

@@ -50,7 +50,7 @@ namespace AltaRo.Framework.ViewModel
             get { return new DelegateCommand(OnCancel); }
         }
 
-        public IDialogService LicenseDialogService { get; internal set; }
+        public AltaRo.Common.IDialogService LicenseDialogService { get; internal set; }
 
         private void OnCancel()
         {

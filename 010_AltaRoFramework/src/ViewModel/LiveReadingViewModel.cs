@@ -1,8 +1,4 @@
 using AltaRo.Framework;
-using JallatixCommunicator;
-using JallatixDataAccess;
-using JallatixDataAccess.MasterDB;
-using JallatixDataAccess.Mongo.Entities.ForceTest;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -11,7 +7,6 @@ using System.Linq;
 using JallatixCommon;
 using DevExpress.Mvvm.POCO;
 using AltaRo.Common;
-using JallatixCommunicator.ViewModel;
 using AltaRo.Communication;
 using RALMEFEN.Devices;
 using TypedUnits;
@@ -19,7 +14,6 @@ using StandardUnits;
 using RALMEFEN.Jallatix.Devices;
 using System.Runtime.InteropServices.ComTypes;
 using AltaRo.Framework.Model;
-using RALMEFEN.Common;
 using AltaRo.Framework.Properties;
 
 namespace AltaRo.Framework.ViewModel

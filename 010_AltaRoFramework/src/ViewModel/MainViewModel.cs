@@ -23,6 +23,7 @@ using NLog;
 using RALMEFEN.Devices;
 using RALMEFEN.Test.Common;
 using RALMEFEN.WPF.Common;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace AltaRo.Framework.ViewModel
 {
@@ -924,7 +925,7 @@ namespace AltaRo.Framework.ViewModel
         {
             if (_selectedTestViewModel != null)
             {
-                var isRunning = _selectedTestViewModel.RunningStatus != TestStatus.Completed;
+                var isRunning = _selectedTestViewModel.RunningStatus is ETestStatus.Start or ETestStatus.Pause or ETestStatus.Resume;
                 _selectedTestViewModel.OnGaugeDisconnected();
                 if (isRunning)
                 {
@@ -1017,10 +1018,10 @@ namespace AltaRo.Framework.ViewModel
         {
             SupportedDataSources = new[]
             {
-                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Time",RALMEFEN.Test.Common.EDataSource.Time,StandardUnits.EQuantity.Time,true,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
-                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Load",RALMEFEN.Test.Common.EDataSource.Load,StandardUnits.EQuantity.Force,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
-                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Torque",RALMEFEN.Test.Common.EDataSource.Torque,StandardUnits.EQuantity.Torque,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
-                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Extension",RALMEFEN.Test.Common.EDataSource.Extension,StandardUnits.EQuantity.Distance,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
+                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Time",(RALMEFEN.Test.Common.EDataSource)((int)RALMEFEN.Test.Common.EDataSource.Primary + (int)StandardUnits.EQuantity.Time),StandardUnits.EQuantity.Time,true,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
+                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Load",(RALMEFEN.Test.Common.EDataSource)((int)RALMEFEN.Test.Common.EDataSource.Primary + (int)StandardUnits.EQuantity.Force),StandardUnits.EQuantity.Force,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
+                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Torque",(RALMEFEN.Test.Common.EDataSource)((int)RALMEFEN.Test.Common.EDataSource.Primary + (int)StandardUnits.EQuantity.Torque),StandardUnits.EQuantity.Torque,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
+                new DataSourceDescriptorState(new RALMEFEN.Test.Common.DataSourceDescriptor("Extension",(RALMEFEN.Test.Common.EDataSource)((int)RALMEFEN.Test.Common.EDataSource.Primary + (int)StandardUnits.EQuantity.Distance),StandardUnits.EQuantity.Distance,false,Array.Empty<RALMEFEN.Test.Common.DataSourceDescriptor>()),false),
             };
         }
 

@@ -76,7 +76,7 @@ namespace AltaRo.Framework.ViewModel
             foreach (ObservableCollection<IDataPointAnnotationProxyViewModel> dataAnnotationList in _dataAnnotationsList)
             {
                 // Only the axis named in the event is updated; the other axis keeps its units.
-                if(e.Axis == EParamaterDimension.X_AXIS)
+                if(e.Axis == EAxis.PrimaryX)
                     dataAnnotationList.ForEach(p => p.XQuantityInfo = _graphViewModel.PrimaryXAxis.QuantityInfo);
                 else
                     dataAnnotationList.ForEach(p => p.YQuantityInfo = _graphViewModel.PrimaryYAxis.QuantityInfo);

@@ -42,7 +42,7 @@ namespace AltaRo.Framework.ViewModel
 
                     for (int i = _testVM.TestRecords.Count - 1; i >= 0; i--)
                     {
-                        testRecord = _testVM.TestRecords[i].TestRecord;
+                        testRecord = ((TestRecordViewModel)_testVM.TestRecords[i]).TestRecord;
 
                         if (!testRecord.IsIgnored)
                             break;

@@ -1,13 +1,10 @@
 using AltaRo.Common;
 using AltaRo.Framework.Enums;
 using AltaRo.Framework.Model;
-using AltaRo.Framework.Resources;
 using ForceTestResults;
 using NLog;
-using RALMEFEN.Devices.EventArgs;
 using RALMEFEN.ResultManager;
 using RALMEFEN.Test.Common;
-using RALMEFEN.Utility;
 using RALMEFEN.WPF.Common;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
-using JallatixCommunicator;
 using AltaRo.Common;
-using AltaRo.Common.Providers;
 using AltaRo.Framework.Converters;
 using AltaRo.Framework.Enums;
 using AltaRo.Framework.Model;
-using AltaRo.Framework.Model.Loader;
 using ForceTestResults;
 using NLog;
 using SciChart.Charting.Model.ChartSeries;

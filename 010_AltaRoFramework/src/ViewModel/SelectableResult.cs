@@ -2,7 +2,6 @@ using AltaRo.Common;
 using AltaRo.Communication;
 using ForceTestResults;
 using RALMEFEN.ResultManager;
-using RALMEFEN.ResultManager.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using AltaRo.Common;
-using AltaRo.Common.DevExpress;
 using AltaRo.Communication;
 using DevExpress.Mvvm;
 using RALMEFEN.Jallatix.Devices.Simulation;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using RALMEFEN.Jallatix.Devices.Model;
 using RALMEFEN.Test.Common;
 using TypedUnits;
 using StandardUnits;
@@ -204,7 +202,7 @@ namespace AltaRo.Framework.ViewModel {
                     {
                         var gauge = new Gauge(simulationDevice.ReadConfiguration().Model,
                                               new[] { new GaugeCapacity(75, connection.Unit.Symbol) { IsSelected = true } },
-                                              ECommunication.Com, connection.QuantityType);
+                                              ECommunication.RS232, connection.QuantityType);
                         Communicator.Connect(_simulationGaugeDevice);
                         GaugeUpdated?.Invoke(this,
                                              new GaugeUpdatedEventArgs(gauge, _simulationGaugeDevice));

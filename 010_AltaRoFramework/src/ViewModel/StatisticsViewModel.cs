@@ -1,5 +1,4 @@
 using AltaRo.Common;
-using AltaRo.Common.DevExpress;
 using AltaRo.Framework.Enums;
 using AltaRo.Framework.Model;
 using DevExpress.Mvvm;

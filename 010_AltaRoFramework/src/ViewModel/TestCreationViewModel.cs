@@ -8,7 +8,6 @@ using AltaRo.Framework.Model;
 using System.Collections.ObjectModel;
 using DevExpress.Mvvm;
 using RALMEFEN.Test.Common;
-using RALMEFEN.Test.Interface;
 using StandardUnits;
 
 namespace AltaRo.Framework.ViewModel

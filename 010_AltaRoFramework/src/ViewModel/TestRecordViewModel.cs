@@ -296,7 +296,7 @@ namespace AltaRo.Framework.ViewModel
                 if (sender is ResultValueConfig resultValueConfig)
                 {
                     //update annotation label if needed
-                    foreach (var property in from p in args.PropertyChange where p.ResultProperty == ResultPropertyChanged.EResultProperty.LabelName select p) //only when label is changed
+                    foreach (var property in from p in args.PropertyChange where p.ResultProperty == ResultPropertyChanged.EResultProperty.ShowOnGraph select p) //only when shown on the graph or hidden
                     {
                         // The loop body does not use the property, so it runs once per label
                         // change entry in the same event and adds nothing after the first pass,
@@ -392,7 +392,7 @@ namespace AltaRo.Framework.ViewModel
 
             // Configs whose annotation type is NoGraph never get a marker, even when ShowOnGraph
             // is true.
-            if (resultValueConfig != null && resultValueConfig.AnnotationType != EAnnotation.NoGraph)
+            if (resultValueConfig != null && resultValueConfig.AnnotationType != EAnnotation.None)
             {
                 labelName = resultValueConfig.GetCombinedUniqueName(TestRecord.TestID);
 
@@ -500,7 +500,7 @@ namespace AltaRo.Framework.ViewModel
                 // reused; it shares the results collection, so it is shown and hidden with them.
                 if (_selectedPointAnnotation == null)
                 {
-                    _selectedPointAnnotation = new ResultAnnotationViewModel(new[] { TestRecord }, EAnnotation.Cross, $"ActivePoint{TestRecord.TestID}", String.Empty, 0, 0, 0, 0, true, false)
+                    _selectedPointAnnotation = new ResultAnnotationViewModel(new[] { TestRecord }, EAnnotation.Marker, $"ActivePoint{TestRecord.TestID}", String.Empty, 0, 0, 0, 0, true, false)
                     {
                         LimitToMeasurement = true,
                         XQuantityInfo = _graphParamsViewModel.PrimaryXAxis.QuantityInfo,

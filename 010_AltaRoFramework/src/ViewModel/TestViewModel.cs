@@ -1,4 +1,4 @@
-using AltaRo.Calculation;
+using ICommand = System.Windows.Input.ICommand;
 using AltaRo.Common;
 using AltaRo.Communication;
 using AltaRo.Framework.Converters;
@@ -42,7 +42,7 @@ namespace AltaRo.Framework.ViewModel
       IReceiver<IReadingPacket[]>,
       IForceMeasuringEvents,
       IMeasuringEvents,
-      IEvents,
+      RALMEFEN.Communication.IEvents,
       ITestSetupViewModel,
       IObserver<ETestStatus>
     {
@@ -583,7 +583,7 @@ namespace AltaRo.Framework.ViewModel
         /// records; otherwise it is set on the listed records and removed from other records that
         /// still hold this same range.
         /// </summary>
-        public void UpdateTestToleranceLimit(BindableRangeAnnotationViewModel rangeAnnotationExtendedViewModel, bool removed)
+        public void UpdateTestToleranceLimit(BindableRangeAnnotationViewModel rangeAnnotationExtendedViewModel, bool removed = false)
         {
             if (!removed)
             {
@@ -926,7 +926,7 @@ namespace AltaRo.Framework.ViewModel
 
         private void ShowGaugeErrorMessage()
         {
-            this.MessageBoxService.ShowMessage(string.Format("LOCMain_IncompatibleGaugeError".GetLocalizedString(), (object)string.Join(",", TestDataSources.Where(p => p.QuantityType != EQuantity.Time).Select(p => p.QuantityType.QuantityToLocalizedName()))), "LOCMain_Test".GetLocalizedString(), MessageButton.OK, MessageIcon.Hand);
+            this.MessageBoxService.ShowMessage(string.Format("LOCMain_IncompatibleGaugeError".GetLocalizedString(), (object)string.Join(",", TestDataSources.Where(p => p.QuantityType != EQuantity.Time).Select(p => QuantityHelper.QuantityToLocalizedName(p.QuantityType)))), "LOCMain_Test".GetLocalizedString(), MessageButton.OK, MessageIcon.Hand);
             RunningStatus = ETestStatus.None;
         }
 
@@ -1349,7 +1349,7 @@ namespace AltaRo.Framework.ViewModel
 
         public void OnOverloaded() => StopTest("Received gauge overload event. Sending STOP Test...", EStopOption.Overload);
 
-        public void OnTestAutoStopped() => StopTest("Received test stopped event from gauge. Sending STOP Test...", _communicator.TcmConnected ? EStopOption.DualGaugeStop : EStopOption.SingleGaugeStop);
+        public void OnTestAutoStopped() => StopTest("Received test stopped event from gauge. Sending STOP Test...", _communicator.TcmConnected ? EStopOption.TcmStop : EStopOption.GaugeStop);
 
         public void OnError(EResponseError error)
         {

@@ -1,17 +1,11 @@
-using JallatixDataAccess.MasterDB;
-using JallatixDataAccess.Mongo.Entities.ForceTest;
 using System;
 using JallatixCommon;
 using AltaRo.Common;
-using JallatixCommunicator;
 using System.Windows.Threading;
 using System.Windows;
 using NLog;
 using System.Windows.Controls;
 using AltaRo.Framework.Model;
-using TestResultManager.Translators;
-using static RALMEFEN.Common.RALMEFENLogManager;
-using RALMEFEN.Common;
 
 namespace AltaRo.Framework.ViewModel
 {

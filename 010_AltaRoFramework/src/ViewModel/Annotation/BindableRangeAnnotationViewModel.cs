@@ -1,7 +1,6 @@
 using AltaRo.Common;
 using AltaRo.Framework.Enums;
 using AltaRo.Framework.Model;
-using AltaRo.Framework.ViewModel.ChartSeries;
 using DevExpress.Mvvm;
 using System;
 using System.ComponentModel;

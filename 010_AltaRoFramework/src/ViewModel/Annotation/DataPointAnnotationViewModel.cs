@@ -435,7 +435,7 @@ public abstract class DataPointAnnotationViewModel : ExtendedViewModelBase, IDat
         Annotation = annotation;
     }
 
-    protected DataPointAnnotationViewModel(string name, bool userDefined, bool includeAllTest)
+    protected DataPointAnnotationViewModel(string name, bool userDefined, bool includeAllTest = false)
     {
         _name = name;
         _baseAnnotations = new List<BaseAnnotationViewModel>();
@@ -610,7 +610,7 @@ public abstract class DataPointAnnotationViewModel : ExtendedViewModelBase, IDat
     {
         // Runs later on the UI thread, so the label text updates after the calling setter has
         // returned.
-        Application.Current.Dispatcher.BeginInvoke(() =>
+        System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
         {
             _baseAnnotations.ForEach(p =>
             {

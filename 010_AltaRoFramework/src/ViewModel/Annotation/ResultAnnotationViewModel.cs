@@ -159,11 +159,11 @@ namespace AltaRo.Framework.ViewModel.Annotation
             // edit state and drag handling in one place.
             switch (annotationType)
             {
-                case ForceTestResults.EAnnotation.Range:
+                case ForceTestResults.EAnnotation.Line:
                     CreateLineAnnotation();
                     // Range builds a labelled line and skips the single-line cases.
-                    goto case ForceTestResults.EAnnotation.Point;
-                case ForceTestResults.EAnnotation.Horizontal:
+                    goto case ForceTestResults.EAnnotation.Marker;
+                case ForceTestResults.EAnnotation.HLine:
                     LineAnnotationModelBase annotation;
                     if (Annotation != null)
                     {
@@ -183,8 +183,8 @@ namespace AltaRo.Framework.ViewModel.Annotation
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             LabelPlacement = LabelPlacement.TopLeft
                         });
-                    goto case ForceTestResults.EAnnotation.Point;
-                case ForceTestResults.EAnnotation.Vertical:
+                    goto case ForceTestResults.EAnnotation.Marker;
+                case ForceTestResults.EAnnotation.VLine:
                     LineAnnotationModelBase annotation2;
                     if (Annotation != null)
                     {
@@ -203,15 +203,15 @@ namespace AltaRo.Framework.ViewModel.Annotation
                             LabelPlacement = LabelPlacement.Bottom,
                             LabelsOrientation = Orientation.Vertical
                         });
-                    goto case ForceTestResults.EAnnotation.Point;
-                case ForceTestResults.EAnnotation.ConditionalResult:
+                    goto case ForceTestResults.EAnnotation.Marker;
+                case ForceTestResults.EAnnotation.VerticalRangeLine:
                     // ConditionalResult is always rejected.
                     throw new NotSupportedException("Calculated result cannot support Range annotation");
-                case ForceTestResults.EAnnotation.Label:
+                case ForceTestResults.EAnnotation.Text:
                     CreateTextAnnotation(text, y1, userDefined);
-                    goto case ForceTestResults.EAnnotation.Point;
-                case ForceTestResults.EAnnotation.Point:
-                case ForceTestResults.EAnnotation.Custom:
+                    goto case ForceTestResults.EAnnotation.Marker;
+                case ForceTestResults.EAnnotation.Marker:
+                case ForceTestResults.EAnnotation.None:
                     // Annotation must not be null at this point; Point and Custom build nothing,
                     // so a fresh instance of those types needs its model set already.
                     Annotation.Text = text;
@@ -410,7 +410,7 @@ namespace AltaRo.Framework.ViewModel.Annotation
                     // refreshed.
                     if (oldUnit.IsCompatibleTo(newUnit))
                     {
-                        if (eAxis == EAxis.X)
+                        if (eAxis == EAxis.PrimaryX)
                         {
                             X1 = new Amount(X1, oldUnit).ConvertedTo(newUnit).Value;
                         }
@@ -437,7 +437,7 @@ namespace AltaRo.Framework.ViewModel.Annotation
                 // With no quantity info the format is just F, which uses the default number of
                 // decimals.
                 if (p is LineAnnotationWithLabelsBaseViewModel lineAnnotation) lineAnnotation.LabelTextFormatting = 
-                        eAxis == EAxis.X ? 
+                        eAxis == EAxis.PrimaryX ? 
                             $"F{XQuantityInfo?.NoOfDecimals}" : 
                             $"F{YQuantityInfo?.NoOfDecimals}";
             });

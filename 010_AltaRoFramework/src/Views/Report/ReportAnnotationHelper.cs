@@ -7,6 +7,8 @@ using DevExpress.XtraReports.UI;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
+using Pen = System.Drawing.Pen;
 using System.Linq;
 
 namespace AltaRo.Framework.Views.Report
