@@ -39,7 +39,7 @@ namespace AltaRo.Framework.Views
             _viewModel.TestChanged += OnTestChanged;
 
             _viewModel.TestGeneralDialogService = new DialogService<TestGeneralWindow>();
-            _viewModel.ConfigurationViewModel.GaugeSelectionDialogService = new RALMEFEN.WPF.Common.DialogService<GaugeView>();
+            _viewModel.ConfigurationViewModel.GaugeSelectionDialogService = new DialogService<GaugeView>();
             _viewModel.AboutDialogService = new DialogService<About>();
             _viewModel.LicenseViewModel.LicenseDialogService = new DialogService<LicenseActivationWindow>();
             _viewModel.LoadProgressDialogService = new ProgressDialogService();

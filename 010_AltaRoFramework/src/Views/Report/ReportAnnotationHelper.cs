@@ -89,10 +89,10 @@ namespace AltaRo.Framework.Views.Report
 						{
 							// A Y range becomes two horizontal lines at Y1 and Y2, and any other
 							// range type becomes two vertical lines at X1 and X2.
-							lstConstantLine.Add(new ConstantLine() { AxisValue = vm.RangeType == ChartEnums.RangeType.YRange ? annotation.Y1 : annotation.X1 });							
-							lstConstantLine.Add(new ConstantLine() { AxisValue = vm.RangeType == ChartEnums.RangeType.YRange ? annotation.Y2 : annotation.X2 });
+							lstConstantLine.Add(new ConstantLine() { AxisValue = vm.RangeType == RangeAnnotationViewModel.ERange.Horizontal ? annotation.Y1 : annotation.X1 });							
+							lstConstantLine.Add(new ConstantLine() { AxisValue = vm.RangeType == RangeAnnotationViewModel.ERange.Horizontal ? annotation.Y2 : annotation.X2 });
 							// Despite its name, axisY holds AxisX for X ranges and vertical lines.
-							axisY = vm.RangeType == ChartEnums.RangeType.YRange ? diagram.AxisY : diagram.AxisX;
+							axisY = vm.RangeType == RangeAnnotationViewModel.ERange.Horizontal ? diagram.AxisY : diagram.AxisX;
 						}
 						else if (annotation.Annotation is HorizontalLineAnnotationModel)
 						{

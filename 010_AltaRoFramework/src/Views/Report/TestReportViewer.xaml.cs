@@ -1,18 +1,9 @@
-using AltaRo.Framework.Models.QC;
-using AltaRo.Framework.ReportModels.ViewModels;
-using AltaRo.Framework.Services;
-using AltaRo.Framework.ViewModels.QCReview;
-using AltaRo.Framework.Views.Mahapps.Events;
-using AltaRo.Framework.Views.Report.ReportContainers;
-using AltaRo.Framework.Views.Report.ShowReport;
-using AltaRo.Framework.Views.ThemeFramework.Controls.Report;
 using DevExpress.Utils;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Reports.UserDesigner.ReportWizard;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
 using MahApps.Metro.Controls.Dialogs;
-using RALMEFEN.Common.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,10 +1,4 @@
-using AltaRo.Framework.Dialogs.Test;
-using AltaRo.Framework.Models.Test;
-using AltaRo.Framework.Models.Test.Validators;
 using AltaRo.Framework.Properties;
-using AltaRo.Framework.Views.Helpers;
-using RALMEFEN.Test.CreationClasses;
-using SpecimenProperties = AltaRo.Framework.Dialogs.Test.SpecimenProperties;
 using System.Windows.Controls;
 
 namespace AltaRo.Framework.Views.Test

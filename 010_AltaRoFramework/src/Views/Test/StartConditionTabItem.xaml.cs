@@ -1,10 +1,5 @@
-using AltaRo.Framework.Models.Test;
-using AltaRo.Framework.Models.Test.Validators;
 using AltaRo.Framework.Properties;
-using AltaRo.Framework.ViewModels;
 using RALMEFEN.Devices;
-using RALMEFEN.Test.CreationClasses;
-using RALMEFEN.Test.DefinitionClasses;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,4 @@
 using RALMEFEN.Devices;
-using RALMEFEN.Test.CreationClasses;
-using RALMEFEN.Test.DefinitionClasses;
 using System.Windows;
 using System.Windows.Controls;
 
