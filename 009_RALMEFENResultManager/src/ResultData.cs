@@ -647,6 +647,22 @@ namespace RALMEFEN.ResultManager
                                                     .FirstOrDefault();
                     fReference = true;
                     break;
+                case EQueryFunction.NormalizedArea:
+                    // The area under the channel along the reference axis divided by the length of
+                    // that axis: the mean of the channel weighted by the spacing of the readings.
+                    var points = LargeDataTable.QueryableToDataTable(_dataPovider.All().Where(where)
+                                                    .OrderBy(GetReferenceDataSourceName() + " ascending")
+                                                    .Select(select)
+                                                    .Cast<object>()).Rows.Cast<DataRow>()
+                        .Where(r => !r.IsNull(actualDp.DataSource.Name) && !r.IsNull(GetReferenceDataSourceName()))
+                        .Select(r => Tuple.Create(Convert.ToDouble(r[GetReferenceDataSourceName()]), Convert.ToDouble(r[actualDp.DataSource.Name])))
+                        .ToList();
+                    double area = 0;
+                    for (int i = 1; i < points.Count; i++)
+                        area += (points[i].Item1 - points[i - 1].Item1) * (points[i].Item2 + points[i - 1].Item2) / 2;
+                    double span = points.Count > 1 ? points.Last().Item1 - points[0].Item1 : 0;
+                    qResult = new { DataSourceValue = span > 0 ? (double?)(area / span) : null };
+                    break;
                 case EQueryFunction.Sum:
                     query = _dataPovider.All().Where(where)
                                                     .Select(actualDp.FieldName);
@@ -668,12 +684,13 @@ namespace RALMEFEN.ResultManager
                     fReference = true;
                     break;
                 case EQueryFunction.LastCycle:
+                case EQueryFunction.LastMinimum:
                     selected = _dataPovider.All().Where(where)
                                                     .OrderBy("CycleNo descending")
                                                     .Select("new (CycleNo)")
                                                     .FirstOrDefault();
                     qResult = _dataPovider.All().Where(string.Format(nth, (int)selected.CycleNo))
-                                                    .OrderBy(GetPrimaryFieldName(actualDp) + " descending")
+                                                    .OrderBy(GetPrimaryFieldName(actualDp) + (fn == EQueryFunction.LastMinimum ? " ascending" : " descending"))
                                                     .Select(select)
                                                     .FirstOrDefault();
                     fReference = true;

@@ -56,7 +56,7 @@ namespace RALMEFEN.ResultManager.Tests
         }
 
         [Fact]
-        public void PointResultsReportTheValueAtTheExtremeOrTheBreak()
+        public void PointResultsReportTheValueAtTheExtremeTheBreakOrTheEnd()
         {
             var curve = Curve.Of(101, x => x <= 0.5 ? 200 * x : 150 - 100 * x);
             curve.BreakTime = 900;
@@ -67,8 +67,18 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(0.5, Value(curve, Create(ResultsAtMax.ResultId, load, extension)), 3);
             Assert.Equal(0, Value(curve, Create(ResultsAtMin.ResultId)), 3);
             Assert.Equal(60, Value(curve, Create(ResultsAtBreak.ResultId)), 3);
+            Assert.Equal(50, Value(curve, Create(ResultsAtEnd.ResultId)), 3);
             // A compression run: the maximum is the load of largest magnitude.
             Assert.Equal(-100, Value(Curve.Of(101, x => -100 * x), Create(ResultsAtMax.ResultId)), 3);
+        }
+
+        [Fact]
+        public void TheMeanOfAChannelOverTheRun()
+        {
+            var curve = Curve.Of(101, x => 100 * x);
+            Assert.Equal(50, Value(curve, Create(AverageResult.ResultId)), 3);
+            // The area along time over the time span, as peel results ask for it.
+            Assert.Equal(50, curve.SelectCalculate(EQueryFunction.NormalizedArea, Curve.Point(Curve.Load), null, null, out _).Value, 3);
         }
 
         [Fact]
