@@ -4,7 +4,6 @@ using StandardUnits;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using AltaRo.Common;
-using AltaRo.Communication.DataStructs;
 using AltaRo.Framework.Enums;
 using AltaRo.Framework.Model;
 

@@ -131,9 +131,9 @@ public class AutoZero : ExtendedViewModelBase, IEquatable<AutoZero>, ICopyable<A
                 // share it; an empty list falls back to the given value.
                 var p = AutoZeroDataSources.FirstOrDefault();
                 if (p != null)
-                    _zeroOption = p.Item2;
+                    _zeroOption = (EAutoZero)p.Item2;
                 else
-                    _zeroOption = option;
+                    _zeroOption = (EAutoZero)option;
             }
 
             RaisePropertyChanged(nameof(ZeroOption));

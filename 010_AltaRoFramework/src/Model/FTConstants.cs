@@ -1,5 +1,3 @@
-using RALMEFEN.Common.Constants;
-
 namespace AltaRo.Framework.Model
 {
     internal static class FTConstants

@@ -355,7 +355,7 @@ namespace AltaRo.Framework.Model
             _dbManager.AddParameters(10, "@LimitType", resultConfig.LimitType.ToString());
             switch (resultConfig.LimitType)
             {
-                case EResultLimit.NearestToNominal:
+                case EResultLimit.Nominal:
                     _dbManager.AddParameters(11, "@LimitValue", (resultConfig.Limit as ResultNominalLimit).Value.Value);
                     _dbManager.AddParameters(12, "@LimitValueUnit", (resultConfig.Limit as ResultNominalLimit).Value.Unit.Symbol);
                     _dbManager.AddParameters(13, "@LimitPercentageValue", (resultConfig.Limit as ResultNominalLimit).Percentage);
@@ -365,7 +365,7 @@ namespace AltaRo.Framework.Model
                     _dbManager.AddParameters(17, "@LimitEndUnit", DBNull.Value);
                     break;
 
-                case EResultLimit.FallsWithRange:
+                case EResultLimit.Range:
                     _dbManager.AddParameters(11, "@LimitValue", DBNull.Value);
                     _dbManager.AddParameters(12, "@LimitValueUnit", DBNull.Value);
                     _dbManager.AddParameters(13, "@LimitPercentageValue", DBNull.Value);
@@ -1445,7 +1445,7 @@ namespace AltaRo.Framework.Model
             _dbManager.AddParameters(7, "@LimitType", resultConfig.LimitType.ToString());
             switch (resultConfig.LimitType)
             {
-                case EResultLimit.NearestToNominal:
+                case EResultLimit.Nominal:
                     _dbManager.AddParameters(8, "@LimitValue", (resultConfig.Limit as ResultNominalLimit).Value.Value);
                     _dbManager.AddParameters(9, "@LimitValueUnit", (resultConfig.Limit as ResultNominalLimit).Value.Unit.Symbol);
                     _dbManager.AddParameters(10, "@LimitPercentageValue", (resultConfig.Limit as ResultNominalLimit).Percentage);
@@ -1454,7 +1454,7 @@ namespace AltaRo.Framework.Model
                     _dbManager.AddParameters(13, "@LimitEndValue", DBNull.Value);
                     _dbManager.AddParameters(14, "@LimitEndUnit", DBNull.Value);
                     break;
-                case EResultLimit.FallsWithRange:
+                case EResultLimit.Range:
                     _dbManager.AddParameters(8, "@LimitValue", DBNull.Value);
                     _dbManager.AddParameters(9, "@LimitValueUnit", DBNull.Value);
                     _dbManager.AddParameters(10, "@LimitPercentageValue", DBNull.Value);

@@ -1,6 +1,5 @@
 using AltaRo.Common;
 using AltaRo.Framework.Enums;
-using AltaRo.Framework.Setup;
 using ForceTestResults;
 using RALMEFEN.Jallatix.Devices;
 using RALMEFEN.Test.Common;

@@ -27,7 +27,7 @@ namespace AltaRo.Framework.Model
 
         public override EAnnotation Type
         {
-            get { return EAnnotation.HorizontalLine; }
+            get { return EAnnotation.HLine; }
         }
 
         public override EPointCoordinate AllowedCoordinates => EPointCoordinate.Y1;

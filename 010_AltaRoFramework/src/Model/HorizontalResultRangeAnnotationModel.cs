@@ -9,7 +9,7 @@ namespace AltaRo.Framework.Model
     /// </summary>
     public class HorizontalResultRangeAnnotationModel : RangeAnnotationModel
     {
-        public override EAnnotation Type => EAnnotation.HorizontalRange;
+        public override EAnnotation Type => EAnnotation.HorizontalRangeLine;
 
         public override EPointCoordinate AllowedCoordinates => EPointCoordinate.Y1 | EPointCoordinate.Y2;
 

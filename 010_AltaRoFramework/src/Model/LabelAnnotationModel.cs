@@ -30,7 +30,7 @@ namespace AltaRo.Framework.Model
 
         public override EAnnotation Type
         {
-            get { return EAnnotation.Label; }
+            get { return EAnnotation.Text; }
         }
 
         public override EPointCoordinate AllowedCoordinates => EPointCoordinate.X1 | EPointCoordinate.Y1;

@@ -1,5 +1,4 @@
 using AltaRo.Common;
-using AltaRo.Common.Helpers;
 using AltaRo.Framework.Properties;
 using NLog;
 using StandardUnits;

@@ -1,4 +1,3 @@
-using AltaRo.Framework.DataSource;
 using AltaRo.Framework.Enums;
 using DevExpress.XtraReports;
 using System.Collections.Generic;

@@ -31,7 +31,7 @@ namespace AltaRo.Framework.Model
 		{
 			// Each statistic gets one slot per live-calculation result column; the slot index
 			// counts only those columns.
-			int type7Count = calcResultManager.ResultCollection.Count(p => p.ResultType == EResultType.LiveCalculation);
+			int type7Count = calcResultManager.ResultCollection.Count(p => p.ResultType == EResultType.CalculatedResult);
 
 			Logger.Debug($"Statistic calculation initiated for {type7Count} results");
             
@@ -66,7 +66,7 @@ namespace AltaRo.Framework.Model
 					for (int i = 0; i < calcResultManager.ResultCollection.Count; i++)
 					{
 						var staResult = calcResultManager.ResultCollection[i];
-						if (staResult.ResultType == EResultType.LiveCalculation)
+						if (staResult.ResultType == EResultType.CalculatedResult)
 						{
 							// Column i is indexed over every result, while type7Index counts only
 							// the live-calculation ones. NaN values are dropped, so each column

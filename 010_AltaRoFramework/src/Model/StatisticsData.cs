@@ -33,7 +33,7 @@ namespace AltaRo.Framework.Model
         {
             // The displayed value is recalculated only when the data unit changed; other changes
             // just refresh the bindings.
-            if (e.PropertyChange?.FirstOrDefault(p => p.ResultProperty == ResultPropertyChanged.EResultProperty.DataUnit) != null)
+            if (e.PropertyChange?.FirstOrDefault(p => p.ResultProperty == ResultPropertyChanged.EResultProperty.Unit) != null)
             {
                 UpdateFormattedValue();
 			}

@@ -871,22 +871,22 @@ namespace AltaRo.Framework.Model
                     string name = row["Name"].ToString();
                     switch (annotationType)
                     {
-                        case EAnnotation.LineAnnotation:
+                        case EAnnotation.Line:
                             annotation = new LineAnnotationModel(name);
                             break;
-                        case EAnnotation.HorizontalLineAnnotation:
+                        case EAnnotation.HLine:
                             annotation = new HorizontalLineAnnotationModel(name);
                             break;
-                        case EAnnotation.VerticalLineAnnotation:
+                        case EAnnotation.VLine:
                             annotation = new VerticalLineAnnotationModel(name);
                             break;
-                        case EAnnotation.VerticalRangeAnnotation:
+                        case EAnnotation.VerticalRangeLine:
                             annotation = new VerticalResultRangeAnnotationModel(name);
                             break;
-                        case EAnnotation.HorizontalRangeAnnotation:
+                        case EAnnotation.HorizontalRangeLine:
                             annotation = new HorizontalResultRangeAnnotationModel(name);
                             break;
-                        case EAnnotation.TextAnnotation:
+                        case EAnnotation.Text:
                             annotation = new LabelAnnotationModel(name);
                             break;
                         default:

@@ -80,7 +80,7 @@ namespace AltaRo.Framework.Model
             // LimitValue setter is bypassed.
             if (_limitValue.Unit.UnitType != this.DataSource.Unit.UnitType)
             {
-                QuantityInfo quantityInfo = this.DataSource.QuantityType.GetAppQuantityInfo();
+                QuantityInfo quantityInfo = QuantityHelper.GetAppQuantityInfo(this.DataSource.QuantityType);
                 _limitValue = new BindableAmount(new Amount(_limitValue.Value, quantityInfo.BaseUnit), this);
                 RaisePropertiesChanged("LimitValue");
             }

@@ -8,7 +8,6 @@ namespace AltaRo.Framework.Model
     using RALMEFEN.ResultManager;
     using RALMEFEN.ResultManager.Force;
     using RALMEFEN.Test.Common;
-    using RALMEFEN.Test.Common.Enums;
     using RALMEFEN.Devices;
     using ForceTestResults;
     using System;
@@ -24,8 +23,6 @@ namespace AltaRo.Framework.Model
     using StandardUnits;
     using TypedUnits;
     using RALMEFEN.Jallatix.Devices;
-    using AltaRo.Common.Extensions;
-    using AltaRo.Framework.Extensions;
     using Trace = System.Diagnostics.Trace;
     using ServiceStack;
     using System.Collections.Specialized;
@@ -655,7 +652,7 @@ namespace AltaRo.Framework.Model
                     {
                         ColumnConfig = new ResultConfigBase(resultName, resultName, true),
                         ResultValue = SampleInfo.ToString(),
-                        ResultType = EResultType.TestParameter,
+                        ResultType = EResultType.Sample,
                         ResultValueType = TypeCode.String
                     }
                 });
@@ -669,21 +666,21 @@ namespace AltaRo.Framework.Model
 
             #region ######### Test Index ########
 
-            DefaultResult resultTestIndex = new DefaultResult() { ColumnConfig = new ResultConfigBase("SNo", "SNo", true), ResultValue = _testID, ResultType = EResultType.General, ResultValueType = TypeCode.Int32 };
+            DefaultResult resultTestIndex = new DefaultResult() { ColumnConfig = new ResultConfigBase("SNo", "SNo", true), ResultValue = _testID, ResultType = EResultType.Default, ResultValueType = TypeCode.Int32 };
             defaultResults.Add(resultTestIndex);
 
             #endregion
 
             #region ######### Color ########        
 
-            DefaultResult resultColor = new DefaultResult() { ColumnConfig = new ResultConfigBase("Color", "Color", true), ResultValue = this.Color, ResultType = EResultType.General, ResultValueType = TypeCode.Object };
+            DefaultResult resultColor = new DefaultResult() { ColumnConfig = new ResultConfigBase("Color", "Color", true), ResultValue = this.Color, ResultType = EResultType.Default, ResultValueType = TypeCode.Object };
             defaultResults.Add(resultColor);
 
             #endregion
 
             #region ######### Started On Time ########
 
-            DefaultResult resultStartedTime = new DefaultResult() { ColumnConfig = new ResultConfigBase("Started on", "Started on", true), ResultValue = this.CreatedOn, ResultType = EResultType.General, ResultValueType = TypeCode.DateTime };
+            DefaultResult resultStartedTime = new DefaultResult() { ColumnConfig = new ResultConfigBase("Started on", "Started on", true), ResultValue = this.CreatedOn, ResultType = EResultType.Default, ResultValueType = TypeCode.DateTime };
             defaultResults.Add(resultStartedTime);
 
             #endregion
@@ -694,17 +691,17 @@ namespace AltaRo.Framework.Model
                 var dirValue = string.Empty;
                 if(TestSetupParams.DataSources.FirstOrDefault(p=>p.QuantityType == EQuantity.Force) != null)
                 {
-                    dirValue = direction == EDirection.Compression ? "Compression" : "Tension";
+                    dirValue = direction == EDirection.Positive ? "Compression" : "Tension";
                 }
                 else
                 {
-                    dirValue = direction == EDirection.Compression ? "Clockwise" : "CounterClockwise";
+                    dirValue = direction == EDirection.Positive ? "Clockwise" : "CounterClockwise";
                 }
                 DefaultResult resultDirection = new DefaultResult()
                 {
                     ColumnConfig = new ResultConfigBase("Direction", "Direction", true),
                     ResultValue = dirValue,
-                    ResultType = EResultType.General,
+                    ResultType = EResultType.Default,
                     ResultValueType = TypeCode.String
                 };
                 defaultResults.Add(resultDirection);
@@ -718,7 +715,7 @@ namespace AltaRo.Framework.Model
                 {
                     ColumnConfig = new ResultConfigBase("StartAt", "Start At", true),
                     ResultValue = TestSetupParams.StartLimit.LimitValue,
-                    ResultType = EResultType.General,
+                    ResultType = EResultType.Default,
                     ResultValueType = TypeCode.String
                 };
                 defaultResults.Add(resultStartAt);
@@ -732,7 +729,7 @@ namespace AltaRo.Framework.Model
                 {
                     ColumnConfig = new ResultConfigBase("Speed", "Speed", true),
                     ResultValue = TestSetupParams.StartLimit.Speed,
-                    ResultType = EResultType.General,
+                    ResultType = EResultType.Default,
                     ResultValueType = TypeCode.String
                 };
                 defaultResults.Add(resultspeed);
@@ -746,7 +743,7 @@ namespace AltaRo.Framework.Model
                 {
                     ColumnConfig = new ResultConfigBase("StopAt", "Stop At", true),
                     ResultValue = TestSetupParams.StopLimit.LimitValue,
-                    ResultType = EResultType.General,
+                    ResultType = EResultType.Default,
                     ResultValueType = TypeCode.String
                 };
                 defaultResults.Add(resultStopAt);
@@ -783,7 +780,7 @@ namespace AltaRo.Framework.Model
             {
                 ColumnConfig = new ResultConfigBase("DeviceModel", "GaugeModel", true),
                 ResultValue = model,
-                ResultType = EResultType.GaugeParameter,
+                ResultType = EResultType.Gauge,
                 ResultValueType = TypeCode.String
             };
             defaultResults.Add(IGaugeModel);
@@ -792,7 +789,7 @@ namespace AltaRo.Framework.Model
             {
                 ColumnConfig = new ResultConfigBase("DeviceSerialNo", "GaugeSNo", true),
                 ResultValue = serialNo,
-                ResultType = EResultType.GaugeParameter,
+                ResultType = EResultType.Gauge,
                 ResultValueType = TypeCode.String
             };
             defaultResults.Add(IGaugeSNo);
@@ -817,7 +814,7 @@ namespace AltaRo.Framework.Model
                     {
                         ColumnConfig = new ResultConfigBase(uniqueName, ans.Question.Question, true),
                         ResultValue = answer,
-                        ResultType = EResultType.PreTest,
+                        ResultType = EResultType.PreTestQuestion,
                         ResultValueType = ans.Question.AnswerDataType == EPreTestAnswer.Numeric ? TypeCode.Double : TypeCode.String
                     };
                     defaultResults.Add(ansResult);
@@ -975,7 +972,7 @@ namespace AltaRo.Framework.Model
                                         Convert.ToSingle(calculationItem.Value.Value) : Convert.ToSingle(calculationItem.Value.ConvertedTo(columnConfig.Unit).Value),
                                     ResultValueType = TypeCode.Single,
                                     TimeValue = calculationItem.ReferencePoint != null ? Convert.ToSingle(calculationItem.ReferencePoint.Value) : -1,
-                                    ResultType = EResultType.CalculatedValue
+                                    ResultType = EResultType.CalculatedResult
                                 };
                                 SyncResultDependency(item, calculatedResult);
                                 forceTestDataSource.SaveCalculatedResult(calculatedResult, TestRowID);
@@ -1191,7 +1188,7 @@ namespace AltaRo.Framework.Model
                             ResultValue = resultStatus ? resultVal : float.NaN,
                             ResultValueType = TypeCode.Single,
                             TimeValue = intervalValue,
-                            ResultType = EResultType.CalculatedValue
+                            ResultType = EResultType.CalculatedResult
                         };
                         _calcCalculatedResultManager.UpdateResults(this, calcResult);
                         SyncResultDependency(trasResult, calcResult);

@@ -28,7 +28,7 @@ namespace AltaRo.Framework.Model
 
         public override EAnnotation Type
         {
-            get { return EAnnotation.VerticalLine; }
+            get { return EAnnotation.VLine; }
         }
 
         public override EPointCoordinate AllowedCoordinates => EPointCoordinate.X1;

@@ -9,7 +9,7 @@ namespace AltaRo.Framework.Model
     /// </summary>
     public class VerticalResultRangeAnnotationModel : RangeAnnotationModel
     {
-        public override EAnnotation Type => EAnnotation.VerticalRange;
+        public override EAnnotation Type => EAnnotation.VerticalRangeLine;
 
         public override EPointCoordinate AllowedCoordinates => EPointCoordinate.X1 | EPointCoordinate.X2;
 
