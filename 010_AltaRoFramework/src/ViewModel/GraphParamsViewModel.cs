@@ -244,8 +244,7 @@ namespace AltaRo.Framework.ViewModel
         }
 
         /// <summary>
-        /// The axis unit is taken by position, not by quantity. Time uses channel 0 and every other
-        /// quantity uses channel 1, whatever was actually selected.
+        /// The axis unit is the base unit of the chosen quantity's channel; Time uses channel 0.
         /// </summary>
         private void OnAxisTypeChanged(EAxis axisType, StandardUnits.EQuantity quantity)
         {
@@ -257,7 +256,7 @@ namespace AltaRo.Framework.ViewModel
             }
             else
             {
-                unit = this.DataChannels[1].BaseUnit;
+                unit = GetDataChannel(quantity).BaseUnit;
             }
 
             if (axisType == EAxis.PrimaryY)

@@ -319,7 +319,7 @@ namespace AltaRo.Framework.ViewModel
 
             if (!string.IsNullOrEmpty(TestName))
             {
-                var activeDataSources = SelectableDataSources.Where(p => p.IsEnabled).Select(q => q.Object).ToList();
+                var activeDataSources = SelectableDataSources.Where(p => p.IsEnabled && p.Object.QuantityType != EQuantity.Force).Select(q => q.Object).ToList();
 
                 // The first force data source is always placed first in the connection list,
                 // whether or not it was selected, and may be null if none is supported.

@@ -818,9 +818,7 @@ namespace AltaRo.Framework.ViewModel
                         // A polarity read failure is logged only, and the start carries on.
                         _logger.Error(ex, "Error occured while retrieving polarity information");
                     }
-                    // The check is against the device maximum, while the message shows
-                    // MaxDataRate, which can differ when an extension is present.
-                    if (DataRate > GaugeDevice.MaxDataRate && this.MessageBoxService.ShowMessage(string.Format("LOCTest_DatarateWarning".GetLocalizedString(), (object)DataRate, (object)MaxDataRate), "LOCMain_Test".GetLocalizedString(), MessageButton.YesNo, MessageIcon.Warning) == MessageResult.No)
+                    if (DataRate > MaxDataRate && this.MessageBoxService.ShowMessage(string.Format("LOCTest_DatarateWarning".GetLocalizedString(), (object)DataRate, (object)MaxDataRate), "LOCMain_Test".GetLocalizedString(), MessageButton.YesNo, MessageIcon.Warning) == MessageResult.No)
                     {
                         RunningStatus = ETestStatus.None;
                     }
@@ -941,9 +939,8 @@ namespace AltaRo.Framework.ViewModel
             _test.UpdatePeakRegisters();
             _test.UpdateTestRecordStatus();
             _test.UpdateLastUsedDate(ForceTestDataSource);
-            // Results are calculated for the last record of the test, not the sender, and the task
-            // is not awaited.
-            _test.TestRecords.Last().CalculateResults().ConfigureAwait(false);
+            // The task is not awaited.
+            testRecord.CalculateResults().ConfigureAwait(false);
         }
 
         private void ShowErrorMessage(Exception ex)
