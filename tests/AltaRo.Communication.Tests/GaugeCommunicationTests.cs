@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Configuration.Internal;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using AltaRo.Communication.WebApi;
+using DeviceAgent;
+using GaugeStandIn;
+using RALMEFEN.Communication;
+using RALMEFEN.Devices;
+using RALMEFEN.Jallatix.Devices;
+using RALMEFEN.Test.Common;
+using StandardUnits;
+using TypedUnits;
+using Xunit;
+
+namespace AltaRo.Communication.Tests
+{
+    public class GaugeCommunicationTests
+    {
+        private const string StandName = @"\\?\STCDEVICE_BUS_ENUMERATOR\DeviceManager\Enumerator01\{COM13}";
+
+        private class Sink : IMeasuringEvents
+        {
+            private readonly List<IReadingPacket> _readings = new List<IReadingPacket>();
+
+            public void OnReadingReceived(IReadingPacket[] readings)
+            {
+                lock (_readings) _readings.AddRange(readings);
+            }
+
+            public void OnLimitReached(Amount value) { }
+
+            /// <summary>
+            /// The second reading from now, so it was read after the call.
+            /// </summary>
+            public IReadingPacket Next()
+            {
+                int seen;
+                lock (_readings) seen = _readings.Count;
+                Assert.True(SpinWait.SpinUntil(() => { lock (_readings) return _readings.Count > seen + 1; }, 5000));
+                lock (_readings) return _readings.Last();
+            }
+        }
+
+        /// <summary>
+        /// The test host's configuration, with the program's ServiceUrl setting pointed at the agent.
+        /// </summary>
+        private class Settings : IInternalConfigSystem
+        {
+            private static readonly FieldInfo Current = typeof(ConfigurationManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Single(p => p.FieldType == typeof(IInternalConfigSystem));
+            private readonly IInternalConfigSystem _host = (IInternalConfigSystem)Current.GetValue(null);
+            private readonly NameValueCollection _appSettings = new NameValueCollection();
+
+            public static void UseAgentAt(string url)
+            {
+                _ = ConfigurationManager.AppSettings;
+                var settings = Current.GetValue(null) as Settings ?? new Settings();
+                settings._appSettings["ServiceUrl"] = url;
+                Current.SetValue(null, settings);
+            }
+
+            public object GetSection(string configKey) => configKey == "appSettings" ? _appSettings : _host.GetSection(configKey);
+
+            public void RefreshConfig(string sectionName) => _host.RefreshConfig(sectionName);
+
+            public bool SupportsUserConfig => _host.SupportsUserConfig;
+        }
+
+        private static ICommunication Link(GaugeHost host) => new TcpIpCommunication(new TcpIpConnection("127.0.0.1", host.Port));
+
+        private static SerialPortGaugeDevice Gauge(GaugeHost host)
+            => new SerialPortGaugeDevice($"127.0.0.1:{host.Port}", host.Model) { Device = new Df3Device(null, Link(host), null), DataSource = DataSourceDescriptor.PrimaryLoad };
+
+        private static GaugeDevice[] Scan(JallatixGaugeCommunication communicator, bool gauges)
+        {
+            var scanned = new TaskCompletionSource<GaugeDevice[]>();
+            communicator.DeviceScanned += (s, e) => scanned.TrySetResult(e.Devices);
+            communicator.RefreshDevices(ECommunication.RS232, gauges, gauges, true, 9600);
+            Assert.True(scanned.Task.Wait(60000));
+            return scanned.Task.Result;
+        }
+
+        private static AgentHost AgentWithStand()
+        {
+            var agent = new AgentHost();
+            agent.Devices.Add(new RALMEFEN.DeviceAgent.Common.DeviceInfo { Name = StandName, Type = "TCM", Model = "TCM-1", SerialNo = "T-9" });
+            Settings.UseAgentAt(agent.Url);
+            return agent;
+        }
+
+        [Fact]
+        public void Gauge_Connects_ListsItsLoad_ReadsInItsUnit_AndIsZeroed()
+        {
+            var sink = new Sink();
+            using (var host = new GaugeHost("DF3", "DF3-5K", "kN") { SerialNumber = "D3-7", Load = 0.5 })
+            using (var communicator = new JallatixGaugeCommunication(sink))
+            {
+                Assert.True(communicator.Connect(Gauge(host)));
+                var load = communicator.PrimaryMeasuringSource;
+                Assert.Equal(("DF3-5K", "D3-7", "DFG"), (load.Model, load.SNo, load.GroupName));
+                Assert.False(communicator.TcmConnected);
+
+                Assert.Equal(500, sink.Next().PrimaryLoad.ConvertedTo(ForceUnits.Newton).Value, 6);
+                communicator.Reset(EZero.Load);
+                Assert.Equal(0, sink.Next().PrimaryLoad.Value);
+
+                communicator.Disconnect();
+                Assert.False(communicator.IsConnected);
+            }
+        }
+
+        [Fact]
+        public void Gauge_WithoutStand_RefusesToJog_ButGivesItsPeaks()
+        {
+            using (var host = new GaugeHost("DF3", "DF3-50", "N") { Load = 7 })
+            using (var communicator = new JallatixGaugeCommunication(new Sink()))
+            {
+                host.Load = -3;
+                communicator.Connect(Gauge(host));
+
+                Assert.Throws<NotSupportedException>(() => communicator.Jog(EJog.Up, true));
+                Assert.Equal(new[] { -3f, 7f }, communicator.GetPeakRegisters().Select(p => p.Reading));
+            }
+        }
+
+        [Fact]
+        public void Stand_IsFoundThroughTheAgent_HeldWhileConnected_AndJogs()
+        {
+            using (var agent = AgentWithStand())
+            using (var host = new GaugeHost("TCM", "TCM-1", "mm"))
+            using (var communicator = new JallatixGaugeCommunication(new Sink()))
+            {
+                var stand = (SerialPortGaugeDevice)Scan(communicator, gauges: false).Single();
+                Assert.Equal(("COM13", "T-9", true), (stand.Address, stand.DeviceInfo.SerialNo, stand.IsTCM));
+                Assert.True(stand.DataSource.IsPrimaryExtension);
+
+                // Mono cannot open the stand's serial port; the same driver reaches the stand-in over TCP.
+                stand.Device = new TCMDevice(StandName, Link(host));
+                Assert.True(communicator.Connect(stand));
+                Assert.NotNull(agent.HolderOf(StandName));
+                Assert.True(host.Activated);
+
+                communicator.Jog(EJog.Up, true);
+                Thread.Sleep(300);
+                communicator.Jog(EJog.Up, false);
+                Assert.True(host.Position > 0);
+
+                communicator.Disconnect();
+                Assert.Null(agent.HolderOf(StandName));
+            }
+        }
+
+        [Fact]
+        public void Stand_HeldByAnotherApplication_IsNotConnected()
+        {
+            using (var agent = AgentWithStand())
+            using (var host = new GaugeHost("TCM", "TCM-1", "mm"))
+            using (var communicator = new JallatixGaugeCommunication(new Sink()))
+            {
+                var stand = Scan(communicator, gauges: false).Single();
+                Assert.True(ApiRequest.GetHttpResponse<Access, AccessResponse>(new Access { Device = stand.DeviceInfo, Application = "Other" }, ApiRequest.EApiRequest.Post).IsSuccess);
+                stand.Device = new TCMDevice(StandName, Link(host));
+
+                Assert.False(communicator.Connect(stand));
+                Assert.False(stand.Device.Connected);
+                Assert.Equal("Other", agent.HolderOf(StandName));
+            }
+        }
+
+        [Fact]
+        public void Scan_WithNoGaugeAndNoAgent_FindsNone()
+        {
+            var unused = new TcpListener(IPAddress.Loopback, 0);
+            unused.Start();
+            Settings.UseAgentAt($"http://127.0.0.1:{((IPEndPoint)unused.LocalEndpoint).Port}/");
+            unused.Stop();
+
+            using (var communicator = new JallatixGaugeCommunication(new Sink()))
+                Assert.Empty(Scan(communicator, gauges: true));
+        }
+    }
+}
