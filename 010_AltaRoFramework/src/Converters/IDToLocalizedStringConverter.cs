@@ -10,9 +10,14 @@ namespace AltaRo.Framework.Converters
 	/// </summary>
 	public class IDToLocalizedStringConverter : IValueConverter
 	{
+		/// <summary>
+		/// An ID with no text in the language dictionary (e.g. a name the user gave) shows as it is.
+		/// </summary>
 		public static string GetLocalizedString(string prefix, string id)
 		{
-			return LanguageManagerBase.GetLocalizedString(prefix + id);
+			var key = prefix + id;
+			var text = LanguageManagerBase.GetLocalizedString(key);
+			return text == key ? id : text;
 		}
 
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -496,11 +496,11 @@ namespace AltaRo.Framework.ViewModel
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // The cross marker for the selected reading is made once per view model and then
+                // The marker (an empty label) for the selected reading is made once per view model and then
                 // reused; it shares the results collection, so it is shown and hidden with them.
                 if (_selectedPointAnnotation == null)
                 {
-                    _selectedPointAnnotation = new ResultAnnotationViewModel(new[] { TestRecord }, EAnnotation.Marker, $"ActivePoint{TestRecord.TestID}", String.Empty, 0, 0, 0, 0, true, false)
+                    _selectedPointAnnotation = new ResultAnnotationViewModel(new[] { TestRecord }, EAnnotation.Text, $"ActivePoint{TestRecord.TestID}", String.Empty, 0, 0, 0, 0, true, false)
                     {
                         LimitToMeasurement = true,
                         XQuantityInfo = _graphParamsViewModel.PrimaryXAxis.QuantityInfo,
