@@ -1,8 +1,10 @@
 // Stand-in for DevExpress.Mvvm.UI.EventToCommand (DevExpress MVVM framework): runs Command with
-// CommandParameter each time the named event of the element it is declared on is raised.
+// CommandParameter each time the named event of the element it is declared on is raised; with a
+// DispatcherPriority below Send, the command runs after the event, queued at that priority.
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace DevExpress.Mvvm.UI
@@ -19,6 +21,8 @@ namespace DevExpress.Mvvm.UI
         private Delegate _handler;
 
         public string EventName { get; set; } = "Loaded";
+
+        public DispatcherPriority DispatcherPriority { get; set; } = DispatcherPriority.Send;
 
         public ICommand Command
         {
@@ -47,6 +51,14 @@ namespace DevExpress.Mvvm.UI
         }
 
         private void OnEvent(object sender, EventArgs e)
+        {
+            if (DispatcherPriority == DispatcherPriority.Send)
+                Execute();
+            else
+                Dispatcher.BeginInvoke(DispatcherPriority, new Action(Execute));
+        }
+
+        private void Execute()
         {
             var command = Command;
             if (command != null && command.CanExecute(CommandParameter))
