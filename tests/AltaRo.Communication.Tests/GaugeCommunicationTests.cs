@@ -131,11 +131,12 @@ namespace AltaRo.Communication.Tests
         }
 
         [Fact]
-        public void Stand_IsFoundThroughTheAgent_HeldWhileConnected_AndJogs()
+        public void Stand_IsFoundThroughTheAgent_HeldWhileConnected_ListsItsLoad_AndJogs()
         {
+            var sink = new Sink();
             using (var agent = AgentWithStand())
-            using (var host = new GaugeHost("TCM", "TCM-1", "mm"))
-            using (var communicator = new JallatixGaugeCommunication(new Sink()))
+            using (var host = new GaugeHost("TCM", "TCM-1", "mm") { Load = 12 })
+            using (var communicator = new JallatixGaugeCommunication(sink))
             {
                 var stand = (SerialPortGaugeDevice)Scan(communicator, gauges: false).Single();
                 Assert.Equal(("COM13", "T-9", true), (stand.Address, stand.DeviceInfo.SerialNo, stand.IsTCM));
@@ -146,6 +147,9 @@ namespace AltaRo.Communication.Tests
                 Assert.True(communicator.Connect(stand));
                 Assert.NotNull(agent.HolderOf(StandName));
                 Assert.True(host.Activated);
+                Assert.Equal(new[] { "TCM", "DFG" }, communicator.ConnectedDataSources.Select(p => p.GroupName));
+                Assert.Equal("TCM-1", communicator.PrimaryMeasuringSource.Model);
+                Assert.Equal(12, sink.Next().PrimaryLoad.ConvertedTo(ForceUnits.Newton).Value, 6);
 
                 communicator.Jog(EJog.Up, true);
                 Thread.Sleep(300);

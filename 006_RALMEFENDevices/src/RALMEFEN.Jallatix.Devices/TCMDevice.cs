@@ -17,6 +17,7 @@ namespace RALMEFEN.Jallatix.Devices
             : base(name, communication, null)
         {
             Speed = Amount.DefualtOne(SpeedUnits.InchPerMinute);
+            AttachedDataSources = new IAttachedDataSource[] { new TCMLoadCell(this) };
         }
 
         public override string Type => "TCM";
