@@ -91,9 +91,11 @@ namespace RALMEFEN.ResultManager
             }
             else
             {
-                // Returns null when the source is not among all sources, and callers then
-                // dereference it.
-                RALMEFEN.Test.Common.DataSourceDescriptor actualDP = GetAllDataSources().FirstOrDefault(p => p == dp.DataSource);
+                // The same source among the run's, else the run's first source of that quantity
+                // (the fixed "Load"/"Crosshead"/"Time" points stand for the run's channels); null
+                // when the run has neither.
+                RALMEFEN.Test.Common.DataSourceDescriptor actualDP = GetAllDataSources().FirstOrDefault(p => p == dp.DataSource)
+                    ?? GetAllDataSources().FirstOrDefault(p => p.QuantityType == dp.DataSource.QuantityType);
                 if (actualDP != default(RALMEFEN.Test.Common.DataSourceDescriptor))
                     return DataSourceDataPoint.GetDataSourceDataPoint(actualDP);
             }

@@ -104,6 +104,7 @@ namespace ForceTestResults.Tests
             var end = new Amount(0.6, TimeUnits.Second);
 
             Assert.Equal((0.8 + 1.0 + 0.8) / 3 / 1.96133, Calculate(Create("Friction", "Peel", CoefficientOfKineticFriction.ResultId), Sliding(), start, end).Value.Value, 3);
+            Assert.Equal((0.8 + 1.0 + 0.8) / 3, Calculate(Create("Friction", "Peel", KineticLoad.ResultId), Sliding(), start, end).Value.Value, 3);
         }
 
         [Fact]
@@ -118,16 +119,21 @@ namespace ForceTestResults.Tests
         }
 
         [Fact]
-        public void PeelTestGivesPeelingLoads()
+        public void PeelTestGivesPeelingLoadsAndResistances()
         {
             Assert.DoesNotContain(Manager.GetResults("Peel", Sources, "Friction"), p => p.Categories.Contains("Friction"));
 
-            // A strip peeled at 4 to 6 N.
+            // A 25 mm wide strip peeled at 4 to 6 N; resistances in N/mm, the base unit of load per width.
             var data = Data(4f, 6f, 5f, 4.5f, 5.5f);
+            data.TestParameter[ETestParameter.SpecimenWidth] = new Amount(25, LengthUnits.MilliMeter);
 
             Assert.Equal(5, Calculate(Create("Peel", "Friction", new PeelingLoad().Id), data).Value.Value, 3);
             Assert.Equal(6, Calculate(Create("Peel", "Friction", new MaximumPeelingLoad().Id), data).Value.Value, 3);
             Assert.Equal(4, Calculate(Create("Peel", "Friction", new MinimumPeelingLoad().Id), data).Value.Value, 3);
+            Assert.Equal(6 / 25.0, Calculate(Create("Peel", "Friction", MaximumPeelingResistance.ResultId), data).Value.Value, 4);
+            Assert.Equal(4 / 25.0, Calculate(Create("Peel", "Friction", MinimumPeelingResistance.ResultId), data).Value.Value, 4);
+            // The area under the load along time over the time span: 2025 N ms / 400 ms.
+            Assert.Equal(2025 / 400.0 / 25, Calculate(Create("Peel", "Friction", PeelingResistance.ResultId), data).Value.Value, 4);
         }
 
         /// <summary>

@@ -3,6 +3,9 @@ using System.Linq;
 using System.Threading;
 using RALMEFEN.GeneralPurposeResults;
 using RALMEFEN.GeneralPurposeResults.Aliases;
+using RALMEFEN.ResultManager.Force;
+using StandardUnits;
+using TypedUnits;
 using Xunit;
 
 namespace RALMEFEN.ResultManager.Tests
@@ -79,6 +82,20 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(50, Value(curve, Create(AverageResult.ResultId)), 3);
             // The area along time over the time span, as peel results ask for it.
             Assert.Equal(50, curve.SelectCalculate(EQueryFunction.NormalizedArea, Curve.Point(Curve.Load), null, null, out _).Value, 3);
+        }
+
+        [Fact]
+        public void AFixedChannelIsTheRunsChannelOfItsNameElseOfItsQuantity()
+        {
+            // A 100 mm grip separation adds the strain channels to the run's own.
+            var curve = Curve.Of(101, x => 100 * x);
+            ((ForceTestConstraintData)curve.TestConstraintData).Values[ETestParameter.GripSeparation] = new Amount(100, LengthUnits.MilliMeter);
+
+            // The crosshead is the run's extension.
+            Assert.Equal(1.0, curve.SelectCalculate(EQueryFunction.Max, ResultDataPointHelper.CrossheadDataPoint, null, null, out var at).Value, 3);
+            Assert.Equal(1000, at.Value, 3);
+            // Of the two strain channels, the one of the same name: 1 mm of 100 mm is 1 %.
+            Assert.Equal(1.0, curve.SelectCalculate(EQueryFunction.Max, ResultDataPointHelper.CrossheadPercentageStrainDataPoint, null, null, out _).Value, 3);
         }
 
         [Fact]
