@@ -20,7 +20,11 @@ namespace ForceTestResults
         Fixture,
         AppResult,
         CalculatedResult,
-        Note
+        Note,
+        ID,
+        Force,
+        Timing,
+        PassFail
     }
 
     /// <summary>

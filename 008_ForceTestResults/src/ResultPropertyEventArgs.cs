@@ -25,7 +25,8 @@ namespace ForceTestResults
             Precision,
             ShowOnGraph,
             TimeRange,
-            Color
+            Color,
+            Name
         }
 
         public EResultProperty ResultProperty { get; private set; }
