@@ -457,6 +457,23 @@ namespace AltaRo.Framework.Views
         }
 
         /// <summary>
+        /// Builds the columns: the hidden overlay check box, one column per result at its index in
+        /// the collection, and the note; then follows the results added to or removed from it.
+        /// </summary>
+        private void GenerateColumns(DisplayResultCollection results)
+        {
+            AddBandedColumn(GetOverlayEnableColumn(), EResultType.Default);
+            for (int i = 0; i < results.Count; i++)
+                AddColumn(results[i], i);
+
+            _noteColumn = GetNoteColumn();
+            AddBandedColumn(_noteColumn, EResultType.Note);
+
+            results.CollectionChanged -= CalculatedResultCollectionChanged;
+            results.CollectionChanged += CalculatedResultCollectionChanged;
+        }
+
+        /// <summary>
         /// Columns are built on the first added record only while the grid has none.
         /// </summary>
         private void CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
