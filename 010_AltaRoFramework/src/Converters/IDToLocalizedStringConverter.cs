@@ -5,10 +5,11 @@ using AltaRo.Common;
 namespace AltaRo.Framework.Converters
 {
 	/// <summary>
-	/// Shows an ID by its localized text; the converter parameter is the prefix of its family,
-	/// e.g. "LOCResult_" with "Load" looks up "LOCResult_Load".
+	/// The localized text of an ID under the prefix of its family, e.g. "LOCResult_" with "Load"
+	/// looks up "LOCResult_Load". Kept apart from the converter, so the models and view models
+	/// that call it do not load the WPF binding types.
 	/// </summary>
-	public class IDToLocalizedStringConverter : IValueConverter
+	public class IDToLocalizedString
 	{
 		/// <summary>
 		/// An ID with no text in the language dictionary (e.g. a name the user gave) shows as it is.
@@ -19,6 +20,13 @@ namespace AltaRo.Framework.Converters
 			var text = LanguageManagerBase.GetLocalizedString(key);
 			return text == key ? id : text;
 		}
+	}
+
+	/// <summary>
+	/// Shows an ID by its localized text; the converter parameter is the prefix of its family.
+	/// </summary>
+	public class IDToLocalizedStringConverter : IDToLocalizedString, IValueConverter
+	{
 
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
