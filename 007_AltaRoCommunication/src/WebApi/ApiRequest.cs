@@ -46,8 +46,7 @@ namespace AltaRo.Communication.WebApi
             }
             catch (Exception ex)
             {
-                // The message names a different setting than the URL used above.
-                Logger.Debug(ex, $"Error while fetching Device Models from {ConfigurationManager.AppSettings["ForceSetupApiUrl"]}");
+                Logger.Debug(ex, $"Error while fetching Device Models from {ConfigurationManager.AppSettings["ServiceUrl"]}");
             }
             return default(TResponse);
         }
