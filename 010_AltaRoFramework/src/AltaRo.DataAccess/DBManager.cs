@@ -8,7 +8,8 @@ namespace AltaRo.DataAccess
 {
     /// <summary>
     /// Runs commands on one SQLite database file. Commands take part in the transaction in
-    /// progress; a nested BeginTransaction becomes a savepoint of the outer transaction.
+    /// progress; a nested BeginTransaction joins it, and the first Commit or Rollback ends it, so
+    /// a step that fails between its Begin and Commit leaves no transaction open behind it.
     /// </summary>
     public class DBManager : IDBManager
     {
@@ -18,7 +19,6 @@ namespace AltaRo.DataAccess
 
         private readonly SqliteConnection _connection;
         private SqliteTransaction _transaction;
-        private int _savepointCount;
         private SqliteParameter[] _parameters;
         private IDataReader _dataReader;
 
@@ -63,7 +63,6 @@ namespace AltaRo.DataAccess
             CloseReader();
             _transaction?.Dispose();
             _transaction = null;
-            _savepointCount = 0;
             _connection.Close();
         }
 
@@ -119,31 +118,19 @@ namespace AltaRo.DataAccess
         {
             if (_transaction == null)
                 _transaction = _connection.BeginTransaction();
-            else
-                ExecuteNonQuery(CommandType.Text, "SAVEPOINT sp" + ++_savepointCount);
         }
 
         public void CommitTransaction()
         {
-            if (_savepointCount > 0)
-            {
-                ExecuteNonQuery(CommandType.Text, "RELEASE sp" + _savepointCount--);
-                return;
-            }
-            _transaction.Commit();
-            _transaction.Dispose();
+            _transaction?.Commit();
+            _transaction?.Dispose();
             _transaction = null;
         }
 
         public void RollbackTransaction()
         {
-            if (_savepointCount > 0)
-            {
-                ExecuteNonQuery(CommandType.Text, "ROLLBACK TO sp" + _savepointCount + "; RELEASE sp" + _savepointCount--);
-                return;
-            }
-            _transaction.Rollback();
-            _transaction.Dispose();
+            _transaction?.Rollback();
+            _transaction?.Dispose();
             _transaction = null;
         }
 

@@ -808,7 +808,7 @@ namespace AltaRo.Framework.Model
         private static string GetAllTestRecordColumns()
         {
             return @"TestRecordID, SequenceNo, CreatedDate, ColorID, GraphThickness,
-                    LineStyle,TPK, CPK, eTPK, eCPK, TestID, TestResult, TestStatus, StopReason, UserComment,
+                    LineStyle,TPK, CPK, TestID, TestResult, TestStatus, StopReason, UserComment,
                     TestSetupParamID, GaugeID, BreakInterval, LimitVal, RememberAnswer, SampleInfo, ReadingsCount";
         }
 
