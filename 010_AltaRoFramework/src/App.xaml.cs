@@ -126,6 +126,8 @@ namespace AltaRo.Framework
                 // windows.
                 var w = new MainWindow();
                 splashScreen.Close();
+                // The splash, made first, was the application's main window until it closed.
+                Current.MainWindow = w;
                 w.Show();
             }
             else

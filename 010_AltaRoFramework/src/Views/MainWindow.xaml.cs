@@ -89,12 +89,11 @@ namespace AltaRo.Framework.Views
         }
 
         /// <summary>
-        /// Always answers Cancel without showing anything, so callers that look for Yes take their
-        /// other branch.
+        /// Shows the message and answers with the button the user chose.
         /// </summary>
         public static MessageBoxResult ShowMessageBox(DialogEventArgs args)
         {
-            return MessageBoxResult.Cancel;
+            return MessageBox.Show(args.MessageBoxText, args.Caption, args.Button, args.Icon, args.DefaultResult, args.Options);
         }
 
         /// <summary>
@@ -148,22 +147,22 @@ namespace AltaRo.Framework.Views
                             return;
                         }
                     }
-
-                    // A failing safe exit is only logged, so the data source still closes and the
-                    // configuration is still saved.
-                    try
-                    {
-                        _viewModel.SafeExit();
-                    }
-                    catch(Exception exc)
-                    {
-                        _logger.Error("Error while closing:{0}", exc.Message);
-                    }
-
-                    _logger.Error("Initiating DataSource closing");
-                    _viewModel.ForceTestDataSource.CloseConnection();
-                    _logger.Error("Closing of DataSource is completed");
                 }
+
+                // A failing safe exit is only logged, so the data source still closes and the
+                // configuration is still saved.
+                try
+                {
+                    _viewModel.SafeExit();
+                }
+                catch(Exception exc)
+                {
+                    _logger.Error("Error while closing:{0}", exc.Message);
+                }
+
+                _logger.Error("Initiating DataSource closing");
+                _viewModel.ForceTestDataSource.CloseConnection();
+                _logger.Error("Closing of DataSource is completed");
                 _viewModel.SaveConfiguration();
             }
         }
