@@ -414,7 +414,7 @@ namespace AltaRo.Framework.Model
             bool retVal = false;
             try
             {
-                var count = Convert.ToInt32(_dbManager.ExecuteScalar(CommandType.Text, string.Format(FTConstants.ToleranceCheckQuery, testRecordId, dataColumn, min, max)));
+                var count = Convert.ToInt32(_dbManager.ExecuteScalar(CommandType.Text, string.Format(CultureInfo.InvariantCulture, FTConstants.ToleranceCheckQuery, testRecordId, dataColumn, min, max)));
                 retVal = count == 0;
             }
             catch (Exception exp)
