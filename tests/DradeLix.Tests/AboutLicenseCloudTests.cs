@@ -1,0 +1,65 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using AltaRo.Framework.ViewModel;
+using DevExpress.Mvvm;
+using Xunit;
+
+namespace DradeLix.Tests
+{
+    [Collection("Program settings")]
+    public class AboutLicenseCloudTests
+    {
+        [Theory]
+        [InlineData(MessageResult.Yes, null)]
+        [InlineData(MessageResult.No, false)]
+        public void Activation_WithNoDongle_IsRefused_AndOffersToTryAgain(MessageResult answer, bool? dialogResult)
+        {
+            ProgramHost.Start();
+            var box = new MessageBox(answer);
+            var license = new LicenseViewModel().With(box);
+
+            license.ActivateCommand.Execute("0123456789ABCDEF");
+
+            Assert.Equal(("LOCLicense_VerificationErrorMessage", MessageButton.YesNo, MessageIcon.Error), box.Shown.Single());
+            Assert.Equal(dialogResult, license.DialogResult);
+        }
+
+        [Fact]
+        public void About_ShowsTheProgramsVersion_AndWithNoUpdateServiceThereIsNoUpdate()
+        {
+            // MainViewModel's AboutCommand passes itself, which the About view model does not read.
+            var about = new AboutUsViewModel(null);
+            Assert.Equal(typeof(MainViewModel).Assembly.GetName().Version, about.Version);
+
+            var unused = new TcpListener(IPAddress.Loopback, 0);
+            unused.Start();
+            ProgramHost.UseServiceAt($"http://127.0.0.1:{((IPEndPoint)unused.LocalEndpoint).Port}/");
+            unused.Stop();
+            Assert.False(AboutUsViewModel.TryScanSoftwareUpdate(about.Version, out var update));
+            Assert.Null(update);
+        }
+
+        [Fact]
+        public void CloudSync_LogsInWithAName_OutAgain_AndDownloads()
+        {
+            var cloud = new CloudSyncViewModel(null);
+            Assert.True(cloud.LogonRequired);
+            Assert.False(cloud.LoginCommand.CanExecute(null));
+
+            cloud.UserName = "ana";
+            cloud.LoginCommand.Execute(null);
+            Assert.Equal((true, false), (cloud.HasLoggedIn, cloud.LogonRequired));
+            Assert.False(cloud.ShowSignInCommand.CanExecute(null));
+
+            cloud.LogoutCommand.Execute(null);
+            Assert.Equal((false, "", true), (cloud.HasLoggedIn, cloud.UserName, cloud.LogonRequired));
+            Assert.False(cloud.LoginCommand.CanExecute(null));
+
+            cloud.DownloadCommand.Execute(null);
+            Assert.True(cloud.IsDownloading);
+            Assert.True(SpinWait.SpinUntil(() => cloud.IsDownloadCompleted, 10000));
+            Assert.False(cloud.IsDownloading);
+        }
+    }
+}
