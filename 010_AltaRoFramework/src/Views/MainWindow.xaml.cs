@@ -183,7 +183,7 @@ namespace AltaRo.Framework.Views
 
         private void OnShowHelp(object sender, EventArgs e)
         {
-            _viewModel.HelpCommand.Execute(null);
+            _viewModel.HelpCommand.Execute(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help.html"));
         }
 
         /// <summary>
