@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using AltaRo.Common;
 using AltaRo.Communication;
+using AltaRo.Framework.Properties;
 using AltaRo.Framework.ViewModel;
 using DevExpress.Mvvm;
 using DeviceAgent;
@@ -37,18 +38,11 @@ namespace DradeLix.Tests
             {
                 var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", Members).GetValue(AppDomain.CurrentDomain);
                 setup.ApplicationBase = Path.GetDirectoryName(typeof(ProgramHost).Assembly.Location);
+                // Another test's plain one may already be there.
                 if (LanguageManagerBase.Instance == null)
                     new Languages();
             }
         }
-
-        /// <summary>
-        /// The program's settings (Properties.Settings, internal to it).
-        /// </summary>
-        public static ApplicationSettingsBase Settings =>
-            (ApplicationSettingsBase)typeof(MainViewModel).Assembly.GetType("AltaRo.Framework.Properties.Settings").GetProperty("Default").GetValue(null);
-
-        public static object Call(object target, string method, params object[] args) => target.GetType().GetMethod(method, Members).Invoke(target, args);
 
         public static void Set(object target, string property, object value) => target.GetType().GetProperty(property, Members).SetValue(target, value);
 
@@ -62,14 +56,13 @@ namespace DradeLix.Tests
         {
             Start();
             var main = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
-            var sink = (ReadingSink)Activator.CreateInstance(typeof(ReadingSink), Members, null, new object[] { main }, null);
-            typeof(MainViewModel).GetField("_readingSink", Members).SetValue(main, sink);
-            typeof(MainViewModel).GetField("_gaugeCommunication", Members).SetValue(main, new JallatixGaugeCommunication(sink));
-            Call(main, "InitDataSources");
+            main._readingSink = new ReadingSink(main);
+            main._gaugeCommunication = new JallatixGaugeCommunication(main._readingSink);
+            typeof(MainViewModel).GetMethod("InitDataSources", Members).Invoke(main, null);
             return main;
         }
 
-        public static ReadingSink Sink(this MainViewModel main) => (ReadingSink)typeof(MainViewModel).GetField("_readingSink", Members).GetValue(main);
+        public static ReadingSink Sink(this MainViewModel main) => main._readingSink;
 
         /// <summary>
         /// A serial gauge whose driver reaches the stand-in over TCP (Mono cannot open a serial port).
@@ -224,12 +217,11 @@ namespace DradeLix.Tests
         public void TheSavedGauge_IsSelectedAtStart(string savedModel, int savedCapacity, string model, int capacity)
         {
             ProgramHost.Start();
-            var settings = ProgramHost.Settings;
-            var saved = (settings["GaugeName"], settings["GaugeCapacity"]);
+            var settings = Settings.Default;
+            var saved = (settings.GaugeName, settings.GaugeCapacity);
             try
             {
-                settings["GaugeName"] = savedModel;
-                settings["GaugeCapacity"] = savedCapacity;
+                (settings.GaugeName, settings.GaugeCapacity) = (savedModel, savedCapacity);
                 var configuration = new ConfigurationViewModel(new JallatixGaugeCommunication(null));
 
                 Assert.Equal(model, configuration.SelectedGauge?.Model);
@@ -237,7 +229,7 @@ namespace DradeLix.Tests
             }
             finally
             {
-                (settings["GaugeName"], settings["GaugeCapacity"]) = saved;
+                (settings.GaugeName, settings.GaugeCapacity) = saved;
             }
         }
 
@@ -245,7 +237,7 @@ namespace DradeLix.Tests
         public void Preferences_AreSavedInTheSettings_AndReadBack()
         {
             ProgramHost.Start();
-            var settings = ProgramHost.Settings;
+            var settings = Settings.Default;
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             // The program lists a quantity's unit and decimals once something has shown it.
             var torque = QuantityHelper.GetAppQuantityInfo(StandardUnits.EQuantity.Torque);
@@ -261,7 +253,7 @@ namespace DradeLix.Tests
                 configuration.Baudrate = 19200;
                 torque.NoOfDecimals = decimals + 1;
                 configuration.GaugeSelectionCommand.Execute(configuration.GaugeList.Single(p => p.Model == "DF3").Capacities[0]);
-                ProgramHost.Call(configuration, "SaveConfig");
+                configuration.SaveConfig();
                 torque.NoOfDecimals = decimals;
 
                 settings.Reload();
