@@ -16,9 +16,9 @@ namespace DradeLix.Tests
         /// <summary>A tension test's setup over the gauge test, as Test.NewTestSetup makes it.</summary>
         private static TestSetupParams NewSetup() => new TestSetupParams(new Df3Test(Sources) { TcmMode = EDirection.Negative }, Sources);
 
-        private static TestSetupParams Load(ForceTestDataSource dataSource, int testId)
+        private static TestSetupParams Load(ForceTestDataSource dataSource, int testId, TestSetupParams setup = null)
         {
-            var setup = NewSetup();
+            setup ??= NewSetup();
             setup.Load(Rows(dataSource, "LoadTestSetupParams", (long)testId).Single(), dataSource);
             return setup;
         }
@@ -110,14 +110,15 @@ namespace DradeLix.Tests
             dataSource.CloseConnection();
         }
 
-        // ExportSetupToFile writes a copy of the setup into a new "<test>-<run>.ft" file; a second
-        // export replaces the file.
+        // ExportSetupToFile writes a copy of a peel test's setup, specimen width too, into a new
+        // "<test>-<run>.ft" file; a second export replaces the file.
         [Fact]
         public void AnExportedSetup_IsInTheFtFile()
         {
-            const string name = "DradeLix.Tests-source", file = "DradeLix.Tests-Pull-";
+            const string name = "DradeLix.Tests-source", file = "DradeLix.Tests-Peel-";
             var dataSource = Create(name);
-            var setup = NewSetup();
+            var setup = new PeelTestSetupParams(new Df3Test(Sources), Sources) { IsVariableSpecimenWidth = true };
+            setup.SpecimenWidth.Value = 25;
             setup.StopLimit.IsEnabled = true;
             setup.StopLimit.LimitValue.Value = 30;
             setup.Save(dataSource, null, AddTest(name, "Pull", false), false);
@@ -137,7 +138,7 @@ namespace DradeLix.Tests
             dataSource.CloseConnection();
             dataSource.SetConnection(PathOf(file));
             Assert.Single(Rows(dataSource, "LoadTests"));
-            Assert.True(Load(dataSource, exportedId).Equals(setup));
+            Assert.True(Load(dataSource, exportedId, new PeelTestSetupParams(new Df3Test(Sources), Sources)).Equals(setup));
             dataSource.CloseConnection();
         }
     }
