@@ -30,7 +30,7 @@ namespace AltaRo.DataAccess
         void CloseReader();
 
         /// <summary>
-        /// A call while a transaction is in progress opens a nested one inside it.
+        /// A call while a transaction is in progress joins it.
         /// </summary>
         void BeginTransaction();
 
