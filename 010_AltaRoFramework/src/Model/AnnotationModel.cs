@@ -254,9 +254,8 @@ namespace AltaRo.Framework.Model
 
         public virtual string CoordinatesToString()
         {
-            // Values are formatted with the current culture, so a culture with comma decimals
-            // would produce more than four comma-separated parts.
-            return $"{X1},{Y1},{X2},{Y2}";
+            // Invariant, so a culture with comma decimals still gives four comma-separated parts.
+            return FormattableString.Invariant($"{X1},{Y1},{X2},{Y2}");
         }
 
         public virtual void StringToCoordinates(string coordinatesString)
@@ -264,10 +263,10 @@ namespace AltaRo.Framework.Model
             // Expects exactly the four-value order X1,Y1,X2,Y2 written by CoordinatesToString, and
             // throws an index error on fewer parts.
             var coordinates = coordinatesString.Split(',');
-            X1 = Convert.ToDouble(coordinates[0]);
-            Y1 = Convert.ToDouble(coordinates[1]);
-            X2 = Convert.ToDouble(coordinates[2]);
-            Y2 = Convert.ToDouble(coordinates[3]);
+            X1 = Convert.ToDouble(coordinates[0], System.Globalization.CultureInfo.InvariantCulture);
+            Y1 = Convert.ToDouble(coordinates[1], System.Globalization.CultureInfo.InvariantCulture);
+            X2 = Convert.ToDouble(coordinates[2], System.Globalization.CultureInfo.InvariantCulture);
+            Y2 = Convert.ToDouble(coordinates[3], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public virtual bool CanDisplayOnGraph()
