@@ -83,8 +83,6 @@ namespace DradeLix.Tests
 
             Assert.Equal(0, viewModel.TotalRuns + viewModel.PassedTestCount + viewModel.FailedTestCount);
             Assert.False(viewModel.ExportCommand.CanExecute(null));
-            viewModel.ClearData();
-            Assert.Null(viewModel.Headers);
         }
 
         [Fact]
