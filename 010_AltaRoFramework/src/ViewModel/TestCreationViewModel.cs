@@ -439,6 +439,7 @@ namespace AltaRo.Framework.ViewModel
             };
 
             MainViewModel = mainViewModel;
+            CloudSyncViewModel = new CloudSyncViewModel(mainViewModel);
             SelectableDataSources = mainViewModel.SupportedDataSources.Select(q => new SelectableObject<DataSourceDescriptorState>(q, false)).ToArray();
 
             if (_testCreationOption == ETestCreation.Edit)
