@@ -44,18 +44,9 @@ namespace DradeLix.Tests
             }
         }
 
-        /// <summary>The program's LanguageManager holds the WPF Application; its lookup here gives the ID back.</summary>
-        internal class Languages : AltaRo.Common.LanguageManagerBase
-        {
-            public static void Start() { if (Instance == null) new Languages(); }
-            public override void ChangeLanguage(string langaugeName) { }
-            public override AltaRo.Common.Language CurrentLangauge() => null;
-            public override string GetString(string ID) => ID;
-        }
-
         private StatisticsViewModel Statistics(SaveDialog dialog, MessageBox messages, bool withData = true)
         {
-            Languages.Start();
+            ProgramHost.Start();
             var viewModel = new StatisticsViewModel(_folder) { DecimalPoints = 2 };
             ((ISupportServices)viewModel).ServiceContainer.RegisterService(dialog);
             ((ISupportServices)viewModel).ServiceContainer.RegisterService(messages);
