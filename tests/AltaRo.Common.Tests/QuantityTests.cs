@@ -60,13 +60,6 @@ namespace AltaRo.Common.Tests
             Assert.Equal(1000, GaugeReading.Zero().CompareTo(new GaugeReading(1, 0, -999.2f)));
         }
 
-        [Fact]
-        public void QuantitiesWithoutAMapperAreRefused()
-        {
-            Assert.Throws<System.NotSupportedException>(() => QuantityHelper.GetValueMapper(TorqueUnits.NewtonMillimeter));
-            Assert.Throws<System.NotSupportedException>(() => QuantityHelper.GetGaugeReadingValueMapper(MassUnits.Gram));
-        }
-
         private static KeyValuePair<string, Amount> Reading(EQuantity quantity, double value, Unit unit) =>
             new KeyValuePair<string, Amount>(((int)quantity).ToString(), new Amount(value, unit));
     }

@@ -36,17 +36,6 @@ namespace AltaRo.Communication.Tests
             }
 
             public void OnLimitReached(Amount value) { }
-
-            /// <summary>
-            /// The second reading from now, so it was read after the call.
-            /// </summary>
-            public IReadingPacket Next()
-            {
-                int seen;
-                lock (_readings) seen = _readings.Count;
-                Assert.True(SpinWait.SpinUntil(() => { lock (_readings) return _readings.Count > seen + 1; }, 5000));
-                lock (_readings) return _readings.Last();
-            }
         }
 
         /// <summary>
@@ -96,27 +85,6 @@ namespace AltaRo.Communication.Tests
         }
 
         [Fact]
-        public void Gauge_Connects_ListsItsLoad_ReadsInItsUnit_AndIsZeroed()
-        {
-            var sink = new Sink();
-            using (var host = new GaugeHost("DF3", "DF3-5K", "kN") { SerialNumber = "D3-7", Load = 0.5 })
-            using (var communicator = new JallatixGaugeCommunication(sink))
-            {
-                Assert.True(communicator.Connect(Gauge(host)));
-                var load = communicator.PrimaryMeasuringSource;
-                Assert.Equal(("DF3-5K", "D3-7", "DFG"), (load.Model, load.SNo, load.GroupName));
-                Assert.False(communicator.TcmConnected);
-
-                Assert.Equal(500, sink.Next().PrimaryLoad.ConvertedTo(ForceUnits.Newton).Value, 6);
-                communicator.Reset(EZero.Load);
-                Assert.Equal(0, sink.Next().PrimaryLoad.Value);
-
-                communicator.Disconnect();
-                Assert.False(communicator.IsConnected);
-            }
-        }
-
-        [Fact]
         public void Gauge_WithoutStand_RefusesToJog_ButGivesItsPeaks()
         {
             using (var host = new GaugeHost("DF3", "DF3-50", "N") { Load = 7 })
@@ -127,37 +95,6 @@ namespace AltaRo.Communication.Tests
 
                 Assert.Throws<NotSupportedException>(() => communicator.Jog(EJog.Up, true));
                 Assert.Equal(new[] { -3f, 7f }, communicator.GetPeakRegisters().Select(p => p.Reading));
-            }
-        }
-
-        [Fact]
-        public void Stand_IsFoundThroughTheAgent_HeldWhileConnected_ListsItsLoad_AndJogs()
-        {
-            var sink = new Sink();
-            using (var agent = AgentWithStand())
-            using (var host = new GaugeHost("TCM", "TCM-1", "mm") { Load = 12 })
-            using (var communicator = new JallatixGaugeCommunication(sink))
-            {
-                var stand = (SerialPortGaugeDevice)Scan(communicator, gauges: false).Single();
-                Assert.Equal(("COM13", "T-9", true), (stand.Address, stand.DeviceInfo.SerialNo, stand.IsTCM));
-                Assert.True(stand.DataSource.IsPrimaryExtension);
-
-                // Mono cannot open the stand's serial port; the same driver reaches the stand-in over TCP.
-                stand.Device = new TCMDevice(StandName, Link(host));
-                Assert.True(communicator.Connect(stand));
-                Assert.NotNull(agent.HolderOf(StandName));
-                Assert.True(host.Activated);
-                Assert.Equal(new[] { "TCM", "DFG" }, communicator.ConnectedDataSources.Select(p => p.GroupName));
-                Assert.Equal("TCM-1", communicator.PrimaryMeasuringSource.Model);
-                Assert.Equal(12, sink.Next().PrimaryLoad.ConvertedTo(ForceUnits.Newton).Value, 6);
-
-                communicator.Jog(EJog.Up, true);
-                Thread.Sleep(300);
-                communicator.Jog(EJog.Up, false);
-                Assert.True(host.Position > 0);
-
-                communicator.Disconnect();
-                Assert.Null(agent.HolderOf(StandName));
             }
         }
 

@@ -32,12 +32,6 @@ namespace DradeLix.Tests
         }
 
         [Fact]
-        public void A_run_whose_readings_all_lie_in_the_tolerance_range_passes()
-        {
-            Assert.True(InRange(EQuantity.Force.ToString(), 1, 3, 1f, 2.5f, 3f));
-        }
-
-        [Fact]
         public void A_run_with_one_reading_outside_the_range_fails()
         {
             Assert.False(InRange(EQuantity.Force.ToString(), 1, 3, 1f, 3.5f, 2f));

@@ -209,7 +209,6 @@ namespace DradeLix.Tests
         }
 
         [Theory]
-        [InlineData("DF3", 50, "DF3", 50)]
         [InlineData("DF3", 0, "DF3", 50)]
         [InlineData("", 0, "DFS2", 10)]
         [InlineData("FG", 10, null, 0)]

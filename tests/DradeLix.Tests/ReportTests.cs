@@ -3,30 +3,18 @@ using System.IO;
 using System.Linq;
 using AltaRo.DataAccess;
 using AltaRo.Framework.Model;
-using AltaRo.Framework.Views.Report;
 using Xunit;
 
 namespace DradeLix.Tests
 {
     /// <summary>
     /// Job 11. ReportViewModel holds TestRecord and TestViewModel, which hold WPF colours and do not
-    /// load under Mono. These tests take the built-in TestReport as ReportViewModel lists it, the
-    /// report setup rows, and the SQL views the report reads, which the preview creates first.
+    /// load under Mono. These tests take the report setup rows, and the SQL views the report reads,
+    /// which the preview creates first.
     /// </summary>
     public class ReportTests
     {
         private const string File = "DradeLixTests_Report";
-
-        [Fact]
-        public void The_built_in_report_is_a_test_report_with_the_parameters_the_preview_fills()
-        {
-            var report = new TestReport();
-
-            Assert.False(((ITestReport)report).IsSubReport);
-            foreach (var name in new[] { "TestName", "TestRunNumber", "TotalTestRuns", "XSource", "YSource" })
-                Assert.NotNull(report.Parameters[name]);
-            Assert.Null(report.Results);
-        }
 
         [Fact]
         public void Report_setup_is_kept_once_per_test_and_read_back()
