@@ -244,7 +244,7 @@ namespace AltaRo.Framework.ViewModel
         }
 
         /// <summary>
-        /// The axis unit is the base unit of the chosen quantity's channel; Time uses channel 0.
+        /// The axis unit is the base unit of the chosen quantity's channel.
         /// </summary>
         private void OnAxisTypeChanged(EAxis axisType, StandardUnits.EQuantity quantity)
         {
@@ -252,7 +252,7 @@ namespace AltaRo.Framework.ViewModel
 
             if (quantity == StandardUnits.EQuantity.Time)
             {
-                unit = this.DataChannels[0].BaseUnit;
+                unit = GetDataChannel(quantity).BaseUnit;
             }
             else
             {
