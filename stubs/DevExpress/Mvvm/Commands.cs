@@ -103,6 +103,7 @@ namespace DevExpress.Mvvm
     public class AsyncCommand : ICommand
     {
         private readonly Func<Task> _execute;
+        private bool _isExecuting;
 
         public AsyncCommand(Func<Task> executeMethod)
         {
@@ -111,18 +112,15 @@ namespace DevExpress.Mvvm
 
         public event EventHandler CanExecuteChanged;
 
-        public bool IsExecuting { get; private set; }
-
-        public bool CanExecute(object parameter) => !IsExecuting;
+        public bool CanExecute(object parameter) => !_isExecuting;
 
         public void Execute(object parameter) => _ = ExecuteAsync(parameter);
 
-        /// <summary>Starts the command's task and returns it, so a caller can wait for it.</summary>
-        public async Task ExecuteAsync(object parameter)
+        private async Task ExecuteAsync(object parameter)
         {
             if (!CanExecute(parameter))
                 return;
-            IsExecuting = true;
+            _isExecuting = true;
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             try
             {
@@ -130,7 +128,7 @@ namespace DevExpress.Mvvm
             }
             finally
             {
-                IsExecuting = false;
+                _isExecuting = false;
                 CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             }
         }

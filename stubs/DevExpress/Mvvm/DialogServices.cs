@@ -79,10 +79,7 @@ namespace DevExpress.Mvvm
     public enum NotificationResult
     {
         Activated,
-        UserCanceled,
-        TimedOut,
-        ApplicationHidden,
-        Dropped
+        TimedOut
     }
 
     public interface INotification

@@ -1,7 +1,7 @@
 // Stand-in for DevExpress.Mvvm.ServiceContainer and its kin (DevExpress MVVM framework): services
 // are registered with or without a key and found in the owner's container first, then through the
-// owner's parent view models, then in ServiceContainer.Default. A keyed request finds only a
-// service with that key; an unkeyed request prefers an unkeyed service.
+// owner's parent view models. A keyed request finds only a service with that key; an unkeyed
+// request prefers an unkeyed service.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -18,8 +18,6 @@ namespace DevExpress.Mvvm
 
     public class ServiceContainer : IServiceContainer
     {
-        public static IServiceContainer Default { get; set; } = new ServiceContainer(null);
-
         private readonly object _owner;
         private readonly List<KeyValuePair<string, object>> _services = new List<KeyValuePair<string, object>>();
 
@@ -55,9 +53,7 @@ namespace DevExpress.Mvvm
             if (found != null)
                 return found;
             var parent = (_owner as ISupportParentViewModel)?.ParentViewModel as ISupportServices;
-            if (parent != null)
-                return parent.ServiceContainer.GetService<T>(key);
-            return this == Default ? null : Default.GetService<T>(key);
+            return parent?.ServiceContainer.GetService<T>(key);
         }
 
         private T FindLocal<T>(string key) where T : class
