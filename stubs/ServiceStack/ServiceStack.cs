@@ -14,11 +14,7 @@ using Newtonsoft.Json;
 
 namespace ServiceStack
 {
-    public interface IReturn
-    {
-    }
-
-    public interface IReturn<T> : IReturn
+    public interface IReturn<T>
     {
     }
 
@@ -39,20 +35,9 @@ namespace ServiceStack
         public string Verbs { get; set; }
     }
 
-    public class ResponseError
-    {
-        public string ErrorCode { get; set; }
-        public string FieldName { get; set; }
-        public string Message { get; set; }
-    }
-
+    /// <summary>The type of a response's ResponseStatus; the program reads nothing from it.</summary>
     public class ResponseStatus
     {
-        public string ErrorCode { get; set; }
-        public string Message { get; set; }
-        public string StackTrace { get; set; }
-        public List<ResponseError> Errors { get; set; }
-        public Dictionary<string, string> Meta { get; set; }
     }
 
     public class JsonServiceClient : IDisposable
@@ -133,7 +118,7 @@ namespace ServiceStack
 namespace ServiceStack.Text
 {
     // The program imports this namespace (010 IReadingExport.cs) but uses nothing from it.
-    internal static class NamespaceMarker
+    internal static class NamespaceHolder
     {
     }
 }
