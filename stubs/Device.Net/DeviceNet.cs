@@ -1,31 +1,20 @@
 // Stand-in for the Device.Net library (USB/HID device access), which no registry serves.
-// Only the members RALMEFEN.Communication.HidCommunication calls. No factory is registered
+// Only the members RALMEFEN.Communication.HidCommunication calls. No HID access is registered
 // here, so GetDevice finds no device and the caller reports "Cannot find the device".
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Device.Net
 {
     public enum DeviceType
     {
-        Hid,
-        Usb,
-        SerialPort
+        Hid
     }
 
-    public interface ILogger
+    public class DebugLogger
     {
     }
 
-    public interface ITracer
-    {
-    }
-
-    public class DebugLogger : ILogger
-    {
-    }
-
-    public class DebugTracer : ITracer
+    public class DebugTracer
     {
     }
 
@@ -45,13 +34,6 @@ namespace Device.Net
         Task WriteAsync(byte[] data);
 
         void Close();
-    }
-
-    public interface IDeviceFactory
-    {
-        DeviceType DeviceType { get; }
-
-        IDevice GetDevice(ConnectedDeviceDefinition deviceDefinition);
     }
 
     public class ConnectedDeviceDefinition
@@ -74,18 +56,8 @@ namespace Device.Net
     {
         public static DeviceManager Current { get; } = new DeviceManager();
 
-        public List<IDeviceFactory> DeviceFactories { get; } = new List<IDeviceFactory>();
-
         public IDevice GetDevice(ConnectedDeviceDefinition deviceDefinition)
         {
-            foreach (var factory in DeviceFactories)
-            {
-                if (factory.DeviceType == deviceDefinition.DeviceType)
-                {
-                    return factory.GetDevice(deviceDefinition);
-                }
-            }
-
             return null;
         }
     }
@@ -100,7 +72,7 @@ namespace Hid.Net.Windows
         /// <summary>
         /// Windows HID access is not available here: nothing is added to the device manager.
         /// </summary>
-        public static void Register(ILogger logger, ITracer tracer)
+        public static void Register(DebugLogger logger, DebugTracer tracer)
         {
         }
     }
