@@ -40,7 +40,6 @@ namespace GaugeStandIn
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
         public bool IsStand => Family == "TCM";
         public bool Activated { get; private set; }
-        public string Filter { get; private set; }
         public double TensionPeak { get; private set; }
         public double CompressionPeak { get; private set; }
 
@@ -144,7 +143,6 @@ namespace GaugeStandIn
                     case "POL?":
                         return "1";
                     case "FILTER" when words.Length == 3:
-                        Filter = $"{words[1]} {words[2]}";
                         return "OK";
                     case "ACTIVATE" when IsStand:
                         Activated = true;
