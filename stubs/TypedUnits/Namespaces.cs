@@ -3,14 +3,14 @@
 // UnitsNValues.Localization.Translations. Each holds one empty class so that the namespace exists.
 namespace TypedUnits.Extensions
 {
-    public static class UnitExtensions
+    internal static class NamespaceHolder
     {
     }
 }
 
 namespace UnitsNValues.Localization.Translations
 {
-    public static class UnitTranslations
+    internal static class NamespaceHolder
     {
     }
 }

@@ -16,7 +16,6 @@ namespace StandardUnits
         internal static readonly UnitType Force = new UnitType(1, 1, -2);
         internal static readonly UnitType Torque = new UnitType(2, 1, -2, kind: nameof(EQuantity.Torque));
         internal static readonly UnitType Energy = new UnitType(2, 1, -2);
-        internal static readonly UnitType Power = new UnitType(2, 1, -3);
         internal static readonly UnitType Stress = new UnitType(-1, 1, -2);
         internal static readonly UnitType StressRate = new UnitType(-1, 1, -3);
         internal static readonly UnitType Speed = new UnitType(1, 0, -1);
@@ -72,11 +71,6 @@ namespace StandardUnits
     {
         public static Unit Joule { get; } = new Unit("joule", "J", 1.0, SIUnitTypes.Energy);
         public static Unit Calorie { get; } = new Unit("calorie", "cal", 4.1868, SIUnitTypes.Energy);
-    }
-
-    public static class PowerUnits
-    {
-        public static Unit Watt { get; } = new Unit("watt", "W", 1.0, SIUnitTypes.Power);
     }
 
     public static class StressUnits
