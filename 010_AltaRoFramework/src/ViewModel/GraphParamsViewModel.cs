@@ -248,16 +248,7 @@ namespace AltaRo.Framework.ViewModel
         /// </summary>
         private void OnAxisTypeChanged(EAxis axisType, StandardUnits.EQuantity quantity)
         {
-            Unit unit = Unit.None;
-
-            if (quantity == StandardUnits.EQuantity.Time)
-            {
-                unit = GetDataChannel(quantity).BaseUnit;
-            }
-            else
-            {
-                unit = GetDataChannel(quantity).BaseUnit;
-            }
+            Unit unit = GetDataChannel(quantity).BaseUnit;
 
             if (axisType == EAxis.PrimaryY)
             {
