@@ -298,7 +298,7 @@ namespace AltaRo.Framework.ViewModel
                     //update annotation label if needed
                     foreach (var property in from p in args.PropertyChange where p.ResultProperty == ResultPropertyChanged.EResultProperty.ShowOnGraph select p) //only when shown on the graph or hidden
                     {
-                        // The loop body does not use the property, so it runs once per label
+                        // The loop body does not use the property, so it runs once per ShowOnGraph
                         // change entry in the same event and adds nothing after the first pass,
                         // because UpdateAnnotation never adds a second marker under the same name.
                         UpdateAnnotation(resultValueConfig, this.TestRecord.IsLoaded);
