@@ -58,11 +58,7 @@ namespace DevExpress.XtraCharts
         public object AxisValue { get; set; }
     }
 
-    public abstract class AnnotationAnchorPoint
-    {
-    }
-
-    public class PaneAnchorPoint : AnnotationAnchorPoint
+    public class PaneAnchorPoint
     {
         public AxisCoordinate AxisXCoordinate { get; } = new AxisCoordinate();
         public AxisCoordinate AxisYCoordinate { get; } = new AxisCoordinate();
@@ -70,7 +66,7 @@ namespace DevExpress.XtraCharts
 
     public abstract class Annotation
     {
-        public AnnotationAnchorPoint AnchorPoint { get; set; }
+        public PaneAnchorPoint AnchorPoint { get; set; }
         public Color BackColor { get; set; }
     }
 

@@ -24,11 +24,7 @@ namespace DevExpress.XtraPrinting
 
 namespace DevExpress.XtraPrinting.Caching
 {
-    public abstract class DocumentStorage
-    {
-    }
-
-    public class MemoryDocumentStorage : DocumentStorage
+    public class MemoryDocumentStorage
     {
     }
 
@@ -36,7 +32,7 @@ namespace DevExpress.XtraPrinting.Caching
     {
         private bool _stopped;
 
-        public CachedReportSource(IReport report, DocumentStorage storage)
+        public CachedReportSource(IReport report, MemoryDocumentStorage storage)
         {
             Report = report;
         }

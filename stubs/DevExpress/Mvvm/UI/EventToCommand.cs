@@ -1,6 +1,6 @@
-// Stand-in for DevExpress.Mvvm.UI.EventToCommand (DevExpress MVVM framework): runs Command with
-// CommandParameter each time the named event of the element it is declared on is raised; with a
-// DispatcherPriority below Send, the command runs after the event, queued at that priority.
+// Stand-in for DevExpress.Mvvm.UI.EventToCommand (DevExpress MVVM framework): runs Command each
+// time the named event of the element it is declared on is raised; with a DispatcherPriority
+// below Send, the command runs after the event, queued at that priority.
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
@@ -14,9 +14,6 @@ namespace DevExpress.Mvvm.UI
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(EventToCommand), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty CommandParameterProperty =
-            DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(EventToCommand), new PropertyMetadata(null));
-
         private EventInfo _event;
         private Delegate _handler;
 
@@ -28,12 +25,6 @@ namespace DevExpress.Mvvm.UI
         {
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
         }
 
         protected override void OnAttached()
@@ -61,8 +52,8 @@ namespace DevExpress.Mvvm.UI
         private void Execute()
         {
             var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-                command.Execute(CommandParameter);
+            if (command != null && command.CanExecute(null))
+                command.Execute(null);
         }
     }
 }
