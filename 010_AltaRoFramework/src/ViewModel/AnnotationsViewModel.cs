@@ -157,7 +157,7 @@ namespace AltaRo.Framework.ViewModel
 				}
 			}
 
-			// Unknown and Result are kept out of AvailableAnnotations, so they are never offered
+			// None and Marker are kept out of AvailableAnnotations, so they are never offered
 			// for creation.
 			_selectedAnnotationType = EAnnotation.HorizontalRangeLine;
 		}
@@ -208,7 +208,7 @@ namespace AltaRo.Framework.ViewModel
 		private IDataPointAnnotationProxyViewModel GetRangeLineDataPointAnnotation(string name, Point point)
 		{
 			
-			// Anything other than RangeYLine becomes a vertical (X) range; only RangeYLine gives a
+			// Anything other than HorizontalRangeLine becomes a vertical (X) range; only HorizontalRangeLine gives a
 			// horizontal (Y) range.
 			if (SelectedAnnotationType != EAnnotation.HorizontalRangeLine)
 			{

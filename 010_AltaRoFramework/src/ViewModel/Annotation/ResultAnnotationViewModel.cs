@@ -155,13 +155,13 @@ namespace AltaRo.Framework.ViewModel.Annotation
             bool canEdit,
             bool userDefined)
         {
-            // Every case that builds something jumps to Point, which applies text, coordinates,
+            // Every case that builds something jumps to Marker, which applies text, coordinates,
             // edit state and drag handling in one place.
             switch (annotationType)
             {
                 case ForceTestResults.EAnnotation.Line:
                     CreateLineAnnotation();
-                    // Range builds a labelled line and skips the single-line cases.
+                    // Line builds a labelled line and skips the single-line cases.
                     goto case ForceTestResults.EAnnotation.Marker;
                 case ForceTestResults.EAnnotation.HLine:
                     LineAnnotationModelBase annotation;
@@ -205,14 +205,14 @@ namespace AltaRo.Framework.ViewModel.Annotation
                         });
                     goto case ForceTestResults.EAnnotation.Marker;
                 case ForceTestResults.EAnnotation.VerticalRangeLine:
-                    // ConditionalResult is always rejected.
+                    // A vertical range is always rejected.
                     throw new NotSupportedException("Calculated result cannot support Range annotation");
                 case ForceTestResults.EAnnotation.Text:
                     CreateTextAnnotation(text, y1, userDefined);
                     goto case ForceTestResults.EAnnotation.Marker;
                 case ForceTestResults.EAnnotation.Marker:
                 case ForceTestResults.EAnnotation.None:
-                    // Annotation must not be null at this point; Point and Custom build nothing,
+                    // Annotation must not be null at this point; Marker and None build nothing,
                     // so a fresh instance of those types needs its model set already.
                     Annotation.Text = text;
                     Annotation.IsEditable = canEdit;
