@@ -16,6 +16,7 @@ namespace StandardUnits
         internal static readonly UnitType Force = new UnitType(1, 1, -2);
         internal static readonly UnitType Torque = new UnitType(2, 1, -2, kind: nameof(EQuantity.Torque));
         internal static readonly UnitType Energy = new UnitType(2, 1, -2);
+        internal static readonly UnitType Power = new UnitType(2, 1, -3);
         internal static readonly UnitType Stress = new UnitType(-1, 1, -2);
         internal static readonly UnitType StressRate = new UnitType(-1, 1, -3);
         internal static readonly UnitType Speed = new UnitType(1, 0, -1);

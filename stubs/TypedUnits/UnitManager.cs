@@ -1,7 +1,7 @@
 // Stand-in for TypedUnits.UnitManager of the TypedUnits units library (not served by any
 // registry): the process-wide registry of units, looked up by symbol. The standard units of this
-// library are registered from the start; RegisterByAssembly adds the units another assembly
-// defines as public static members, and RegisterUnit adds one unit. A symbol registered again
+// library are registered from the start; RegisterByAssembly adds the units an assembly's classes
+// hold as public static properties, and RegisterUnit adds one unit. A symbol registered again
 // points at the later unit (the program registers "g" and "kg" as forces after the standard
 // mass units), while the per-quantity lists keep both.
 using System;
@@ -26,10 +26,7 @@ namespace TypedUnits
         {
             foreach (var type in assembly.GetExportedTypes())
             {
-                var flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly;
-                foreach (var field in type.GetFields(flags).Where(p => p.FieldType == typeof(Unit)))
-                    RegisterUnit((Unit)field.GetValue(null));
-                foreach (var property in type.GetProperties(flags).Where(p => p.PropertyType == typeof(Unit) && p.GetIndexParameters().Length == 0))
+                foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly).Where(p => p.PropertyType == typeof(Unit)))
                     RegisterUnit((Unit)property.GetValue(null, null));
             }
         }

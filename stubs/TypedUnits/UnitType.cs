@@ -10,8 +10,6 @@ namespace TypedUnits
     [Serializable]
     public sealed class UnitType : IEquatable<UnitType>
     {
-        private static readonly string[] BaseSymbols = { "m", "kg", "s", "A", "K", "mol", "cd" };
-
         private readonly int[] _exponents;
         private readonly string _kind;
 
@@ -32,9 +30,6 @@ namespace TypedUnits
 
         internal bool IsDimensionless => _exponents.All(e => e == 0);
 
-        internal bool HasDimension(int m, int kg, int s, int a = 0, int k = 0, int mol = 0, int cd = 0)
-            => _exponents.SequenceEqual(new[] { m, kg, s, a, k, mol, cd });
-
         /// <summary>Same dimension, whatever the kind: amounts of these types convert into each other.</summary>
         internal bool IsCompatibleTo(UnitType other) => other is not null && _exponents.SequenceEqual(other._exponents);
 
@@ -51,11 +46,5 @@ namespace TypedUnits
         public static bool operator ==(UnitType a, UnitType b) => a is null ? b is null : a.Equals(b);
 
         public static bool operator !=(UnitType a, UnitType b) => !(a == b);
-
-        public override string ToString()
-        {
-            var text = string.Join("·", _exponents.Select((e, i) => e == 0 ? null : e == 1 ? BaseSymbols[i] : BaseSymbols[i] + "^" + e).Where(p => p != null));
-            return (_kind != null ? _kind + " " : string.Empty) + (text.Length == 0 ? "1" : text);
-        }
     }
 }

@@ -18,38 +18,36 @@ namespace StandardUnits
                 case nameof(EQuantity.Torque): return EQuantity.Torque;
                 case nameof(EQuantity.StrainRate): return EQuantity.StrainRate;
             }
-            foreach (var entry in Dimensions)
+            foreach (var (quantity, dimension) in Dimensions)
             {
-                var d = entry.Item2;
-                if (unitType.HasDimension(d[0], d[1], d[2], d[3], d[4], d[5], d[6]))
-                    return entry.Item1;
+                if (unitType.IsCompatibleTo(dimension))
+                    return quantity;
             }
             return EQuantity.None;
         }
 
-        // Exponents of m, kg, s, A, K, mol, cd.
-        private static readonly (EQuantity, int[])[] Dimensions =
+        private static readonly (EQuantity, UnitType)[] Dimensions =
         {
-            (EQuantity.None, new[] { 0, 0, 0, 0, 0, 0, 0 }),
-            (EQuantity.Time, new[] { 0, 0, 1, 0, 0, 0, 0 }),
-            (EQuantity.Force, new[] { 1, 1, -2, 0, 0, 0, 0 }),
-            (EQuantity.Length, new[] { 1, 0, 0, 0, 0, 0, 0 }),
-            (EQuantity.Energy, new[] { 2, 1, -2, 0, 0, 0, 0 }),
-            (EQuantity.Stress, new[] { -1, 1, -2, 0, 0, 0, 0 }),
-            (EQuantity.Speed, new[] { 1, 0, -1, 0, 0, 0, 0 }),
-            (EQuantity.LoadRate, new[] { 1, 1, -3, 0, 0, 0, 0 }),
-            (EQuantity.StressRate, new[] { -1, 1, -3, 0, 0, 0, 0 }),
-            (EQuantity.Frequency, new[] { 0, 0, -1, 0, 0, 0, 0 }),
-            (EQuantity.Stiffness, new[] { 0, 1, -2, 0, 0, 0, 0 }),
-            (EQuantity.Electric, new[] { 2, 1, -3, -1, 0, 0, 0 }),
-            (EQuantity.Current, new[] { 0, 0, 0, 1, 0, 0, 0 }),
-            (EQuantity.Power, new[] { 2, 1, -3, 0, 0, 0, 0 }),
-            (EQuantity.Mass, new[] { 0, 1, 0, 0, 0, 0, 0 }),
-            (EQuantity.Area, new[] { 2, 0, 0, 0, 0, 0, 0 }),
-            (EQuantity.Volume, new[] { 3, 0, 0, 0, 0, 0, 0 }),
-            (EQuantity.Temperature, new[] { 0, 0, 0, 0, 1, 0, 0 }),
-            (EQuantity.Substance, new[] { 0, 0, 0, 0, 0, 1, 0 }),
-            (EQuantity.LuminousIntensity, new[] { 0, 0, 0, 0, 0, 0, 1 }),
+            (EQuantity.None, UnitType.None),
+            (EQuantity.Time, SIUnitTypes.Time),
+            (EQuantity.Force, SIUnitTypes.Force),
+            (EQuantity.Length, SIUnitTypes.Length),
+            (EQuantity.Energy, SIUnitTypes.Energy),
+            (EQuantity.Stress, SIUnitTypes.Stress),
+            (EQuantity.Speed, SIUnitTypes.Speed),
+            (EQuantity.LoadRate, SIUnitTypes.LoadRate),
+            (EQuantity.StressRate, SIUnitTypes.StressRate),
+            (EQuantity.Frequency, SIUnitTypes.Frequency),
+            (EQuantity.Stiffness, SIUnitTypes.Stiffness),
+            (EQuantity.Electric, SIUnitTypes.Voltage),
+            (EQuantity.Current, SIUnitTypes.Current),
+            (EQuantity.Power, SIUnitTypes.Power),
+            (EQuantity.Mass, SIUnitTypes.Mass),
+            (EQuantity.Area, SIUnitTypes.Area),
+            (EQuantity.Volume, SIUnitTypes.Volume),
+            (EQuantity.Temperature, SIUnitTypes.Temperature),
+            (EQuantity.Substance, SIUnitTypes.Substance),
+            (EQuantity.LuminousIntensity, SIUnitTypes.LuminousIntensity),
         };
     }
 }
