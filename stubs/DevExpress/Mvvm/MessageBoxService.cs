@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Mvvm's message box service interface, its extensions and its enums
-// (DevExpress MVVM framework). The view registers the service; ShowMessage funnels every overload
-// into IMessageBoxService.Show with no default result.
+// (DevExpress MVVM framework). The view registers the service; ShowMessage and Show(text) funnel
+// every overload into IMessageBoxService.Show with no default result.
 namespace DevExpress.Mvvm
 {
     public enum MessageButton
@@ -46,6 +46,17 @@ namespace DevExpress.Mvvm
         public static MessageResult ShowMessage(this IMessageBoxService service, string messageBoxText, string caption, MessageButton button, MessageIcon icon)
         {
             return service.Show(messageBoxText, caption, button, icon, MessageResult.None);
+        }
+
+        /// <summary>
+        /// An OK message with an empty caption. The callers drop the result; it is given as
+        /// MessageResult rather than WPF's MessageBoxResult, because Mono cannot compile a caller of
+        /// a method whose signature names a PresentationFramework type, even when the call is never
+        /// reached.
+        /// </summary>
+        public static MessageResult Show(this IMessageBoxService service, string messageBoxText)
+        {
+            return ShowMessage(service, messageBoxText, string.Empty, MessageButton.OK);
         }
     }
 }
