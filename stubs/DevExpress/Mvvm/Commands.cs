@@ -1,7 +1,10 @@
 // Stand-in for DevExpress.Mvvm.DelegateCommand, DelegateCommand<T>, AsyncCommand and UICommand
 // (DevExpress MVVM framework). Execute does nothing while CanExecute is false; the parameter is
 // converted to T (null gives default(T), strings become enums, IConvertible values are converted).
-// WPF's CommandManager is not used, so the commands run under Mono.
+// As with DevExpress's default, DelegateCommand's CanExecuteChanged is WPF's
+// CommandManager.RequerySuggested (the program calls CommandManager.InvalidateRequerySuggested and
+// asks for the command manager); only a WPF binding subscribes to it, so the commands also run
+// under Mono.
 using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -19,7 +22,11 @@ namespace DevExpress.Mvvm
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -75,7 +82,7 @@ namespace DevExpress.Mvvm
         {
         }
 
-        /// <summary>useCommandManager is accepted for the callers' sake; no CommandManager is hooked.</summary>
+        /// <summary>The command manager is always used, as the callers ask.</summary>
         public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod, bool? useCommandManager) : base(executeMethod, canExecuteMethod)
         {
         }
