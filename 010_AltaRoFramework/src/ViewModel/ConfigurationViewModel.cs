@@ -539,6 +539,7 @@ namespace AltaRo.Framework.ViewModel
                 {
                     // Each scan replaces the list and clears the selection before choosing a new
                     // one.
+                    var previousGauge = SelectedGaugeDevice;
                     _serialPortDevices.Clear();
                     SelectedGaugeDevice = null;
 
@@ -546,15 +547,15 @@ namespace AltaRo.Framework.ViewModel
                     {
                         _serialPortDevices.AddRange(result);
 
-                        // Load-sensing devices come first; the earlier choice is kept when its
-                        // address equals the stored gauge's DeviceName.
+                        // Load-sensing devices come first; the earlier choice is kept when a
+                        // device at its address is found again.
                         var dfgGaugeDevices = _serialPortDevices.Where(p => p.DataSource.IsPrimaryLoad).ToArray();
 
                         if (dfgGaugeDevices.Any())
                         {
                             GaugeDevice previousSelectedDevice = null;
-                            if (CommunicationSettings.Gauge != null)
-                                previousSelectedDevice = dfgGaugeDevices.FirstOrDefault(p => p.Address == CommunicationSettings.Gauge.DeviceName);
+                            if (previousGauge != null)
+                                previousSelectedDevice = dfgGaugeDevices.FirstOrDefault(p => p.Address == previousGauge.Address);
                             // The cast to SerialPortGaugeDevice yields null for any other device
                             // type, which leaves nothing selected.
                             SelectedGaugeDevice = (previousSelectedDevice ?? dfgGaugeDevices.FirstOrDefault()) as SerialPortGaugeDevice;
