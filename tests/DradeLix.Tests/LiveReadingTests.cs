@@ -56,7 +56,12 @@ namespace DradeLix.Tests
             var main = ProgramHost.Main();
             using (var host = new GaugeHost("TCM", "TCM-1", "mm"))
             {
+                // No stand: the jog buttons are off, and a jog does nothing.
+                Assert.False(main.JogUpCommand.CanExecute(true));
+                main.JogUpCommand.Execute(true);
                 Assert.True(main.Communicator.Connect(ProgramHost.Gauge(host, DataSourceDescriptor.PrimaryExtension)));
+                // The stand and its load cell are two sources, each with its own stored row.
+                Assert.Equal(2, main.Communicator.ConnectedDataSources.Select(p => (p.SNo, p.Model)).Distinct().Count());
                 var position = Live(main).DataSourceReadings.Single(p => p.GroupName == "TCM");
 
                 main.JogUpCommand.Execute(true);

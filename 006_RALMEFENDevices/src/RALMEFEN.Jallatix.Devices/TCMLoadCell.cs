@@ -9,7 +9,8 @@ namespace RALMEFEN.Jallatix.Devices
 {
     /// <summary>
     /// Load cell of a TCM stand, attached to it as the primary load source. Its force comes in
-    /// the stand's readings, so it shares the stand's identity, link state and measurement.
+    /// the stand's readings, so it shares the stand's model, link state and measurement; its name
+    /// and serial number are the stand's marked as its load cell's, so it is a source of its own.
     /// </summary>
     public class TCMLoadCell : IExtendedMeasuringDevice, IAttachedDataSource
     {
@@ -20,16 +21,16 @@ namespace RALMEFEN.Jallatix.Devices
             _stand = stand;
         }
 
-        public string Name => _stand.Name;
+        public string Name => $"{_stand.Name} load cell";
         public bool IsActive => _stand.IsActive;
         public bool IsEnabled { get; set; } = true;
         public IAttachedDataSource[] AttachedDataSources => null;
-        public string Id => _stand.Id;
+        public string Id => SerialNumber;
         public EDataSource DataSourceType => _stand.DataSourceType;
         public Unit BaseUnit => ForceUnits.Newton;
         public IMeasurement Measurement => _stand.Measurement;
         public string Model => _stand.Model;
-        public string SerialNumber => _stand.SerialNumber;
+        public string SerialNumber => $"{_stand.SerialNumber}-LC";
         public string Unit => BaseUnit.Symbol;
 
         public event EventHandler Disconnected

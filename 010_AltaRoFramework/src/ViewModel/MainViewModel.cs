@@ -282,8 +282,9 @@ namespace AltaRo.Framework.ViewModel
         public ICommand AboutCommand => new RelayCommand(p => AboutDialogService?.ShowDialog(new AboutUsViewModel(this),Array.Empty<object>()));
         public ICommand CreateTestFromTemplateCommand => new RelayCommand(OnCreateFromTemplate);
 
-        public ICommand JogUpCommand => new DelegateCommand<bool>(b => OnJog(EJog.Up, b));
-        public ICommand JogDownCommand => new DelegateCommand<bool>(b => OnJog(EJog.Down, b));
+        public ICommand JogUpCommand => new DelegateCommand<bool>(b => OnJog(EJog.Up, b), CanJog);
+        public ICommand JogDownCommand => new DelegateCommand<bool>(b => OnJog(EJog.Down, b), CanJog);
+        private bool CanJog(bool enabled) => Communicator.IsConnected && Communicator.TcmConnected;
         public ICommand NextCommand => new RelayCommand(OnNext);
         public ICommand BackCommand => new RelayCommand(OnBack);
         /// <summary>
