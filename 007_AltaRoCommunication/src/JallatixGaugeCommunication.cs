@@ -90,6 +90,8 @@ namespace AltaRo.Communication
                     // line.
                     _logger.Debug($"Disconnecting the device by closing the port {_gaugeDevice.Address}");
                     _gaugeDevice?.ReleaseAccess();
+                    // A simulated device counts as connected while it is held, so it is let go.
+                    _device = null;
                 }
             }
             catch (Exception ex)

@@ -54,7 +54,11 @@ namespace DradeLix.Tests
             simulation.ActivateCommand.Execute(null);
             Assert.Equal(7, LiveReadingTests.Shown(live.DataSourceReadings.Single()));
             Assert.Single(announced);
-            main.Communicator.Disconnect();
+
+            // Switched off, the simulated gauge lets go (no gauge is chosen to connect instead).
+            typeof(MainViewModel).GetField("_configurationViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(main, new ConfigurationViewModel(main.Communicator));
+            simulation.IsEnabled = false;
+            Assert.False(main.Communicator.IsConnected);
         }
 
         [Fact]
