@@ -238,11 +238,12 @@ namespace DradeLix.Tests
             ProgramHost.Start();
             var settings = Settings.Default;
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            // The program lists a quantity's unit and decimals once something has shown it.
-            var torque = QuantityHelper.GetAppQuantityInfo(StandardUnits.EQuantity.Torque);
-            var (unit, decimals) = (torque.UnitSymbol, torque.NoOfDecimals);
+            // The units and decimals the program keeps for this run; each start here begins without them.
+            var quantities = (List<QuantityInfo>)typeof(QuantityHelper).GetField("AppQuantityInfos", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var kept = quantities.ToArray();
             try
             {
+                quantities.Clear();
                 var configuration = new ConfigurationViewModel(new JallatixGaugeCommunication(null));
                 string exported = null;
                 configuration.ExportDirectoryChanged += (s, e) => exported = e.Directory;
@@ -250,25 +251,28 @@ namespace DradeLix.Tests
                 configuration.GeneralSettings.ScanDF2 = false;
                 configuration.GeneralSettings.IsAutoConnectEnabled = false;
                 configuration.Baudrate = 19200;
-                torque.NoOfDecimals = decimals + 1;
+                var force = configuration.GeneralSettings.AppQuantityInfos.Single(p => p.QuantityType == StandardUnits.EQuantity.Force);
+                (force.BaseUnit, force.NoOfDecimals) = (StandardUnits.ForceUnits.KiloNewton, 3);
                 configuration.GaugeSelectionCommand.Execute(configuration.GaugeList.Single(p => p.Model == "DF3").Capacities[0]);
                 configuration.SaveConfig();
-                torque.NoOfDecimals = decimals;
 
                 settings.Reload();
+                quantities.Clear();
                 var read = new ConfigurationViewModel(new JallatixGaugeCommunication(null));
 
                 Assert.Equal(folder, exported);
                 Assert.Equal((folder, false, false, 19200), (read.DefaultExportDirectory, read.GeneralSettings.ScanDF2, read.GeneralSettings.IsAutoConnectEnabled, read.Baudrate));
                 Assert.Equal(("en-US", "English (United States)"), (read.CurrentLanguage.Name, read.GeneralSettings.Language));
-                Assert.Equal((unit, decimals + 1), (torque.UnitSymbol, torque.NoOfDecimals));
+                force = read.GeneralSettings.AppQuantityInfos.Single(p => p.QuantityType == StandardUnits.EQuantity.Force);
+                Assert.Equal(("kN", 3), (force.UnitSymbol, force.NoOfDecimals));
                 Assert.Equal(("DF3", 50), (read.SelectedGauge.Model, read.SelectedGauge.SelectedCapacity.Capacity));
             }
             finally
             {
                 settings.Reset();
                 settings.Reload();
-                torque.NoOfDecimals = decimals;
+                quantities.Clear();
+                quantities.AddRange(kept);
             }
         }
     }

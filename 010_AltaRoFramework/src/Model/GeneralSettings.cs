@@ -217,6 +217,12 @@ namespace AltaRo.Framework.Model
                         UpdateQuantityInfo(quantityType, itemSplit[1], Convert.ToInt32(itemSplit[2]));
                     }
                 }
+                // The data sources' quantities are listed from the first start on, in their gauge
+                // base units with two decimals, unless a stored choice gave them already.
+                AddDefaultUnitResolutionIfNew(EQuantity.Time, "s", 2);
+                AddDefaultUnitResolutionIfNew(EQuantity.Force, "N", 2);
+                AddDefaultUnitResolutionIfNew(EQuantity.Torque, "N-mm", 2);
+                AddDefaultUnitResolutionIfNew(EQuantity.Distance, "mm", 2);
                 // Taken after the stored units are applied, so the exposed array reflects them.
                 AppQuantityInfos = QuantityHelper.AppQuantities;
                 RaisePropertiesChanged("AppQuantityInfos");
