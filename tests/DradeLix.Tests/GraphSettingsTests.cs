@@ -23,7 +23,7 @@ namespace DradeLix.Tests
             var values = new Dictionary<string, object>
             {
                 ["@TestID"] = 6, ["@Color"] = "#FF000000", ["@RangeMax"] = max, ["@RangeMin"] = 0.5, ["@IsAutoRange"] = false,
-                ["@IsVisible"] = true, ["@Interval"] = 2.5, ["@IsAutoInterval"] = false, ["@LineWidth"] = 2, ["@Unit"] = unit,
+                ["@IsVisible"] = true, ["@Interval"] = double.NaN, ["@IsAutoInterval"] = false, ["@LineWidth"] = 2, ["@Unit"] = unit,
                 ["@DataChannel"] = StandardUnits.EQuantity.Force.ToString(), ["@Title"] = "Load", ["@TitleIncludeUnit"] = true,
                 ["@TitleIncludeDataSource"] = false, ["@MajorGridVisible"] = true, ["@MajorGridInterval"] = 1.0,
                 ["@MajorGridLineWidth"] = 1, ["@MajorGridLineColor"] = "#20777777", ["@MinorGridVisible"] = false,
@@ -55,6 +55,8 @@ namespace DradeLix.Tests
                 Assert.True(System.Enum.TryParse(row["DataChannel"].ToString(), out StandardUnits.EQuantity channel));
                 Assert.Equal(StandardUnits.EQuantity.Force, channel);
                 Assert.Equal(12.5, double.Parse(row["RangeMax"].ToString()));
+                // A new axis leaves its interval at NaN, which is stored as NULL.
+                Assert.Equal(System.DBNull.Value, row["Interval"]);
                 Assert.Equal(new[] { "1", "0", "1" }, new[] { row["IsVisible"], row["IsAutoRange"], row["TitleIncludeUnit"] }.Select(p => p.ToString()).ToArray());
 
                 // Resetting one axis leaves the other.

@@ -72,10 +72,13 @@ namespace AltaRo.DataAccess
         }
 
         /// <summary>
-        /// A null value is stored as NULL; a value SQLite has no type for is stored as its text.
+        /// A null or NaN value is stored as NULL (Microsoft.Data.Sqlite refuses NaN); a value SQLite
+        /// has no type for is stored as its text.
         /// </summary>
         public void AddParameters(int index, string paramName, object objValue)
         {
+            if (objValue is double d && double.IsNaN(d) || objValue is float f && float.IsNaN(f))
+                objValue = null;
             if (objValue != null && !(objValue is IConvertible || objValue is byte[] || objValue is Guid || objValue is TimeSpan || objValue is DateTimeOffset))
                 objValue = objValue.ToString();
             _parameters[index] = new SqliteParameter(paramName, objValue ?? DBNull.Value);
