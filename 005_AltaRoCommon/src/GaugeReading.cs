@@ -120,12 +120,11 @@ namespace AltaRo.Common
 
         #region IStringConvertible
         /// <summary>
-        /// The separator argument is not used; values are always joined with a comma in dictionary
-        /// order.
+        /// Values are joined with the separator in dictionary order.
         /// </summary>
         public virtual string ToString(string separator, CultureInfo cultureInfo)
         {
-            return string.Join(",", Readings.Select(p => p.Value.Value.ToString(cultureInfo)));
+            return string.Join(separator, Readings.Select(p => p.Value.Value.ToString(cultureInfo)));
         }
         #endregion
         /// <summary>

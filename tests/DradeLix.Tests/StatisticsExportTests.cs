@@ -77,7 +77,7 @@ namespace DradeLix.Tests
         }
 
         [Fact]
-        public void Statistics_export_writes_the_table_with_the_chosen_separator()
+        public void Statistics_table_and_reading_lines_are_written_with_the_chosen_separator()
         {
             var file = Path.Combine(_folder, "statistics.csv");
             var messages = new MessageBox();
@@ -91,6 +91,9 @@ namespace DradeLix.Tests
             Assert.StartsWith(";", header);
             Assert.Equal(2, header.Count(c => c == ';'));
             Assert.Equal(MessageIcon.None, Assert.Single(messages.Shown));
+
+            // The readings export writes each reading as its values joined by the same separator.
+            Assert.Equal("1500;2.5", new AltaRo.Common.GaugeReading(0, 1500, 2.5f).ToString(";", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         [Fact]
