@@ -138,8 +138,8 @@ namespace AltaRo.Framework.ViewModel
                 _stringSeparatedExport = new StringSeparatedReadingExport();
             }
 
-            // Only readings and results are written. Any other data type, Statistics included,
-            // writes nothing, but ExportData still reports success.
+            // Statistics are written as the statistics page exports its table, over the given runs;
+            // the table replaces the file, as the test's statistics change with each run.
             if (dataType == EDataType.Readings)
             {
                 await _stringSeparatedExport.ExportReadings(testRecords, fileName, overwriteFile, (SetupParams as DataExportSetupParams).Separator);
@@ -150,7 +150,8 @@ namespace AltaRo.Framework.ViewModel
             }
             else
             {
-                var _ = dataType;
+                System.IO.File.WriteAllLines(fileName, this.TestViewModel.ResultViewModel.StatisticsViewModel.GetStatisticsData(this.TestViewModel, testRecords)
+                    .ToString((SetupParams as DataExportSetupParams).Separator, System.Globalization.CultureInfo.CurrentCulture));
             }
         }
 
@@ -256,7 +257,7 @@ namespace AltaRo.Framework.ViewModel
                 if (IsAutoExportStatistics)
                 {
                     string autoFileName = GetAutoFileName(this.TestViewModel, testRecordViewModel, AltaRo.Common.LanguageManagerBase.GetLocalizedString("LOCStatistics_Statistics"), extension, false);
-                    await ExportData(autoFileName, (EDataExport)SetupParams.ExportType, EDataType.Statistics, testRecordViewModel.TestRecord);
+                    await ExportData(autoFileName, (EDataExport)SetupParams.ExportType, EDataType.Statistics, this.TestViewModel.Test.TestRecords.ToArray());
                 }
             }
             catch (Exception ex)
