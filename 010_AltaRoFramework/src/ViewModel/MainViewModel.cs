@@ -667,14 +667,6 @@ namespace AltaRo.Framework.ViewModel
 
                 try
                 {
-                    if (selectedSelection is not null)
-                    {
-                        _logger.Debug("Loading enire test: {0}:{1}",selectedSelection.TestInfo.Name, selectedSelection.GeneralInfo.Name);
-                        if (selectedSelection.GraphParamsViewModel != GraphParamsViewModel)
-                        {
-                            selectedSelection.GraphParamsViewModel = GraphParamsViewModel;
-                        }
-                    }
                     // A new token source is made for each load, so a Cancel reaches only the load
                     // in progress.
                     _loadTestCancellationToken = new CancellationTokenSource();
@@ -682,7 +674,17 @@ namespace AltaRo.Framework.ViewModel
                     await Task.Factory.StartNew(() =>
                     {
                         _logger.Debug("LOAD TASK STARTED !!!!");
+                        // The old test saves its axes before the shared graph settings move to
+                        // the new test.
                         oldSelection?.Unload();
+                        if (selectedSelection is not null)
+                        {
+                            _logger.Debug("Loading enire test: {0}:{1}",selectedSelection.TestInfo.Name, selectedSelection.GeneralInfo.Name);
+                            if (selectedSelection.GraphParamsViewModel != GraphParamsViewModel)
+                            {
+                                selectedSelection.GraphParamsViewModel = GraphParamsViewModel;
+                            }
+                        }
                         selectedSelection?.Load(_testLoadProgressViewModel,token);
                         // Selection is set even when the load was cancelled; the revert pass that
                         // follows sets it back to the old test.
@@ -873,11 +875,14 @@ namespace AltaRo.Framework.ViewModel
         }
 
         /// <summary>
-        /// Unlike FillGeneralInfo, the selection is set after OnTestChanged runs, so TestChanged
-        /// listeners still see the previous SelectedTestViewModel.
+        /// As in FillGeneralInfo, the selection is set before OnTestChanged runs, so the new test gets
+        /// the export folder. The shared graph settings, which CreateNewFile gave the new test for
+        /// its setup, go back to the old test while it unloads, so its axes are saved as its own.
         /// </summary>
         private void OnNewTest(TestViewModel testViewModel)
         {
+            if (SelectedTestViewModel is not null)
+                SelectedTestViewModel.GraphParamsViewModel = GraphParamsViewModel;
             SelectedTestViewModel?.Unload();
 
             testViewModel.GraphParamsViewModel = GraphParamsViewModel;
@@ -887,8 +892,8 @@ namespace AltaRo.Framework.ViewModel
 
             testViewModel.SaveGeneralInfo(testViewModel.ForceTestDataSource);
             StoredTest.Add(testViewModel);
-            OnTestChanged(testViewModel);
             SelectedTestViewModel = testViewModel;
+            OnTestChanged(testViewModel);
         }
 
 
