@@ -4,6 +4,7 @@ using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/mvvm", "DevExpress.Mvvm.UI")]
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/editors", "DevExpress.Xpf.Editors.Settings")]
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/printing", "DevExpress.Xpf.Printing")]
 
 namespace DevExpress.Office
 {
@@ -13,13 +14,6 @@ namespace DevExpress.Office
 }
 
 namespace DevExpress.Xpf.Editors.Popups.Native
-{
-    internal static class NamespaceHolder
-    {
-    }
-}
-
-namespace DevExpress.Xpf.Printing
 {
     internal static class NamespaceHolder
     {

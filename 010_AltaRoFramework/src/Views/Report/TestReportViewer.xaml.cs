@@ -15,19 +15,11 @@ namespace AltaRo.Framework.Views.Report
     public partial class TestReportViewer : MahApps.Metro.Controls.MetroWindow
     {
         /// <summary>
-        /// Window with an empty grid; the constructor only loads the XAML.
+        /// Window with the report's document preview; the constructor only loads the XAML.
         /// </summary>
         public TestReportViewer()
         {
             InitializeComponent();
         }
-
-        /// <summary>
-        /// Empty handler; loading the window runs no extra setup.
-        /// </summary>
-        private void Window_Loaded(object sender, RoutedEventArgs e)
-        {
-        }
-
     }
 }
