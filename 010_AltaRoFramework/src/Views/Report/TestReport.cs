@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using AltaRo.Framework.Enums;
-using AltaRo.Framework.Model;
 using AltaRo.Framework.ViewModel;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
@@ -10,9 +6,9 @@ using DevExpress.XtraReports.UI;
 namespace AltaRo.Framework.Views.Report
 {
     /// <summary>
-    /// The program's built-in test report: the test's name, the chosen runs with their results
-    /// and statistics, and the graph's axis channels. ReportViewModel finds it in the program's
-    /// assembly, fills its parameters and hands it to the report renderer.
+    /// The program's built-in test report: the test's name, the chosen runs and the graph's axis
+    /// channels, as parameters. ReportViewModel finds it in the program's assembly, fills its
+    /// parameters and hands it to the report renderer.
     /// </summary>
     public class TestReport : XtraReport, ITestReport
     {
@@ -27,14 +23,5 @@ namespace AltaRo.Framework.Views.Report
         public bool IsSubReport => false;
 
         public ETestChart ChartSupport => ETestChart.Single | ETestChart.Overlay;
-
-        /// <summary>
-        /// Run row ids of the chosen runs, as ReportViewModel passes them (TestRunNumber).
-        /// </summary>
-        private IEnumerable<int> RunRowIds => (Parameters["TestRunNumber"].Value as long[])?.Select(Convert.ToInt32);
-
-        public ResultReportItem[] Results => TestViewModel?.ReportViewModel.GetResultReportItems(RunRowIds);
-
-        public StatisticsReportItem[] Statistics => TestViewModel?.ReportViewModel.GetStatisticsReportItems(RunRowIds);
     }
 }
