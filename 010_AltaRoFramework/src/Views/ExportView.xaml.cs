@@ -1,4 +1,8 @@
+using System;
+using System.Linq;
 using System.Windows.Controls;
+using AltaRo.Framework.Enums;
+using AltaRo.Framework.ViewModel;
 
 namespace AltaRo.Framework.Views
 {
@@ -8,11 +12,28 @@ namespace AltaRo.Framework.Views
     public partial class ExportView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; export options come from bindings.
+        /// The data export command's parameters: the kind of data to export.
+        /// </summary>
+        public static readonly Tuple<bool, object> Readings = Tuple.Create<bool, object>(true, EDataType.Readings);
+        public static readonly Tuple<bool, object> Results = Tuple.Create<bool, object>(true, EDataType.Results);
+
+        /// <summary>
+        /// Code-behind loads the XAML and hands the chosen runs to the export and report setups;
+        /// the other options come from bindings.
         /// </summary>
         public ExportView()
         {
             InitializeComponent();
+        }
+
+        private void OnRunsSelected(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is TestViewModel test)
+            {
+                var runs = ((ListBox)sender).SelectedItems.OfType<TestRecordViewModel>().Select(p => (object)p.TestRecord).ToList();
+                test.DataExportViewModel.SetupParams.SelectedTestRecordObjects = runs;
+                test.ReportViewModel.SetupParams.SelectedTestRecordObjects = runs.ToList();
+            }
         }
     }
 }
