@@ -13,10 +13,11 @@ namespace RALMEFEN.Jallatix.Devices
 {
     /// <summary>
     /// A test the gauge runs in stages. Start zeroes the device when a data source is set to zero
-    /// at the beginning, drives a stand in the TcmMode direction, and from the start condition on
-    /// marks the readings as drive readings relative to the first of them. With auto detection
-    /// the gauge reports the drive limit (and, with UseGaugeStopCondition, stops there) and a
-    /// break: a fall from the peak by ChangeValue once the peak has passed the threshold.
+    /// at the beginning (or is the one channel zeroed), drives a stand in the TcmMode direction,
+    /// and from the start condition on marks the readings as drive readings relative to the first
+    /// of them. It reports the drive limit (and, with UseGaugeStopCondition, stops there) and a
+    /// break: a fall from the peak by ChangeValue once the peak has passed the threshold; the
+    /// stages' AutoDetectionEnabled tells the sink whether the gauge detected them.
     /// </summary>
     public abstract class DfTestBase : ICloneable
     {
@@ -96,7 +97,7 @@ namespace RALMEFEN.Jallatix.Devices
             _paused = _limitReported = _breakReported = false;
             _driveOffset = null;
             _peak = 0;
-            if (ZeroStage.IsEnabled && ZeroStage.DataSources.Values.Any(p => p == EZero.Beginning || p == EZero.BothEnds))
+            if (ZeroStage.IsEnabled && ZeroStage.DataSources.Values.Any(p => p == EZero.Beginning || p == EZero.BothEnds || p == EZero.Enabled))
                 _device.Zero();
             Measurement.Test = this;
             Drive();
@@ -157,10 +158,10 @@ namespace RALMEFEN.Jallatix.Devices
                 return;
 
             var limit = LimitStage.DriveLimit;
-            if (!_limitReported && LimitStage.IsEnabled && limit.AutoDetectionEnabled && Value(packet, limit.DataSource, limit.Limit.Value) >= Math.Abs(limit.Limit.Value.Value))
+            if (!_limitReported && LimitStage.IsEnabled && Value(packet, limit.DataSource, limit.Limit.Value) >= Math.Abs(limit.Limit.Value.Value))
             {
                 _limitReported = true;
-                sink.OnLimitReached(packet, true);
+                sink.OnLimitReached(packet, limit.AutoDetectionEnabled);
                 if (UseGaugeStopCondition)
                 {
                     Stop();
@@ -168,10 +169,10 @@ namespace RALMEFEN.Jallatix.Devices
                 }
             }
 
-            if (!_breakReported && BreakStage.IsEnabled && BreakStage.AutoDetectionEnabled && IsBreak(packet))
+            if (!_breakReported && BreakStage.IsEnabled && IsBreak(packet))
             {
                 _breakReported = true;
-                sink.OnBreakDetected(_peak < 0 ? EPeak.Compression : EPeak.Tension, packet, true);
+                sink.OnBreakDetected(_peak < 0 ? EPeak.Compression : EPeak.Tension, packet, BreakStage.AutoDetectionEnabled);
             }
         }
 

@@ -871,7 +871,7 @@ namespace AltaRo.Framework.Model
 
         public void OnBreakDetected(EPeak direction, IReadingPacket breakValue, bool breakOnGauge)
         {
-            BreakDetectedValue = new CalculatedGaugeReading(TestID, breakValue as ReadingPacket);
+            BreakDetectedValue = new CalculatedGaugeReading(TestID, breakValue as ReadingPacket, (breakValue as StagedReadingPacket)?.DriveOffset);
         }
 
         public void OnOverloaded()
