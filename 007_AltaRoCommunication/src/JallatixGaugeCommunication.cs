@@ -391,9 +391,9 @@ namespace AltaRo.Communication
             {
                 try
                 {
-                    // Only compression and tension peaks are requested. A read failure returns
-                    // null rather than throwing.
-                    registers = measurement.GetPeakReadings(RALMEFEN.Jallatix.Devices.Enums.EPeak.Compression, RALMEFEN.Jallatix.Devices.Enums.EPeak.Tension);
+                    // Tension first, then compression, the order the readers take them in. A read
+                    // failure returns null rather than throwing.
+                    registers = measurement.GetPeakReadings(RALMEFEN.Jallatix.Devices.Enums.EPeak.Tension, RALMEFEN.Jallatix.Devices.Enums.EPeak.Compression);
                 }
                 catch (Exception ex)
                 {
