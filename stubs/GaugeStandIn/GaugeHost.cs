@@ -1,11 +1,15 @@
 // Stand-in for a gauge (DF2, DF3) or a TCM test stand, the hardware the program's drivers talk
 // to. It serves the drivers' text lines on a TCP port of 127.0.0.1 and answers each line with one
-// line, from its own state: the load put on it, the zero, the peaks since the last zero, and for a
-// stand the crosshead position, which moves at the set speed while it jogs (only after ACTIVATE).
+// line, from its own state: the load put on it, the zero, the peaks since the last zero, the
+// polarity it is set to, the reading filter it was given (an average over the last readings), and
+// for a stand the crosshead position, which moves at the set speed while it jogs (only after
+// ACTIVATE).
 // A command it does not know, or may not run, is answered "ERR <reason>".
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -22,6 +26,8 @@ namespace GaugeStandIn
         private double _speed;
         private int _jog;
         private DateTime _jogSince;
+        private int _average = 1;
+        private readonly Queue<double> _readings = new Queue<double>();
 
         public GaugeHost(string family, string model, string unit)
         {
@@ -42,6 +48,12 @@ namespace GaugeStandIn
         public bool Activated { get; private set; }
         public double TensionPeak { get; private set; }
         public double CompressionPeak { get; private set; }
+
+        /// <summary>
+        /// The polarity set on the gauge, which POL? answers: normal (1), in which the program runs
+        /// its compression tests, or reversed (0), in which it runs its tension tests.
+        /// </summary>
+        public bool NormalPolarity { get; set; }
 
         /// <summary>
         /// Load on the gauge, as it would read without zero; the peaks follow it.
@@ -130,19 +142,24 @@ namespace GaugeStandIn
                     case "ID?":
                         return $"{Family},{Model},{SerialNumber},{Firmware},{Unit}";
                     case "READ?":
-                        return IsStand ? $"{Text(Position)},{Text(_load - _zero)}" : Text(_load - _zero);
+                        var load = Filtered(_load - _zero);
+                        return IsStand ? $"{Text(Position)},{Text(load)}" : Text(load);
                     case "ZERO":
                         if (IsStand)
                             _position = 0;
                         _zero = _load;
+                        _readings.Clear();
                         TensionPeak = CompressionPeak = 0;
                         return "OK";
                     case "PEAK?" when words.Length == 2 && (words[1] == "T" || words[1] == "C"):
                         var peak = Text(words[1] == "T" ? TensionPeak : CompressionPeak);
                         return IsStand ? $"{peak},{Text(Position)}" : peak;
                     case "POL?":
-                        return "1";
-                    case "FILTER" when words.Length == 3:
+                        return NormalPolarity ? "1" : "0";
+                    case "FILTER" when words.Length == 3 && (words[1] == "0" || words[1] == "1") && int.TryParse(words[2], out var length) && length >= 0:
+                        // Option 1 averages the last readings, as many as the length; 0 none.
+                        _average = words[1] == "1" ? Math.Max(1, length) : 1;
+                        _readings.Clear();
                         return "OK";
                     case "ACTIVATE" when IsStand:
                         Activated = true;
@@ -170,6 +187,17 @@ namespace GaugeStandIn
                         return $"ERR unknown command {command}";
                 }
             }
+        }
+
+        /// <summary>
+        /// The reading through the filter: the mean of the last readings it keeps.
+        /// </summary>
+        private double Filtered(double reading)
+        {
+            _readings.Enqueue(reading);
+            while (_readings.Count > _average)
+                _readings.Dequeue();
+            return _readings.Average();
         }
 
         public void Dispose()

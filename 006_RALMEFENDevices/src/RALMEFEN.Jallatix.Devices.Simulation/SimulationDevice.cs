@@ -113,7 +113,10 @@ namespace RALMEFEN.Jallatix.Devices.Simulation
             return new PeakReading(Identifier(_quantity), new Amount(peak == EPeak.Tension ? _maximum : _minimum, unit), null);
         }
 
-        protected internal override bool ReadPolarity() => true;
+        /// <summary>
+        /// Reversed polarity: the largest reading is the tension peak, as for tension tests.
+        /// </summary>
+        protected internal override bool ReadPolarity() => false;
 
         protected internal override void SetFilter(EFilter option, int value)
         {

@@ -187,7 +187,8 @@ namespace RALMEFEN.Jallatix.Devices
         }
 
         /// <summary>
-        /// Whether the gauge reads tension as positive ("POL?" answers 1 or 0).
+        /// Whether the gauge is in normal polarity, the one for compression tests ("POL?" answers 1
+        /// or 0).
         /// </summary>
         protected internal virtual bool ReadPolarity() => Exchange("POL?") == "1";
 
