@@ -876,23 +876,13 @@ namespace RALMEFEN.ResultManager
                         qResult.Rows[i][minor] = Math.Abs(x);
                 }
 
-                double xkey0 = Convert.ToDouble(qResult.Rows[0][major]);
-                double xkey1 = Convert.ToDouble(qResult.Rows[qResult.Rows.Count - 1][major]);
-
-                // The bounds are swapped so the lower one comes first when the data runs downward
-                // along the major axis.
-                if (xkey0 > xkey1)
-                {
-                    // swap
-                    double t = xkey0; xkey0 = xkey1; xkey1 = t;
-                }
-
-                // Three-point Simpson samples only both ends and the midpoint of the range, each
-                // taken through the nearest-row lookup, so the area is a coarse estimate. The
-                // product unit is minor times major, e.g. N times mm, then converted to its base
-                // unit.
-                result = new Amount(
-                    MathNet.Numerics.Integration.SimpsonRule.IntegrateThreePoint(x => Intercept(qResult, major, minor, x), xkey0, xkey1), minorAxis.Unit) * (new Amount(1, majorAxis.Unit));
+                // The trapezoids between successive readings, in the order the readings came; data
+                // running downward along the major axis gives the same area. The product unit is
+                // minor times major, e.g. N times mm, then converted to its base unit.
+                double area = 0;
+                for (int i = 1; i < qResult.Rows.Count; i++)
+                    area += (Convert.ToDouble(qResult.Rows[i][major]) - Convert.ToDouble(qResult.Rows[i - 1][major])) * (Convert.ToDouble(qResult.Rows[i][minor]) + Convert.ToDouble(qResult.Rows[i - 1][minor])) / 2;
+                result = new Amount(Math.Abs(area), minorAxis.Unit) * (new Amount(1, majorAxis.Unit));
                 //merge units to their base units.
                 Unit tuBase = BaseUnits.GetBaseUnit(UnitTypeMapper.FromUnitType(result.Unit.UnitType));
                 result = result.ConvertedTo(tuBase);
