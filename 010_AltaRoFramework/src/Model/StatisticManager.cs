@@ -69,12 +69,12 @@ namespace AltaRo.Framework.Model
 						if (staResult.ResultType == EResultType.CalculatedResult)
 						{
 							// Column i is indexed over every result, while type7Index counts only
-							// the live-calculation ones. NaN values are dropped, so each column
-							// may use a different number of records.
+							// the live-calculation ones. Missing and NaN values are dropped, so each
+							// column may use a different number of records.
 							var extractedVales = calcResultCollection.Where(resultCollection =>
 							                                                 !double.IsNaN(
 								                                                 Convert.ToDouble(resultCollection.ElementAt(i)
-									                                                 .ResultValue)))
+									                                                 .ResultValue ?? double.NaN)))
 							                                         .Select(resultCollection => resultCollection.ElementAt(i))
 							                                         .ToArray();
 							if (extractedVales.Any())
