@@ -247,6 +247,26 @@ namespace AltaRo.Framework.Views
             gs.Owner = Application.Current.MainWindow;
             gs.ShowDialog();     
         }
+
+        /// <summary>
+        /// The runs chosen in the runs list become the test's selected runs, which the run actions
+        /// (delete, copy) work on.
+        /// </summary>
+        private void OnRunSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var runs = (ListView)sender;
+            if (runs.DataContext is TestViewModel testViewModel)
+                testViewModel.SelectedTestRecords = runs.SelectedItems.Cast<TestRecordViewModel>().ToList();
+        }
+
+        /// <summary>
+        /// Opens the note of the run on whose row the button is; OK saves it.
+        /// </summary>
+        private void OnEditNote(object sender, RoutedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is TestRecordViewModel run)
+                new TestRecordNoteView { DataContext = run.TestRecord, Owner = this }.ShowDialog();
+        }
     }
 
     
