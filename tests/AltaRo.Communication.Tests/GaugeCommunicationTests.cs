@@ -84,6 +84,8 @@ namespace AltaRo.Communication.Tests
             return agent;
         }
 
+        // The peaks come tension first, as TestViewModel and TestRecord read them; a gauge in the
+        // polarity for tension fits a tension test (TestViewModel asks no question).
         [Fact]
         public void Gauge_WithoutStand_RefusesToJog_ButGivesItsPeaks()
         {
@@ -94,7 +96,8 @@ namespace AltaRo.Communication.Tests
                 communicator.Connect(Gauge(host));
 
                 Assert.Throws<NotSupportedException>(() => communicator.Jog(EJog.Up, true));
-                Assert.Equal(new[] { -3f, 7f }, communicator.GetPeakRegisters().Select(p => p.Reading));
+                Assert.Equal(new[] { 7f, -3f }, communicator.GetPeakRegisters().Select(p => p.Reading));
+                Assert.True(communicator.IsInPositivePolarity(normalDirection: false));
             }
         }
 

@@ -22,7 +22,7 @@ namespace DradeLix.Tests
     {
         /// <summary>
         /// Receives the gauge's events as TestViewModel and TestRecord do: the drive readings
-        /// become the run's readings, and a reached limit stops the test.
+        /// become the run's readings, and a reached limit or a break stops the test.
         /// </summary>
         private class Run : IForceMeasuringEvents
         {
@@ -30,6 +30,8 @@ namespace DradeLix.Tests
             public readonly List<IGaugeReading> Readings = new List<IGaugeReading>();
             public readonly ManualResetEventSlim Stopped = new ManualResetEventSlim();
             public int Received;
+            public bool? LimitOnGauge;
+            public IGaugeReading Break;
 
             public void OnReadingReceived(IReadingPacket[] readings)
             {
@@ -40,12 +42,20 @@ namespace DradeLix.Tests
 
             public void OnLimitReached(IReadingPacket limitValue, bool limitOnGauge)
             {
+                LimitOnGauge = limitOnGauge;
+                Test.Stop();
+                Stopped.Set();
+            }
+
+            public void OnBreakDetected(EPeak direction, IReadingPacket breakValue, bool breakOnGauge)
+            {
+                // TestRecord.OnBreakDetected
+                Break = new CalculatedGaugeReading(1, breakValue as ReadingPacket, (breakValue as StagedReadingPacket)?.DriveOffset);
                 Test.Stop();
                 Stopped.Set();
             }
 
             public void OnLimitReached(Amount value) { }
-            public void OnBreakDetected(EPeak direction, IReadingPacket breakValue, bool breakOnGauge) { }
             public void OnOverloaded() { }
             public void OnTestAutoStopped() { }
             public void OnError(EResponseError error) { }
@@ -60,41 +70,81 @@ namespace DradeLix.Tests
             dataSource.CommitTransaction();
         }
 
-        // A run on the simulated gauge (its stored readings replayed, load rising by 2 N) with a
-        // stop limit at 5 N records the readings up to the one that reached the limit.
-        [Fact]
-        public void ARun_IsRecorded_UpToItsStopLimit()
+        /// <summary>
+        /// A setup as the setup editors leave it: the load zeroed at the start (its own zero
+        /// option), a stop limit and break detection (a fall by half from a peak past 10 N), both
+        /// watched by the program, not the gauge.
+        /// </summary>
+        private static TestSetupParams Setup(double stopLimit)
         {
-            const string name = "DradeLix.Tests-run";
+            var setup = new TestSetupParams(new Df3Test(Sources) { TcmMode = EDirection.Negative }, Sources) { DataRate = 100 };
+            setup.AutoZero.ZeroOption = EAutoZero.Force;
+            setup.StopLimit.IsEnabled = true;
+            setup.StopLimit.LimitValue.Value = stopLimit;
+            setup.BreakDetector.IsEnabled = true;
+            setup.BreakDetector.Threshold.Value = 10;
+            setup.BreakDetector.ChangeValue.Value = 50;
+            return setup;
+        }
+
+        /// <summary>
+        /// Runs the setup on the simulated gauge as JallatixGaugeCommunication.Start does, after
+        /// the live readings have read it once. The gauge replays its stored readings, one every
+        /// 10 ms: a load of 6 N, then 6, 8, 12, 16, 20, 10, 4 N.
+        /// </summary>
+        private static Run Simulate(TestSetupParams setup)
+        {
             var folder = Path.Combine(Path.GetTempPath(), "DradeLix.Tests-simulation");
             Directory.CreateDirectory(folder);
-            File.WriteAllLines(Path.Combine(folder, "readings.csv"), new[] { "Time,Force", "0,0", "10,2", "20,4", "30,6", "40,8", "50,10" });
+            File.WriteAllLines(Path.Combine(folder, "readings.csv"), new[] { "Time,Force", "0,6", "10,6", "20,8", "30,12", "40,16", "50,20", "60,10", "70,4" });
             var device = new SimulationDevice(EQuantity.Force);
             device.SetParameters(folder, new Dictionary<string, Unit> { { "Time", TimeUnits.MilliSecond }, { "Force", ForceUnits.Newton } });
-            var setup = new TestSetupParams(new Df3Test(Sources) { TcmMode = EDirection.Negative }, Sources) { DataRate = 100 };
-            setup.StopLimit.IsEnabled = true;
-            setup.StopLimit.DriveLimit.AutoDetectionEnabled = true;
-            setup.StopLimit.LimitValue.Value = 5;
             var run = new Run { Test = setup.Test };
             var measurement = (IForceMeasurement)device.Measurement;
             measurement.MeasuringEventSink = run;
             measurement.CollectionMode = ECollectionMode.Collection;
+            measurement.GetCurrentReading();
 
-            // JallatixGaugeCommunication.Start(test)
             setup.Test.ExecutionDataSources = Sources;
             setup.Test.UseGaugeStopCondition = false;
             setup.Test.Configure(device);
             setup.Test.Start();
             Assert.True(run.Stopped.Wait(5000));
-            SpinWait.SpinUntil(() => run.Received >= 8, 5000);
+            SpinWait.SpinUntil(() => run.Received >= 10, 5000);
             measurement.StopDataCollection();
+            return run;
+        }
 
+        private static double[] Loads(Run run)
+        {
+            lock (run.Readings)
+                return run.Readings.Select(p => (double)p.Load).ToArray();
+        }
+
+        // Zeroed at the start, the run reads 0, 2, 6, 10, 14, 4 N. With a stop limit of 12 N it
+        // stops at 14 N; with one of 30 N at the break, 4 N, 50 ms into the run, and both the run
+        // and its break are stored and read back.
+        [Fact]
+        public void ARun_StopsAtItsLimitOrAtABreak_AndIsRecorded()
+        {
+            var limited = Simulate(Setup(12));
+            Assert.Equal(new[] { 0.0, 2, 6, 10, 14 }, Loads(limited));
+            Assert.False(limited.LimitOnGauge);
+            Assert.Null(limited.Break);
+
+            var broken = Simulate(Setup(30));
+            Assert.Equal(new[] { 0.0, 2, 6, 10, 14, 4 }, Loads(broken));
+            Assert.Null(broken.LimitOnGauge);
+            Assert.Equal(50, broken.Break.Time);
+
+            const string name = "DradeLix.Tests-run";
             var dataSource = Create(name);
             var runId = AddRun(name, AddTest(name, "Pull", false), 0);
-            lock (run.Readings)
-                Write(dataSource, runId, run.Readings);
-            Assert.Equal(new[] { 0.0, 2, 4, 6 }, Rows(dataSource, "LoadTestReading", runId).Select(p => System.Convert.ToDouble(p["Force"])));
-            Assert.Equal(new[] { 0, 10, 20, 30 }, Rows(dataSource, "LoadTestReading", runId).Select(p => System.Convert.ToInt32(p["Time"])));
+            lock (broken.Readings)
+                Write(dataSource, runId, broken.Readings);
+            Assert.Equal(new[] { 0.0, 2, 6, 10, 14, 4 }, Rows(dataSource, "LoadTestReading", runId).Select(p => System.Convert.ToDouble(p["Force"])));
+            Assert.Equal(new[] { 0, 10, 20, 30, 40, 50 }, Rows(dataSource, "LoadTestReading", runId).Select(p => System.Convert.ToInt32(p["Time"])));
+            Assert.Equal(4f, (float)Call(dataSource, "GetBreakDetectorValue", runId, broken.Break.Time, EQuantity.Force));
             dataSource.CloseConnection();
         }
 

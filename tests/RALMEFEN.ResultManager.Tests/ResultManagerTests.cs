@@ -133,9 +133,11 @@ namespace RALMEFEN.ResultManager.Tests
         [Fact]
         public void WorkIsTheAreaUnderLoadOverExtensionUpToThePointChosen()
         {
-            // In joules: 100 N over 1 mm gives 0.05 J; to the peak of the triangle, 0.025 J.
+            // In joules: 100 N over 1 mm gives 0.05 J; the triangle with its peak of 100 N at
+            // 0.5 mm also 0.05 J, and to its peak 0.025 J.
             Assert.Equal(0.05, Value(Curve.Of(101, x => 100 * x), Create(Work.ResultId)), 6);
             var triangle = Curve.Of(101, x => x <= 0.5 ? 200 * x : 200 * (1 - x));
+            Assert.Equal(0.05, Value(triangle, Create(Work.ResultId)), 6);
             Assert.Equal(0.025, Value(triangle, Create(Work.ResultId, Create(ResultsAtMax.ResultId))), 6);
         }
 
@@ -156,6 +158,8 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(new[] { EResultError.MissingDependency, EResultError.MissingEvents },
                 status.Errors.OrderBy(e => e.Data == npe ? 0 : 1).Select(e => e.Code).ToArray());
             Assert.Equal(100, curve.GetCalculation(ResultsAtMax.CalculationId, max.GetUniqueName(ResultsAtMax.CalculationId)).Value.Value, 3);
+            // A result without the one it depends on says so by the name TestRecord shows as no value.
+            Assert.Equal(EResultError.NoDependentResult, Create(LoadAtUpperYieldResult.ResultId).Calculate(curve, null, null));
         }
     }
 }
