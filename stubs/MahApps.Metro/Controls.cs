@@ -1,7 +1,9 @@
 // Stand-in for MahApps.Metro (WPF window and control styling): MetroWindow, the base of the
-// program's windows, is a plain Window, and NumericUpDown keeps its value and reports changes
+// program's windows, is a plain Window, and NumericUpDown is a text box whose number is its
+// bindable Value, taken when it loses focus and kept at or above Minimum, that reports changes
 // to it. Only the members the program calls, and the XAML namespace its views use,
 // xmlns:mah="http://metro.mahapps.com/winfx/xaml/controls".
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -15,25 +17,48 @@ namespace MahApps.Metro.Controls
     {
     }
 
-    public class NumericUpDown : Control
+    public class NumericUpDown : TextBox
     {
-        private double? _value;
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double?), typeof(NumericUpDown),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, CoerceValue));
 
         public event RoutedPropertyChangedEventHandler<double?> ValueChanged;
 
         public double? Value
         {
-            get { return _value; }
-            set
-            {
-                double? oldValue = _value;
-                _value = value;
-                if (oldValue != value)
-                    ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double?>(oldValue, value));
-            }
+            get { return (double?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
 
         public double Minimum { get; set; }
+
+        private static object CoerceValue(DependencyObject d, object value)
+        {
+            var minimum = ((NumericUpDown)d).Minimum;
+            return value is double number && number < minimum ? minimum : value;
+        }
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (NumericUpDown)d;
+            control.Text = Format(e.NewValue as double?);
+            control.ValueChanged?.Invoke(control, new RoutedPropertyChangedEventArgs<double?>((double?)e.OldValue, (double?)e.NewValue));
+        }
+
+        /// <summary>
+        /// The number typed is taken when the box loses focus; the text then shows the value kept.
+        /// </summary>
+        protected override void OnLostFocus(RoutedEventArgs e)
+        {
+            base.OnLostFocus(e);
+            SetCurrentValue(ValueProperty, Parse(Text));
+            Text = Format(Value);
+        }
+
+        private static string Format(double? value) => value?.ToString(CultureInfo.CurrentCulture) ?? string.Empty;
+
+        private static double? Parse(string text) =>
+            double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out var number) ? number : (double?)null;
     }
 }
 
