@@ -321,10 +321,11 @@ namespace AltaRo.Framework.ViewModel
             {
                 var activeDataSources = SelectableDataSources.Where(p => p.IsEnabled && p.Object.QuantityType != EQuantity.Force).Select(q => q.Object).ToList();
 
-                // The first force data source is always placed first in the connection list,
-                // whether or not it was selected, and may be null if none is supported.
-                activeDataSources.Insert(0, MainViewModel.SupportedDataSources
-                    .FirstOrDefault(p => p.Connection.QuantityType == EQuantity.Force));
+                // A force test always has the first force data source first in its connection
+                // list, whether or not it was selected; other tests take none, as NewFile does.
+                if (SelectedTestInfo.Object.PrimarySource == EQuantity.Force)
+                    activeDataSources.Insert(0, MainViewModel.SupportedDataSources
+                        .FirstOrDefault(p => p.Connection.QuantityType == EQuantity.Force));
 
                 var testViewModel = MainViewModel.CreateNewFile(SelectedTestInfo.Object, TestName, activeDataSources.Select(p => p.Connection).ToArray());
 
@@ -429,7 +430,8 @@ namespace AltaRo.Framework.ViewModel
         public TestCreationViewModel(MainViewModel mainViewModel, EDialogOption option)
         {
             // TestSetup and Result edit the loaded test and open at pages 1 and 3; every other
-            // option creates a new test from page 0.
+            // option, or either of them with no test loaded, creates a new test from page 0.
+            if (mainViewModel.SelectedTestViewModel == null) option = EDialogOption.TestOption;
             _testCreationOption = option is EDialogOption.TestSetup or EDialogOption.Result ? ETestCreation.Edit : ETestCreation.New;
             _wizardIndex = option switch
             {
