@@ -1127,7 +1127,7 @@ namespace AltaRo.Framework.ViewModel
                 // Counts ignored rows too, so sequence numbers continue after every stored row.
                 _sequenceNo = testRecords.Rows.Count;
                 int recordCount = testRecords.Select("TestStatus <> 'Ignore'").Length;
-                string progressFormat = string.Format("LOCTest_LoadRecordContent".GetLocalizedString(), 0, recordCount);
+                string progressFormat = "LOCTest_LoadRecordContent".GetLocalizedString();
                 _logger.Debug("Loading Test Record initiated-------");
                 foreach (DataRow dataRow in (InternalDataCollectionBase)testRecords.Rows)
                 {
@@ -1146,7 +1146,7 @@ namespace AltaRo.Framework.ViewModel
                         if (TestRecords.Count % 10 == 0)
                         {
                             int loadedCount = TestRecords.Count;
-                            testLoadProgressExtendedViewModel.Update((double)loadedCount / (double)recordCount * 100.0, string.Format(progressFormat, (object)loadedCount));
+                            testLoadProgressExtendedViewModel.Update((double)loadedCount / (double)recordCount * 100.0, string.Format(progressFormat, loadedCount, recordCount));
                         }
                     }
                 }
@@ -1306,11 +1306,10 @@ namespace AltaRo.Framework.ViewModel
 
         internal TestViewModel CloneSetup(bool isTemplate, ForceTestDataSource ftDataSource)
         {
-            // A template copies from the selected record only; with no record selected it gets a
-            // fresh test instance.
+            // The copy takes the selected record's setup, or the current setup with no record
+            // selected.
             Model.Test forTest = TestProvider.Instance.GetTestInstance(TestInfo, _settings);
-            if (!isTemplate || SelectedTestRecord != null)
-                forTest.CopyFrom(_test, SelectedTestRecord, isTemplate);
+            forTest.CopyFrom(_test, SelectedTestRecord, isTemplate);
             return new TestViewModel(_owner, forTest, _readingSink, _communicator, Test.ResultManager, ResultViewModel.StatisticsViewModel, ftDataSource ?? ForceTestDataSource, _settings);
         }
 
@@ -1379,7 +1378,15 @@ namespace AltaRo.Framework.ViewModel
             return null;
         }
 
-        public void BeginSetup(ETestCreation testOption) => ResultViewModel.BeginSetup(testOption);
+        /// <summary>
+        /// The setup edited is the test's current one, which the next run takes, not the setup of
+        /// the run selected last.
+        /// </summary>
+        public void BeginSetup(ETestCreation testOption)
+        {
+            SelectedTestRecord = null;
+            ResultViewModel.BeginSetup(testOption);
+        }
 
         internal void LoadSetup() => this._test.Load(this.ForceTestDataSource, this.TestInfo, true);
     }
