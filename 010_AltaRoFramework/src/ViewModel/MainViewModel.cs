@@ -562,6 +562,15 @@ namespace AltaRo.Framework.ViewModel
             CurrentIndex++;
             if (CurrentIndex == 1 && _lastCreatedTestViewModel != null)
             {
+                // The dialog may have changed the kind after the pending test was made: it is made
+                // again of the chosen kind, with the name and description entered.
+                if (_lastCreatedTestViewModel.TestInfo != SelectedTestInfo)
+                {
+                    var generalInfo = _lastCreatedTestViewModel.GeneralInfo;
+                    _lastCreatedTestViewModel = NewPendingTest();
+                    _lastCreatedTestViewModel.GeneralInfo.Name = generalInfo.Name;
+                    _lastCreatedTestViewModel.GeneralInfo.Description = generalInfo.Description;
+                }
                 FillGeneralInfo(_lastCreatedTestViewModel);
             }
 
@@ -893,11 +902,26 @@ namespace AltaRo.Framework.ViewModel
 
 
         /// <summary>
-        /// Force tests exclude torque sources and all other tests exclude force sources; time and
-        /// extension are always offered. The pending test lives in _lastCreatedTestViewModel only
-        /// while the modal dialog is open.
+        /// The pending test lives in _lastCreatedTestViewModel only while the modal dialog is open;
+        /// each dialog starts at step 0.
         /// </summary>
         protected override void NewFile(object parameter)
+        {
+            CurrentIndex = 0;
+            _lastCreatedTestViewModel = NewPendingTest();
+            if (TestGeneralDialogService is not null)
+            {
+                SelectedPage = EDialogOption.None;
+                TestGeneralDialogService.ShowDialog(this, new object[] { StoredTest.ToList() });
+                _lastCreatedTestViewModel = null;
+            }
+        }
+
+        /// <summary>
+        /// A test of the kind SelectedTestInfo names. Force tests exclude torque sources and all
+        /// other tests exclude force sources; time and extension are always offered.
+        /// </summary>
+        private TestViewModel NewPendingTest()
         {
             var dataSources = SelectedTestInfo.PrimarySource==StandardUnits.EQuantity.Force?
                         SupportedDataSources.Where(p => p.Connection.QuantityType != StandardUnits.EQuantity.Torque):
@@ -908,13 +932,7 @@ namespace AltaRo.Framework.ViewModel
             newTest.ResultManager = _resultManager;
             newTest.DataSources = dataSources.Select(p => p.Connection).ToArray();
 
-            _lastCreatedTestViewModel = new TestViewModel(this, newTest, _readingSink, _gaugeCommunication, _resultManager, _statisticViewModel, _forceTestDataSource, _configurationViewModel.GeneralSettings);
-            if (TestGeneralDialogService is not null)
-            {
-                SelectedPage = EDialogOption.None;
-                TestGeneralDialogService.ShowDialog(this, new object[] { StoredTest.ToList() });
-                _lastCreatedTestViewModel = null;
-            }
+            return new TestViewModel(this, newTest, _readingSink, _gaugeCommunication, _resultManager, _statisticViewModel, _forceTestDataSource, _configurationViewModel.GeneralSettings);
         }
 
         /// <summary>

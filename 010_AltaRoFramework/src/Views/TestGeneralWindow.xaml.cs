@@ -24,11 +24,12 @@ namespace AltaRo.Framework.Views
 
         /// <summary>
         /// The test is the view model itself, or, when the main view model opens the window for a
-        /// new test, its pending test. The argument is the list whose names the new name must not
-        /// repeat.
+        /// new test, its pending test, whose kind is then chosen here. The argument is the list
+        /// whose names the new name must not repeat.
         /// </summary>
         public void SetParams(ExtendedViewModelBase extendedViewModel, params object[] args)
         {
+            testKindPanel.Visibility = extendedViewModel is MainViewModel ? Visibility.Visible : Visibility.Collapsed;
             _testViewModel = extendedViewModel as TestViewModel ?? (extendedViewModel as MainViewModel)?.LastCreatedTestViewModel;
             _existingTests = args?.OfType<List<TestViewModel>>().FirstOrDefault();
             generalInfoPanel.DataContext = _testViewModel?.GeneralInfo;
