@@ -2,6 +2,9 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using AltaRo.Common;
 using AltaRo.DataAccess;
 using AltaRo.Framework.Model;
 using RALMEFEN.Test.Common;
@@ -152,6 +155,32 @@ namespace DradeLix.Tests
             dataSource.ExecuteDBMethod(ProgramDatabase.Sql("DeleteVersion"));
             dataSource.CloseConnection();
             Assert.False(UpgradeDb(dataSource, ProgramDatabase.PathOf(name)));
+        }
+
+        // At start LoadTest reads the main data source on a worker thread while the UI thread
+        // fills the unit conversion table in a transaction; commands of both keep their own
+        // parameters, readers and transaction.
+        [Fact]
+        public void TwoThreads_OnOneDataSource_KeepTheirCommandsApart()
+        {
+            const string name = "DradeLix.Tests-threads";
+            var dataSource = ProgramDatabase.Create(name);
+            var run = ProgramDatabase.AddRun(name, ProgramDatabase.AddTest(name, "threads", false), 0);
+            var done = false;
+            var worker = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                    Assert.Single(ProgramDatabase.Rows(dataSource, "LoadTests"));
+            });
+            ProgramDatabase.Call(dataSource, "UpdateUnitConversionTable");
+            for (var i = 0; i < 300; i++)
+                ProgramDatabase.Call(dataSource, "SaveTestReading", run, new GaugeReading(0, i, i));
+            Volatile.Write(ref done, true);
+            worker.Wait();
+
+            Assert.Equal(Enumerable.Range(0, 300), ProgramDatabase.Rows(dataSource, "LoadTestReading", run).Select(p => System.Convert.ToInt32(p["Force"])));
+            Assert.NotEqual(0L, dataSource.ExecuteDBMethod(ProgramDatabase.Sql("UnitConversionRowCount")).Rows[0][0]);
+            dataSource.CloseConnection();
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 using NLog;
 
@@ -10,6 +11,9 @@ namespace AltaRo.DataAccess
     /// Runs commands on one SQLite database file. Commands take part in the transaction in
     /// progress; a nested BeginTransaction joins it, and the first Commit or Rollback ends it, so
     /// a step that fails between its Begin and Commit leaves no transaction open behind it.
+    /// Threads may share one manager: each has its own parameters and reader, a command runs and
+    /// its rows are read under the connection's lock, and a transaction holds that lock from its
+    /// Begin to its end, so no other thread's command runs inside it.
     /// </summary>
     public class DBManager : IDBManager
     {
@@ -19,8 +23,8 @@ namespace AltaRo.DataAccess
 
         private readonly SqliteConnection _connection;
         private SqliteTransaction _transaction;
-        private SqliteParameter[] _parameters;
-        private IDataReader _dataReader;
+        private readonly ThreadLocal<SqliteParameter[]> _parameters = new ThreadLocal<SqliteParameter[]>();
+        private readonly ThreadLocal<IDataReader> _dataReader = new ThreadLocal<IDataReader>();
 
         #endregion
 
@@ -61,14 +65,17 @@ namespace AltaRo.DataAccess
         public void Close()
         {
             CloseReader();
-            _transaction?.Dispose();
-            _transaction = null;
-            _connection.Close();
+            lock (_connection)
+            {
+                if (_transaction != null)
+                    EndTransaction();
+                _connection.Close();
+            }
         }
 
         public void CreateParameters(int paramsCount)
         {
-            _parameters = new SqliteParameter[paramsCount];
+            _parameters.Value = new SqliteParameter[paramsCount];
         }
 
         /// <summary>
@@ -78,11 +85,12 @@ namespace AltaRo.DataAccess
         {
             if (objValue != null && !(objValue is IConvertible || objValue is byte[] || objValue is Guid || objValue is TimeSpan || objValue is DateTimeOffset))
                 objValue = objValue.ToString();
-            _parameters[index] = new SqliteParameter(paramName, objValue ?? DBNull.Value);
+            _parameters.Value[index] = new SqliteParameter(paramName, objValue ?? DBNull.Value);
         }
 
         public int ExecuteNonQuery(CommandType commandType, string commandText)
         {
+            lock (_connection)
             using (var command = CreateCommand(commandType, commandText))
             {
                 return command.ExecuteNonQuery();
@@ -91,6 +99,7 @@ namespace AltaRo.DataAccess
 
         public object ExecuteScalar(CommandType commandType, string commandText)
         {
+            lock (_connection)
             using (var command = CreateCommand(commandType, commandText))
             {
                 return command.ExecuteScalar();
@@ -98,40 +107,65 @@ namespace AltaRo.DataAccess
         }
 
         /// <summary>
-        /// The reader stays open until CloseReader, Close or the next ExecuteReader.
+        /// The rows are read under the lock; the reader over them stays until CloseReader, Close or
+        /// this thread's next ExecuteReader.
         /// </summary>
         public IDataReader ExecuteReader(CommandType commandType, string commandText)
         {
             CloseReader();
-            var command = CreateCommand(commandType, commandText);
-            _dataReader = command.ExecuteReader(CommandBehavior.Default);
-            return _dataReader;
+            var table = new DataTable();
+            lock (_connection)
+            using (var command = CreateCommand(commandType, commandText))
+            using (var reader = command.ExecuteReader(CommandBehavior.Default))
+            {
+                table.Load(reader);
+            }
+            _dataReader.Value = table.CreateDataReader();
+            return _dataReader.Value;
         }
 
         public void CloseReader()
         {
-            _dataReader?.Dispose();
-            _dataReader = null;
+            _dataReader.Value?.Dispose();
+            _dataReader.Value = null;
         }
 
+        /// <summary>
+        /// The thread that begins a transaction keeps the lock until the transaction ends.
+        /// </summary>
         public void BeginTransaction()
         {
+            Monitor.Enter(_connection);
             if (_transaction == null)
                 _transaction = _connection.BeginTransaction();
+            else
+                Monitor.Exit(_connection);
         }
 
         public void CommitTransaction()
         {
-            _transaction?.Commit();
-            _transaction?.Dispose();
-            _transaction = null;
+            lock (_connection)
+            {
+                if (_transaction != null)
+                    try { _transaction.Commit(); } finally { EndTransaction(); }
+            }
         }
 
         public void RollbackTransaction()
         {
-            _transaction?.Rollback();
-            _transaction?.Dispose();
-            _transaction = null;
+            lock (_connection)
+            {
+                if (_transaction != null)
+                    try { _transaction.Rollback(); } finally { EndTransaction(); }
+            }
+        }
+
+        /// <summary>
+        /// Ends the transaction even when its Commit or Rollback failed, and gives up the lock.
+        /// </summary>
+        private void EndTransaction()
+        {
+            try { _transaction.Dispose(); } finally { _transaction = null; Monitor.Exit(_connection); }
         }
 
         private SqliteCommand CreateCommand(CommandType commandType, string commandText)
@@ -140,9 +174,9 @@ namespace AltaRo.DataAccess
             command.CommandType = commandType;
             command.CommandText = commandText;
             command.Transaction = _transaction;
-            if (_parameters != null)
+            if (_parameters.Value != null)
             {
-                foreach (var parameter in _parameters)
+                foreach (var parameter in _parameters.Value)
                 {
                     if (parameter != null)
                         command.Parameters.Add(parameter);
