@@ -23,6 +23,29 @@ namespace DradeLix.Tests
 
             Assert.Equal(("LOCLicense_VerificationErrorMessage", MessageButton.YesNo, MessageIcon.Error), box.Shown.Single());
             Assert.Equal(dialogResult, license.DialogResult);
+
+            // Opened again, the window closes on Cancel: DialogCloser closes it when DialogResult changes.
+            var window = new ActivationWindow();
+            ProgramHost.Set(license, nameof(LicenseViewModel.LicenseDialogService), window);
+            license.ActivateLicenseCommand.Execute(null);
+            Assert.True(window.Closed);
+        }
+
+        private class ActivationWindow : AltaRo.Common.IDialogService
+        {
+            public bool Closed;
+
+            public bool? ShowDialog(object viewModel, params object[] args)
+            {
+                var license = (LicenseViewModel)viewModel;
+                license.PropertyChanged += (s, e) => Closed |= e.PropertyName == nameof(LicenseViewModel.DialogResult);
+                license.CancelCommand.Execute(null);
+                return license.DialogResult;
+            }
+
+            public bool IsVisible => false;
+
+            public bool Close(int id) => false;
         }
 
         [Fact]

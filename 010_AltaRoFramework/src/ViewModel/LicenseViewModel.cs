@@ -108,6 +108,8 @@ namespace AltaRo.Framework.ViewModel
         private void OnActivateLicense()
         {
             var ds = LicenseDialogService;
+            // The window closes when DialogResult changes, so it opens with none.
+            DialogResult = null;
             // Status is refreshed only when the dialog returns true. Cancel or close leaves it
             // unchanged.
             if (ds?.ShowDialog(this) == true)
