@@ -1,10 +1,13 @@
 // Stand-in for the device agent, the local web service at the program's ServiceUrl setting that
-// knows the TCM stands attached to the machine and lets one application at a time use each. It
-// listens on 127.0.0.1 and answers the two requests the program sends, in JSON: Query
-// (GET /json/reply/Query) with the devices it was told of (in the agent's own DeviceInfo and
-// DeviceStatusResponse of part 002), and Access (/json/reply/Access, the request in the body for
-// POST, in the query string for DELETE): POST grants a known device that no other application
-// holds, DELETE releases it for the application that holds it.
+// knows the TCM stands attached to the machine and lets one application at a time use each, and
+// for the update service, which the program asks at the same setting. It listens on 127.0.0.1 and
+// answers the requests the program sends, in JSON: Query (GET /json/reply/Query) with the devices
+// it was told of (in the agent's own DeviceInfo and DeviceStatusResponse of part 002), Access
+// (/json/reply/Access, the request in the body for POST, in the query string for DELETE): POST
+// grants a known device that no other application holds, DELETE releases it for the application
+// that holds it; and ProductUpdate (GET /json/syncreply/ProductUpdate) with the updates it was
+// given of the named product, newest first, only the newest with NewestVersionOnly (part 002's
+// ProductUpdateResponse).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +16,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using GarvoNia.Updates.Objects;
 using Newtonsoft.Json;
 using RALMEFEN.DeviceAgent.Common;
 
@@ -40,6 +44,8 @@ namespace DeviceAgent
         public string Url => $"http://127.0.0.1:{Port}/";
 
         public List<DeviceInfo> Devices { get; } = new List<DeviceInfo>();
+
+        public List<ProductUpdateDetail> ProductUpdates { get; } = new List<ProductUpdateDetail>();
 
         /// <summary>
         /// The application that holds the named device, or null.
@@ -91,6 +97,10 @@ namespace DeviceAgent
                         Application = request.QueryString["Application"]
                     }, grant: false);
                     break;
+                case "GET /json/syncreply/ProductUpdate":
+                    bool.TryParse(request.QueryString["NewestVersionOnly"], out var newestOnly);
+                    answer = Updates(request.QueryString["Product"], newestOnly);
+                    break;
             }
 
             var response = context.Response;
@@ -114,6 +124,20 @@ namespace DeviceAgent
                 else if (success)
                     _holders.Remove(device.Name);
                 return new { Device = device ?? request.Device, request.Application, IsSuccess = success };
+            }
+        }
+
+        private ProductUpdateResponse Updates(string product, bool newestOnly)
+        {
+            lock (_sync)
+            {
+                var updates = ProductUpdates.Where(p => p.Product == product)
+                    .OrderByDescending(p => new Version(p.MajorVersion, p.MinorVersion, p.PatchVersion, p.BuildNumber ?? 0)).ToList();
+                return new ProductUpdateResponse
+                {
+                    ProductUpdate = new ProductUpdate { Product = product, NewestVersionOnly = newestOnly },
+                    ProductUpdates = newestOnly ? updates.Take(1).ToList() : updates
+                };
             }
         }
 

@@ -3,6 +3,8 @@ using System.Net.Sockets;
 using System.Threading;
 using AltaRo.Framework.ViewModel;
 using DevExpress.Mvvm;
+using DeviceAgent;
+using GarvoNia.Updates.Objects;
 using Xunit;
 
 namespace DradeLix.Tests
@@ -49,12 +51,21 @@ namespace DradeLix.Tests
         }
 
         [Fact]
-        public void About_ShowsTheProgramsVersion_AndWithNoUpdateServiceThereIsNoUpdate()
+        public void About_ShowsTheProgramsVersion_AndTheUpdateServicesNewerRelease()
         {
             // MainViewModel's AboutCommand passes itself, which the About view model does not read.
             var about = new AboutUsViewModel(null);
             Assert.Equal(typeof(MainViewModel).Assembly.GetName().Version, about.Version);
 
+            using (var agent = new AgentHost())
+            {
+                agent.ProductUpdates.Add(new ProductUpdateDetail { Product = typeof(MainViewModel).Assembly.GetName().Name, MajorVersion = about.Version.Major + 1 });
+                ProgramHost.UseServiceAt(agent.Url);
+                Assert.True(AboutUsViewModel.TryScanSoftwareUpdate(about.Version, out var newer));
+                Assert.Equal(about.Version.Major + 1, newer.MajorVersion);
+            }
+
+            // With no update service there is no update.
             var unused = new TcpListener(IPAddress.Loopback, 0);
             unused.Start();
             ProgramHost.UseServiceAt($"http://127.0.0.1:{((IPEndPoint)unused.LocalEndpoint).Port}/");
