@@ -46,7 +46,8 @@ namespace AltaRo.Communication.WebApi
             }
             catch (Exception ex)
             {
-                Logger.Debug(ex, $"Error while fetching Device Models from {ConfigurationManager.AppSettings["ServiceUrl"]}");
+                // The message names a different setting than the URL used above.
+                Logger.Debug(ex, $"Error while fetching Device Models from {ConfigurationManager.AppSettings["ForceSetupApiUrl"]}");
             }
             return default(TResponse);
         }
