@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class AverageResult : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public AverageResult()
             : base(_resultId, "Average", "Avg", "Average of a data source", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false, false, new[] { "Average" })
         {

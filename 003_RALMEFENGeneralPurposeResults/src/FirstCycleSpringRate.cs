@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class FirstCycleSpringRate : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public FirstCycleSpringRate()
             : base(_resultId, "First Cycle Spring Rate", "Spring Rate 1", "Spring rate of the first cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, false, false, SpringRateConfig.EventNames)
         {

@@ -15,9 +15,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class FirstCycleWork : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public FirstCycleWork()
             : base(_resultId, "First Cycle Work", "Work 1", "Work done in the first cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
         {

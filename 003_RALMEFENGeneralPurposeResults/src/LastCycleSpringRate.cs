@@ -13,9 +13,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class LastCycleSpringRate : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public LastCycleSpringRate()
             : base(_resultId, "Last Cycle Spring Rate", "Spring Rate N", "Spring rate of the last cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, false, false, SpringRateConfig.EventNames)
         {

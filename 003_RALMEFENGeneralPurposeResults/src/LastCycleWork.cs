@@ -15,9 +15,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class LastCycleWork : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public LastCycleWork()
             : base(_resultId, "Last Cycle Work", "Work N", "Work done in the last cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
         {

@@ -12,9 +12,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ModulusOfElasticity : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ModulusOfElasticity()
             : base(_resultId, "Modulus of Elasticity", "E", "Modulus of elasticity from stress and strain", new CategoryList { "Modulus" }, new ResultIdCollection(), GetCalculations(), null, false, false, ModulusConfig.EventNames)
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ModulusSlope : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ModulusSlope()
             : base(_resultId, "Slope", "Slope", "Slope of load over extension", new CategoryList { "Modulus" }, new ResultIdCollection(), GetCalculations(), null, false, false, ModulusConfig.EventNames)
         {

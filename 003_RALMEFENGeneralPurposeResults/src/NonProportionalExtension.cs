@@ -13,9 +13,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class NonProportionalExtension : ResultFromPoint
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public NonProportionalExtension()
             : base(_resultId, "Non Proportional Extension", "NPE", "Extension at the chosen point less its elastic part", new CategoryList { "Elongation" }, new ResultIdCollection { ModulusSlope.ResultId }, GetCalculations(), null, false, false, null)
         {

@@ -13,9 +13,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class PercentageNonProportionalElongation : ResultFromPoint
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageNonProportionalElongation()
             : base(_resultId, "Percentage Non-Proportional Elongation", "PNPE", "Percentage strain at the chosen point less its elastic part", new CategoryList { "Elongation" }, new ResultIdCollection { ModulusOfElasticity.ResultId }, GetCalculations(), null, false, false, null)
         {

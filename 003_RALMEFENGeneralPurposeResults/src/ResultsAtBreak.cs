@@ -13,9 +13,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtBreak : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtBreak()
             : base(_resultId, "Break", "Break", "Value of the chosen channel at break", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Break" })
         {

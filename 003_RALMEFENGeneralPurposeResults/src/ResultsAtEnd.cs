@@ -13,9 +13,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtEnd : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtEnd()
             : base(_resultId, "End", "End", "Value of the chosen channel at the end of the test", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "End" })
         {

@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtFirstCycle : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtFirstCycle()
             : base(_resultId, "First Cycle", "Cycle 1", "Values at first cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "First Cycle" })
         {

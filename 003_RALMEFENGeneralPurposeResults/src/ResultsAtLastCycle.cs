@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtLastCycle : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtLastCycle()
             : base(_resultId, "Last Cycle", "Cycle N", "Values at last cycle", new CategoryList { "Cycle" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Last Cycle" })
         {

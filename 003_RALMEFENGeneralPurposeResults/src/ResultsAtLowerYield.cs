@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtLowerYield : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtLowerYield()
             : base(_resultId, "Lower Yield", "Lower Yield", "Value of the chosen channel at the lower yield point", new CategoryList { "Yield" }, new ResultIdCollection { YieldDefinition.ResultId }, GetCalculations(), null, true, false, new[] { "Lower Yield" })
         {

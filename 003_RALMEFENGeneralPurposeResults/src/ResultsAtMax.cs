@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtMax : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtMax()
             : base(_resultId, "Maximum", "Max", "Value at max load or extension", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Maximum" })
         {

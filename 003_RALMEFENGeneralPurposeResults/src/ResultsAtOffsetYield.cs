@@ -14,9 +14,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class ResultsAtOffsetYield : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ResultsAtOffsetYield()
             : base(_resultId, "Offset Yield", "Offset Yield", "Offset yield results", new CategoryList { "Yield" }, new ResultIdCollection { ModulusSlope.ResultId }, GetCalculations(), null, true, false, new[] { "Offset Yield" })
         {

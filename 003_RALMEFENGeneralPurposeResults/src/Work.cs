@@ -12,9 +12,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable]
     public class Work : ResultFromPoint
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public Work()
             : base(_resultId, "Work", "Work", "Work done as the integral of load over extension", new CategoryList { "Work" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
         {

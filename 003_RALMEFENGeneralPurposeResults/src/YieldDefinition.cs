@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults
     [Serializable()]
     public class YieldDefinition : ResultBase
     {
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public YieldDefinition()
             : base(_resultId, "Yield Definition", "Yield", "Holds the yield configuration shared by the yield results", new CategoryList { "Yield" }, new ResultIdCollection(), GetCalculations(), null, false, false, null)
         {

@@ -17,9 +17,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class AverageExtensionResult : SimpleAliasWithResultSelector<AverageResult>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public AverageExtensionResult()
             : base("Average Extension", "Average of the chosen extension", new Guid("189B9448-CDC3-4160-A825-19AA4D8839D8"), new Guid("189B9448-CDC3-4160-A825-19AA4D8839D8"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)AverageResult.EProp.AverageDS, ResultDataPointHelper.CrossheadDataPoint)
         {

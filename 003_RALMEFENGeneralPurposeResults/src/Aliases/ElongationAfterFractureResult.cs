@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class ElongationAfterFractureResult : ResultSimpleAlias<NonProportionalExtension>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public ElongationAfterFractureResult()
             : base("Elongation After Fracture", new CategoryList { "Elongation" }, "Non-proportional extension taken at break", new Guid("9635239B-BC7A-439F-984C-C0448594C6B3"), new Guid("9635239B-BC7A-439F-984C-C0448594C6B3"), false, null, new ResultIdCollection { ModulusSlope.ResultId })
         {

@@ -35,9 +35,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public LoadAtLowerYieldResult()
             : base("Load At Lower Yield", "Load at the lower yield point", ResultId)
         {
@@ -49,9 +46,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class ExtensionAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public ExtensionAtLowerYieldResult()
             : base("Extension At Lower Yield", "Extension at the lower yield point", ResultId)
         {
@@ -84,9 +78,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StressAtLowerYieldResult()
             : base("Stress At Lower Yield", "Stress at the lower yield point", ResultId)
         {
@@ -99,9 +90,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentStrainAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentStrainAtLowerYieldResult()
             : base("Percent Strain At Lower Yield", "Percentage strain at the lower yield point", ResultId)
         {
@@ -129,9 +117,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrainAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StrainAtLowerYieldResult()
             : base("Strain At Lower Yield", "Strain at the lower yield point", ResultId)
         {
@@ -160,9 +145,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrengthAtLowerYieldResult : LowerYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StrengthAtLowerYieldResult()
             : base("Strength At Lower Yield", "Strength at the lower yield point", ResultId)
         {

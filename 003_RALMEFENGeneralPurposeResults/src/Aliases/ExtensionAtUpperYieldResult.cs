@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class ExtensionAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public ExtensionAtUpperYieldResult()
             : base("Extension At Upper Yield", "Extension at the upper yield point", ResultId)
         {

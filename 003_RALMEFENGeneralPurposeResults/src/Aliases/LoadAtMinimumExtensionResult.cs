@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtMinimumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public LoadAtMinimumExtensionResult()
             : base("Load At Minimum Extension", "Load at the smallest value of the chosen extension", new Guid("DAA035FD-A691-4409-84B7-E270F1A4B620"), new Guid("DAA035FD-A691-4409-84B7-E270F1A4B620"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMin.EProp.MinDS, ResultDataPointHelper.CrossheadDataPoint)
         {

@@ -8,9 +8,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public LoadAtUpperYieldResult()
             : base("Load At Upper Yield", "Load at the upper yield point", ResultId)
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MOE : ResultSimpleAlias<ModulusOfElasticity>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MOE()
             : base("MOE", new CategoryList { "Modulus" }, "Modulus of elasticity", ResultId, CalculationId, false, null, new ResultIdCollection())
         {

@@ -19,9 +19,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MaximumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumExtensionResult()
             : base("Maximum Extension", "Largest value of the chosen extension", new Guid("95695ADB-DAEE-4339-B9AC-CAFD7738D7C3"), new Guid("95695ADB-DAEE-4339-B9AC-CAFD7738D7C3"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMax.EProp.ResultDS, ResultDataPointHelper.CrossheadDataPoint)
         {
@@ -39,9 +36,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MaximumDeflectionResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumDeflectionResult()
             : base("Maximum Deflection", "Largest value of the chosen deflection", new Guid("655030B2-883C-4B61-AB6E-8B45AE1361AD"), new Guid("655030B2-883C-4B61-AB6E-8B45AE1361AD"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMax.EProp.ResultDS, ResultDataPointHelper.CrossheadDataPoint)
         {
@@ -58,9 +52,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentageTotalElongationAtFractureMaxResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageTotalElongationAtFractureMaxResult()
             : base("Percentage Total Elongation At Fracture Max", "Largest value of the chosen percentage strain", new Guid("7678860D-91C7-49E3-ABDC-D627202E4997"), new Guid("7678860D-91C7-49E3-ABDC-D627202E4997"), new ResultIdCollection(), new CategoryList { "Elongation" }, (int)ResultsAtMax.EProp.ResultDS, ResultDataPointHelper.CrossheadPercentageStrainDataPoint)
         {
@@ -77,9 +68,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class LoadAtMaximumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public LoadAtMaximumExtensionResult()
             : base("Load At Maximum Extension", "Load at the largest value of the chosen extension", new Guid("544DA68A-7987-4FF8-85F5-86771A15D596"), new Guid("544DA68A-7987-4FF8-85F5-86771A15D596"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMax.EProp.MaxDS, ResultDataPointHelper.CrossheadDataPoint)
         {
@@ -97,9 +85,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtMaximumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StressAtMaximumExtensionResult()
             : base("Stress At Maximum Extension", "Stress at the largest value of the chosen extension", new Guid("FDEF3519-453F-4853-9800-A12089591BE0"), new Guid("FDEF3519-453F-4853-9800-A12089591BE0"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMax.EProp.MaxDS, ResultDataPointHelper.CrossheadDataPoint)
         {

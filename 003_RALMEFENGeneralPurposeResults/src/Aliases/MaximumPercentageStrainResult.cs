@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MaximumPercentageStrainResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumPercentageStrainResult()
             : base("Maximum Percentage Strain", "Largest value of the chosen percentage strain", new Guid("280F1084-6EFA-4950-A25F-4C427580E8AF"), new Guid("280F1084-6EFA-4950-A25F-4C427580E8AF"), new ResultIdCollection(), new CategoryList { "Strain" }, (int)ResultsAtMax.EProp.ResultDS, ResultDataPointHelper.CrossheadPercentageStrainDataPoint)
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MaximumStrainResult : SimpleAliasWithResultSelector<ResultsAtMax>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumStrainResult()
             : base("Maximum Strain", "Largest value of the chosen strain", new Guid("32CFEA8E-27CF-4680-81C4-255E555EB5D1"), new Guid("32CFEA8E-27CF-4680-81C4-255E555EB5D1"), new ResultIdCollection(), new CategoryList { "Strain" }, (int)ResultsAtMax.EProp.ResultDS, ResultDataPointHelper.CrossheadStrainDataPoint)
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MinimumDeflectionResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumDeflectionResult()
             : base("Minimum Deflection", "Smallest value of the chosen deflection", new Guid("5E25EFAC-212B-4A78-B708-65922B74FE4A"), new Guid("5E25EFAC-212B-4A78-B708-65922B74FE4A"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMin.EProp.ResultDS, ResultDataPointHelper.CrossheadDataPoint)
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MinimumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumExtensionResult()
             : base("Minimum Extension", "Smallest value of the chosen extension", new Guid("F1C74BDE-0AF5-4407-AFB5-B1BD84B2BA53"), new Guid("F1C74BDE-0AF5-4407-AFB5-B1BD84B2BA53"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMin.EProp.ResultDS, ResultDataPointHelper.CrossheadDataPoint)
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MinimumPercentageStrainResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumPercentageStrainResult()
             : base("Minimum Percentage Strain", "Smallest value of the chosen percentage strain", new Guid("551E42D5-BB37-4E80-B523-8F69C8CF9FF3"), new Guid("551E42D5-BB37-4E80-B523-8F69C8CF9FF3"), new ResultIdCollection(), new CategoryList { "Strain" }, (int)ResultsAtMin.EProp.ResultDS, ResultDataPointHelper.CrossheadPercentageStrainDataPoint)
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class MinimumStrainResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumStrainResult()
             : base("Minimum Strain", "Smallest value of the chosen strain", new Guid("D009A3F0-CAE4-4360-92A8-52E4605C1018"), new Guid("D009A3F0-CAE4-4360-92A8-52E4605C1018"), new ResultIdCollection(), new CategoryList { "Strain" }, (int)ResultsAtMin.EProp.ResultDS, ResultDataPointHelper.CrossheadStrainDataPoint)
         {

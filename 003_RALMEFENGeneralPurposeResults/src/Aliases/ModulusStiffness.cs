@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class ModulusStiffness : ResultSimpleAlias<ModulusSlope>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public ModulusStiffness()
             : base("Stiffness", new CategoryList { "Modulus" }, "Slope of load over extension", ResultId, CalculationId, false, null, new ResultIdCollection())
         {

@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class NonProportionalExtensionAtBreakResult : ResultSimpleAlias<NonProportionalExtension>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public NonProportionalExtensionAtBreakResult()
             : base("Non Proportional Extension At Break", new CategoryList { "Elongation" }, "Non-proportional extension taken at break", new Guid("CADEEA8E-64E8-4BC9-B94D-7E4E7AB63325"), new Guid("CADEEA8E-64E8-4BC9-B94D-7E4E7AB63325"), false, null, new ResultIdCollection { ModulusSlope.ResultId })
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class NonProportionalExtensionAtMaximumLoadResult : ResultSimpleAlias<NonProportionalExtension>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public NonProportionalExtensionAtMaximumLoadResult()
             : base("Non Proportional Extension At Maximum Load", new CategoryList { "Elongation" }, "Non-proportional extension taken at maximum load", new Guid("5ACB8A7D-89DD-4606-9FFB-675CB210E1B6"), new Guid("5ACB8A7D-89DD-4606-9FFB-675CB210E1B6"), false, null, new ResultIdCollection { ModulusSlope.ResultId })
         {

@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentStrainAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentStrainAtUpperYieldResult()
             : base("Percent Strain At Upper Yield", "Percentage strain at the upper yield point", ResultId)
         {

@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentageElongationAfterFractureResult : ResultSimpleAlias<PercentageNonProportionalElongation>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageElongationAfterFractureResult()
             : base("Percentage Elongation After Fracture", new CategoryList { "Elongation" }, "Percentage non-proportional elongation taken at break", new Guid("8D58AA54-657E-4962-BD8C-7CAB74FDCEF5"), new Guid("8D58AA54-657E-4962-BD8C-7CAB74FDCEF5"), false, null, new ResultIdCollection { ModulusOfElasticity.ResultId })
         {

@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentageNonProportionalElongationAtBreakResult : ResultSimpleAlias<PercentageNonProportionalElongation>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageNonProportionalElongationAtBreakResult()
             : base("Percentage Non-Proportional Elongation At Break", new CategoryList { "Elongation" }, "Percentage non-proportional elongation taken at break", new Guid("47B5F04A-3DF0-4FF2-91A3-44F5CE6E5226"), new Guid("47B5F04A-3DF0-4FF2-91A3-44F5CE6E5226"), false, null, new ResultIdCollection { ModulusOfElasticity.ResultId })
         {

@@ -10,9 +10,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentageNonProportionalElongationAtMaximumForceResult : ResultSimpleAlias<PercentageNonProportionalElongation>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageNonProportionalElongationAtMaximumForceResult()
             : base("Percentage Non-Proportional Elongation At Maximum Force", new CategoryList { "Elongation" }, "Percentage non-proportional elongation taken at maximum force", new Guid("B1E76ACB-09C0-4798-9230-66F1891B8BEF"), new Guid("B1E76ACB-09C0-4798-9230-66F1891B8BEF"), false, null, new ResultIdCollection { ModulusOfElasticity.ResultId })
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class PercentageTotalElongationAtFractureMinResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PercentageTotalElongationAtFractureMinResult()
             : base("Percentage Total Elongation At Fracture Min", "Smallest value of the chosen percentage strain", new Guid("EED6869C-02B1-4F3F-B06D-DD499E4E5187"), new Guid("EED6869C-02B1-4F3F-B06D-DD499E4E5187"), new ResultIdCollection(), new CategoryList { "Elongation" }, (int)ResultsAtMin.EProp.ResultDS, ResultDataPointHelper.CrossheadPercentageStrainDataPoint)
         {

@@ -11,9 +11,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrainAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StrainAtUpperYieldResult()
             : base("Strain At Upper Yield", "Strain at the upper yield point", ResultId)
         {

@@ -9,9 +9,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StrengthAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StrengthAtUpperYieldResult()
             : base("Strength At Upper Yield", "Strength at the upper yield point", ResultId)
         {

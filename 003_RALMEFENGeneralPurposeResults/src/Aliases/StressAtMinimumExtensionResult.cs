@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtMinimumExtensionResult : SimpleAliasWithResultSelector<ResultsAtMin>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StressAtMinimumExtensionResult()
             : base("Stress At Minimum Extension", "Stress at the smallest value of the chosen extension", new Guid("3AFA8540-CE96-4ECB-824E-FE863B9C7C53"), new Guid("3AFA8540-CE96-4ECB-824E-FE863B9C7C53"), new ResultIdCollection(), new CategoryList { "Extension" }, (int)ResultsAtMin.EProp.MinDS, ResultDataPointHelper.CrossheadDataPoint)
         {

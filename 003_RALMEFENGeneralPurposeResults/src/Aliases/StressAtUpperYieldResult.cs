@@ -9,9 +9,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class StressAtUpperYieldResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public StressAtUpperYieldResult()
             : base("Stress At Upper Yield", "Stress at the upper yield point", ResultId)
         {

@@ -9,9 +9,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class UpperYieldStrengthResult : UpperYieldAlias
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public UpperYieldStrengthResult()
             : base("Upper Yield Strength", "Stress at the upper yield point", ResultId)
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class WorkToLowerYieldResult : ResultSimpleAlias<Work>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public WorkToLowerYieldResult()
             : base("Work To Lower Yield", new CategoryList { "Work" }, "Work done up to the lower yield point", new Guid("35735753-14DE-4492-9307-64E7543DC844"), new Guid("35735753-14DE-4492-9307-64E7543DC844"), false, null, new ResultIdCollection { YieldDefinition.ResultId })
         {

@@ -7,9 +7,6 @@ namespace RALMEFEN.GeneralPurposeResults.Aliases
     [Serializable]
     public class WorkToUpperYieldResult : ResultSimpleAlias<Work>
     {
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public WorkToUpperYieldResult()
             : base("Work To Upper Yield", new CategoryList { "Work" }, "Work done up to the upper yield point", new Guid("E710ADB8-701D-4AA4-B681-51D0DDD03E1E"), new Guid("E710ADB8-701D-4AA4-B681-51D0DDD03E1E"), false, null, new ResultIdCollection { YieldDefinition.ResultId })
         {

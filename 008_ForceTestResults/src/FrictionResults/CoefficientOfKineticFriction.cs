@@ -18,9 +18,6 @@ namespace ForceTestResults.FrictionResults
         public static readonly Guid ResultId = new Guid("2949F78F-A203-4A11-9E38-6E1193D884E3");
         public static readonly Guid CalculationId = new Guid("E3EBEA9A-4F30-410D-9CA6-C3B43DD1C2C0");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public CoefficientOfKineticFriction()
             : base(ResultId, ResultName, "Kinetic CoF", "Average sliding load divided by the normal force of the sled", new CategoryList { "Friction" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.LoadCapacity), false)
         {

@@ -18,9 +18,6 @@ namespace ForceTestResults.FrictionResults
         public static readonly Guid ResultId = new Guid("11B8DA69-FB69-4779-A0AD-308D10EBB19D");
         public static readonly Guid CalculationId = new Guid("D2777ED3-A577-406B-B05F-8A73383086BF");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public CoefficientOfStaticFriction()
             : base(ResultId, ResultName, "Static CoF", "Peak load divided by the normal force of the sled", new CategoryList { "Friction" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.LoadCapacity), false)
         {

@@ -17,9 +17,6 @@ namespace ForceTestResults.FrictionResults
         public static readonly Guid ResultId = new Guid("4D4470D5-B4B6-440D-9415-D35843F8D5C1");
         public static readonly Guid CalculationId = new Guid("4046614D-83B9-46C2-80FB-896160E9DE1B");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public KineticLoad()
             : base(ResultId, ResultName, "Kinetic Load", "Average load while the sled slides", new CategoryList { "Friction" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

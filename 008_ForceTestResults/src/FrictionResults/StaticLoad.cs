@@ -16,9 +16,6 @@ namespace ForceTestResults.FrictionResults
         public static readonly Guid ResultId = new Guid("D9FC59CE-6BA0-41E8-A916-4964C552992C");
         public static readonly Guid CalculationId = new Guid("77DA92B6-4401-4D1C-ADB8-DA298ED580F1");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public StaticLoad()
             : base(ResultId, ResultName, "Static Load", "Largest load before the sled slides", new CategoryList { "Friction" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { ResultName })
         {

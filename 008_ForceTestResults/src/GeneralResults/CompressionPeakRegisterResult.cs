@@ -14,9 +14,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("13F041E8-AB99-4CEA-B180-AC406A109D4A");
         private static readonly Guid _calculationId = new Guid("047B5FE7-3B01-4F4B-AC97-311242B9D143");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public CompressionPeakRegisterResult()
             : base(_resultId, "Compression Peak Register", "Comp. Peak", "Peak the gauge registered in the compression direction", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

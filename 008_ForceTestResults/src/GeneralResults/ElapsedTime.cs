@@ -17,9 +17,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("963C9D29-978C-41A0-89C0-3F01E595CA74");
         private static readonly Guid _calculationId = new Guid("C43592B3-D56B-4435-83AB-FA59D63D7FD8");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ElapsedTime()
             : base(_resultId, ResultName, "Time", "Time from the first to the last reading in the range", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

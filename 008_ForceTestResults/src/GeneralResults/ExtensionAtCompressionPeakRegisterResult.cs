@@ -14,9 +14,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("612DF48F-86A1-418A-B2AF-59F52DB30337");
         private static readonly Guid _calculationId = new Guid("F0B1954B-A3AE-4483-B979-B898DA131127");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ExtensionAtCompressionPeakRegisterResult()
             : base(_resultId, "Extension at Compression Peak Register", "Ext. at Comp. Peak", "Extension at the peak the gauge registered in the compression direction", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

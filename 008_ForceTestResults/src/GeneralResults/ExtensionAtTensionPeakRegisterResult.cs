@@ -13,9 +13,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("078D9BBF-94B9-411C-8224-2726145D9588");
         private static readonly Guid _calculationId = new Guid("D43B8DB5-682C-4C57-BF99-05F4C83D6054");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ExtensionAtTensionPeakRegisterResult()
             : base(_resultId, "Extension at Tension Peak Register", "Ext. at Tens. Peak", "Extension at the peak the gauge registered in the tension direction", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

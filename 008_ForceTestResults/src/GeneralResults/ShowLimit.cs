@@ -17,9 +17,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("ABF99C78-4A59-4BC3-8CA9-1FA5B073D713");
         private static readonly Guid _calculationId = new Guid("5B0993A9-DAEF-49CF-9034-F4646F50CD80");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public ShowLimit()
             : base(_resultId, "Show Limit", "Limit", "Point where the readings cross the stop limit", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, true, false, new[] { "Limit" })
         {

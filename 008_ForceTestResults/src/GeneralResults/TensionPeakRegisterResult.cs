@@ -11,9 +11,6 @@ namespace ForceTestResults.GeneralResults
         private static readonly Guid _resultId = new Guid("09A9813D-4EBD-404E-AA31-0FF91ADA29B4");
         private static readonly Guid _calculationId = new Guid("8DFD7CCA-62DF-40E6-BC0B-00EA2FA62E91");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public TensionPeakRegisterResult()
             : base(_resultId, "Tension Peak Register", "Tens. Peak", "Peak the gauge registered in the tension direction", new CategoryList { "General" }, new ResultIdCollection(), GetCalculations(), null, false)
         {

@@ -13,9 +13,6 @@ namespace ForceTestResults.PeelingResults
     {
         internal static readonly Guid MaxPeelingLoadResultId = new Guid("03F1DE6F-D226-44A4-BCC1-5AB8DFD4FCA1");
 
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumPeelingLoad()
             : base("Maximum Peeling Load", new CategoryList { "Peel" }, "Largest load over the range", MaxPeelingLoadResultId, MaxPeelingLoadResultId, true)
         {

@@ -17,9 +17,6 @@ namespace ForceTestResults.PeelingResults
         public static readonly Guid ResultId = Guid.Parse("9ABE79F7-518A-48D8-89FC-D270E1E1D8DF");
         public static readonly Guid CalculationId = Guid.Parse("F6018D3C-482C-4914-95E3-C50408758ECD");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public MaximumPeelingResistance()
             : base(ResultId, ResultName, "Max Peel Res.", "Largest load over the range divided by the sample width", new CategoryList { "Peel" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.SampleWidth), false)
         {

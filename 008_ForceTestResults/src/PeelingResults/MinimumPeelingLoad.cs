@@ -15,9 +15,6 @@ namespace ForceTestResults.PeelingResults
     {
         internal static readonly Guid MinPeelingLoadResultId = new Guid("298266CA-171A-4CC1-A2FA-55F3B8509EE0");
 
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumPeelingLoad()
             : base("Minimum Peeling Load", new CategoryList { "Peel" }, "Smallest load over the range", MinPeelingLoadResultId, MinPeelingLoadResultId, true)
         {

@@ -17,9 +17,6 @@ namespace ForceTestResults.PeelingResults
         public static readonly Guid ResultId = Guid.Parse("07F37A8F-F003-49CA-8ABB-335F1A955949");
         public static readonly Guid CalculationId = Guid.Parse("437ECBAD-5B65-4E8F-85DE-38E15B9B604D");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public MinimumPeelingResistance()
             : base(ResultId, ResultName, "Min Peel Res.", "Smallest load over the range divided by the sample width", new CategoryList { "Peel" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.SampleWidth), false)
         {

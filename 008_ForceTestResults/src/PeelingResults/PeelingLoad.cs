@@ -17,9 +17,6 @@ namespace ForceTestResults.PeelingResults
     {
         internal static readonly Guid PeelingLoadResultId = new Guid("66A6F3EF-2A6B-4EAD-84C8-4EB0FBEC9420");
 
-        /// <summary>
-        /// Identity and default settings of the alias; the result manager creates it through this constructor.
-        /// </summary>
         public PeelingLoad()
             : base("Peeling Load", new CategoryList { "Peel" }, "Average load over the range", PeelingLoadResultId, PeelingLoadResultId, false)
         {

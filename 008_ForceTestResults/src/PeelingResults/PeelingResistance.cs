@@ -18,9 +18,6 @@ namespace ForceTestResults.PeelingResults
         public static readonly Guid ResultId = Guid.Parse("9542B0FB-AD2C-4906-9E27-9C0FF9721E97");
         public static readonly Guid CalculationId = Guid.Parse("C1C72ED6-8981-4C45-A49D-C6915B8EEF0E");
 
-        /// <summary>
-        /// Identity and default settings of the result; the result manager creates it through this constructor.
-        /// </summary>
         public PeelingResistance()
             : base(ResultId, ResultName, "Peel Res.", "Average load over the range divided by the sample width", new CategoryList { "Peel" }, new ResultIdCollection(), GetCalculations(), new ForceTestParameterConstraint(ETestParameter.SampleWidth), false)
         {
