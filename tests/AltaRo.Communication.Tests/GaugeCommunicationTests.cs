@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Configuration;
-using System.Configuration.Internal;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AltaRo.Communication.WebApi;
@@ -17,6 +13,7 @@ using RALMEFEN.Devices;
 using RALMEFEN.Jallatix.Devices;
 using RALMEFEN.Test.Common;
 using StandardUnits;
+using Tests;
 using TypedUnits;
 using Xunit;
 
@@ -38,30 +35,6 @@ namespace AltaRo.Communication.Tests
             public void OnLimitReached(Amount value) { }
         }
 
-        /// <summary>
-        /// The test host's configuration, with the program's ServiceUrl setting pointed at the agent.
-        /// </summary>
-        private class Settings : IInternalConfigSystem
-        {
-            private static readonly FieldInfo Current = typeof(ConfigurationManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Single(p => p.FieldType == typeof(IInternalConfigSystem));
-            private readonly IInternalConfigSystem _host = (IInternalConfigSystem)Current.GetValue(null);
-            private readonly NameValueCollection _appSettings = new NameValueCollection();
-
-            public static void UseAgentAt(string url)
-            {
-                _ = ConfigurationManager.AppSettings;
-                var settings = Current.GetValue(null) as Settings ?? new Settings();
-                settings._appSettings["ServiceUrl"] = url;
-                Current.SetValue(null, settings);
-            }
-
-            public object GetSection(string configKey) => configKey == "appSettings" ? _appSettings : _host.GetSection(configKey);
-
-            public void RefreshConfig(string sectionName) => _host.RefreshConfig(sectionName);
-
-            public bool SupportsUserConfig => _host.SupportsUserConfig;
-        }
-
         private static ICommunication Link(GaugeHost host) => new TcpIpCommunication(new TcpIpConnection("127.0.0.1", host.Port));
 
         private static SerialPortGaugeDevice Gauge(GaugeHost host)
@@ -80,7 +53,7 @@ namespace AltaRo.Communication.Tests
         {
             var agent = new AgentHost();
             agent.Devices.Add(new RALMEFEN.DeviceAgent.Common.DeviceInfo { Name = StandName, Type = "TCM", Model = "TCM-1", SerialNo = "T-9" });
-            Settings.UseAgentAt(agent.Url);
+            ServiceSettings.Use(agent.Url);
             return agent;
         }
 
@@ -120,7 +93,7 @@ namespace AltaRo.Communication.Tests
         {
             var unused = new TcpListener(IPAddress.Loopback, 0);
             unused.Start();
-            Settings.UseAgentAt($"http://127.0.0.1:{((IPEndPoint)unused.LocalEndpoint).Port}/");
+            ServiceSettings.Use($"http://127.0.0.1:{((IPEndPoint)unused.LocalEndpoint).Port}/");
             unused.Stop();
 
             using (var communicator = new JallatixGaugeCommunication(new Sink()))

@@ -1,6 +1,3 @@
-using System.Collections.Specialized;
-using System.Configuration;
-using System.Configuration.Internal;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
@@ -15,6 +12,7 @@ using RALMEFEN.Communication;
 using RALMEFEN.DeviceAgent.Common;
 using RALMEFEN.Jallatix.Devices;
 using RALMEFEN.Test.Common;
+using Tests;
 using Xunit;
 
 namespace DradeLix.Tests
@@ -96,27 +94,6 @@ namespace DradeLix.Tests
             public override Language CurrentLangauge() => new Language(System.Globalization.CultureInfo.GetCultureInfo(_name), string.Empty);
 
             public override string GetString(string ID) => ID;
-        }
-
-        private class ServiceSettings : IInternalConfigSystem
-        {
-            private static readonly FieldInfo Current = typeof(ConfigurationManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Single(p => p.FieldType == typeof(IInternalConfigSystem));
-            private readonly IInternalConfigSystem _host = (IInternalConfigSystem)Current.GetValue(null);
-            private readonly NameValueCollection _appSettings = new NameValueCollection();
-
-            public static void Use(string url)
-            {
-                _ = ConfigurationManager.AppSettings;
-                var settings = Current.GetValue(null) as ServiceSettings ?? new ServiceSettings();
-                settings._appSettings["ServiceUrl"] = url;
-                Current.SetValue(null, settings);
-            }
-
-            public object GetSection(string configKey) => configKey == "appSettings" ? _appSettings : _host.GetSection(configKey);
-
-            public void RefreshConfig(string sectionName) => _host.RefreshConfig(sectionName);
-
-            public bool SupportsUserConfig => _host.SupportsUserConfig;
         }
     }
 
