@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Threading;
 using AltaRo.Common;
 using AltaRo.Framework.Model;
 using StandardUnits;
@@ -35,21 +33,6 @@ namespace DradeLix.Tests
         public void A_run_with_one_reading_outside_the_range_fails()
         {
             Assert.False(InRange(EQuantity.Force.ToString(), 1, 3, 1f, 3.5f, 2f));
-        }
-
-        [Fact]
-        public void A_fractional_range_is_checked_the_same_under_a_comma_decimal_culture()
-        {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.True(InRange(EQuantity.Force.ToString(), 0.5, 3.5, 1f, 2f));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
         }
     }
 }

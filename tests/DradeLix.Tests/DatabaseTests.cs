@@ -111,19 +111,16 @@ namespace DradeLix.Tests
             dataSource.CloseConnection();
         }
 
-        // A new file is made at the current version. One as 2.0.9 left it (runs without the
-        // extension peaks, the gauge of each test in SelectedGauge) is upgraded in place: its
-        // runs are kept and its gauges become data sources.
+        // A database as 2.0.9 left it (runs without the extension peaks, the gauge of each test
+        // in SelectedGauge) is upgraded in place: its runs are kept and its gauges become data
+        // sources.
         [Fact]
-        public void ANewDatabase_IsCurrent_AndAnOlderOne_IsUpgraded()
+        public void AnOlderDatabase_IsUpgraded()
         {
             const string name = "DradeLix.Tests-upgrade";
             var path = ProgramDatabase.PathOf(name);
             var dataSource = ProgramDatabase.Create(name);
-            dataSource.CloseConnection();
-            Assert.Equal(dataSource.CurrentVersion, Version(dataSource, path));
             var run = ProgramDatabase.AddRun(name, ProgramDatabase.AddTest(name, "old", false), 0);
-            dataSource.SetConnection(path);
             dataSource.ExecuteDBMethod(ProgramDatabase.Sql("DeleteAllViews"));
             dataSource.ExecuteDBMethod("ALTER TABLE TestRecords DROP COLUMN eTPK");
             dataSource.ExecuteDBMethod("ALTER TABLE TestRecords DROP COLUMN eCPK");

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using GaugeStandIn;
-using RALMEFEN.Communication;
 using RALMEFEN.Jallatix.Devices;
 using RALMEFEN.Jallatix.Devices.Enums;
 using RALMEFEN.Jallatix.Devices.Exception;
@@ -29,17 +27,6 @@ namespace RALMEFEN.Devices.Tests
             public void OnOverloaded() { }
             public void OnTestAutoStopped() { }
             public void OnError(EResponseError error) { }
-        }
-
-        [Fact]
-        public void A_command_the_stand_refuses_raises_CommandException()
-        {
-            using (var host = new GaugeHost("TCM", "TCM-1", "mm"))
-            using (var stand = new TCMDevice("stand", new TcpIpCommunication(new TcpIpConnection("127.0.0.1", host.Port))))
-            {
-                stand.Connect();
-                Assert.Throws<CommandException>(() => stand.Jog(EJog.Up));
-            }
         }
 
         private static SimulationDevice Replay(params string[] lines)

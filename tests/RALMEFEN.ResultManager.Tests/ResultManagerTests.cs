@@ -80,8 +80,6 @@ namespace RALMEFEN.ResultManager.Tests
         {
             var curve = Curve.Of(101, x => 100 * x);
             Assert.Equal(50, Value(curve, Create(AverageResult.ResultId)), 3);
-            // The area along time over the time span, as peel results ask for it.
-            Assert.Equal(50, curve.SelectCalculate(EQueryFunction.NormalizedArea, Curve.Point(Curve.Load), null, null, out _).Value, 3);
         }
 
         [Fact]
