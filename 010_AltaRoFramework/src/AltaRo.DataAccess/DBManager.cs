@@ -135,11 +135,21 @@ namespace AltaRo.DataAccess
         /// </summary>
         public void BeginTransaction()
         {
+            var began = false;
             Monitor.Enter(_connection);
-            if (_transaction == null)
-                _transaction = _connection.BeginTransaction();
-            else
-                Monitor.Exit(_connection);
+            try
+            {
+                if (_transaction == null)
+                {
+                    _transaction = _connection.BeginTransaction();
+                    began = true;
+                }
+            }
+            finally
+            {
+                if (!began)
+                    Monitor.Exit(_connection);
+            }
         }
 
         public void CommitTransaction()

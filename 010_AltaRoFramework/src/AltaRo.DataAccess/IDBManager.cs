@@ -4,8 +4,8 @@ using System.Data;
 namespace AltaRo.DataAccess
 {
     /// <summary>
-    /// One database connection with the parameters for the next command, the reader last opened
-    /// and the transaction in progress.
+    /// One database connection with each thread's parameters for its next command and the reader
+    /// it last opened, and the transaction in progress.
     /// </summary>
     public interface IDBManager : IDisposable
     {
@@ -14,8 +14,8 @@ namespace AltaRo.DataAccess
         void Close();
 
         /// <summary>
-        /// Starts a new parameter list of the given size; it is used by every command that follows
-        /// until the next call.
+        /// Starts a new parameter list of the given size; it is used by every command of this
+        /// thread that follows until its next call.
         /// </summary>
         void CreateParameters(int paramsCount);
 
@@ -30,7 +30,8 @@ namespace AltaRo.DataAccess
         void CloseReader();
 
         /// <summary>
-        /// A call while a transaction is in progress joins it.
+        /// A call while this thread's transaction is in progress joins it; another thread's call
+        /// waits until that transaction ends.
         /// </summary>
         void BeginTransaction();
 
