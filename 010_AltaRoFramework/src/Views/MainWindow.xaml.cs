@@ -1,6 +1,7 @@
 using AltaRo.Common;
 using AltaRo.Framework.ViewModel;
 using AltaRo.Framework.Views.Report;
+using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
 using MahApps.Metro.Controls;
 using NLog;
@@ -257,6 +258,25 @@ namespace AltaRo.Framework.Views
             var runs = (ListView)sender;
             if (runs.DataContext is TestViewModel testViewModel)
                 testViewModel.SelectedTestRecords = runs.SelectedItems.Cast<TestRecordViewModel>().ToList();
+        }
+
+        /// <summary>
+        /// Opens the properties of the result whose column header holds the button: OK commits
+        /// them to the column, Cancel sets them back.
+        /// </summary>
+        private void OnEditResult(object sender, RoutedEventArgs e)
+        {
+            var context = ((FrameworkElement)sender).DataContext;
+            if ((context as ForceTestResults.IDisplayResult ?? (context as FrameworkContentElement)?.DataContext as ForceTestResults.IDisplayResult) is ForceTestResults.IDisplayResult result
+                && DataContext is MainViewModel main && main.SelectedTestViewModel is not null)
+            {
+                var properties = new ResultPropertiesViewModel(main.SelectedTestViewModel, result);
+                ((ISupportServices)main).ServiceContainer.GetService<DevExpress.Mvvm.IDialogService>("ResultPropertiesDialogService")?.ShowDialog(new[]
+                {
+                    new UICommand { Caption = "OK", IsDefault = true, Command = properties.CommitResultCommand },
+                    new UICommand { Caption = "Cancel", Command = properties.CancelResultCommand }
+                }, result.ColumnConfig.GivenName, properties);
+            }
         }
 
         /// <summary>
