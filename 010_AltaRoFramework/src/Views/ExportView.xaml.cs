@@ -18,8 +18,9 @@ namespace AltaRo.Framework.Views
         public static readonly Tuple<bool, object> Results = Tuple.Create<bool, object>(true, EDataType.Results);
 
         /// <summary>
-        /// Code-behind loads the XAML and hands the chosen runs to the export and report setups;
-        /// the other options come from bindings.
+        /// Code-behind loads the XAML and makes the chosen runs the test's selected runs (as the
+        /// runs list does), which the data export starts from, and the export and report setups'
+        /// runs; the other options come from bindings.
         /// </summary>
         public ExportView()
         {
@@ -30,7 +31,9 @@ namespace AltaRo.Framework.Views
         {
             if (DataContext is TestViewModel test)
             {
-                var runs = ((ListBox)sender).SelectedItems.OfType<TestRecordViewModel>().Select(p => (object)p.TestRecord).ToList();
+                var selected = ((ListBox)sender).SelectedItems.OfType<TestRecordViewModel>().ToList();
+                test.SelectedTestRecords = selected;
+                var runs = selected.Select(p => (object)p.TestRecord).ToList();
                 test.DataExportViewModel.SetupParams.SelectedTestRecordObjects = runs;
                 test.ReportViewModel.SetupParams.SelectedTestRecordObjects = runs.ToList();
             }
