@@ -396,6 +396,10 @@ namespace AltaRo.Framework.ViewModel
             if(SelectedTestViewModel is not null)
             {
                 SelectedTestViewModel.EditTestEnabled = false;
+                // A new test the wizard made and dropped had the shared graph settings; they come
+                // back to the open test, so its axes are saved as its own.
+                if (TestCreationViewModel.DialogResult != true && TestCreationViewModel.TestCreationOption == ETestCreation.New)
+                    SelectedTestViewModel.GraphParamsViewModel = GraphParamsViewModel;
             }
 
             SelectedPage=EDialogOption.None;
