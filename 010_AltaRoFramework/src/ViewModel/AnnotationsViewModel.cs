@@ -571,8 +571,11 @@ namespace AltaRo.Framework.ViewModel
 				}
 			}
 
-			// The "apply to all" option is offered only when no record was filtered out.
+			// The "apply to all" option is offered only when no record was filtered out; otherwise
+			// the annotation takes records chosen from the list.
 			CanConfigureToAll = TestRecords.Count() == _testViewModel.Test.TestRecords.Count();
+			if (!CanConfigureToAll && SelectedEditableAnnotation is DataPointAnnotationViewModel annotation)
+				annotation.IncludeInAllTest = false;
 		}
 
 		public void Save()

@@ -109,7 +109,7 @@ namespace AltaRo.Framework.ViewModel
           _removeQuestionCommand = new RelayCommand(p =>
           {
             RemovePreTestQuestion();
-          });
+          }, p => SelectedQuestion != null);
         }
 
         return _removeQuestionCommand;

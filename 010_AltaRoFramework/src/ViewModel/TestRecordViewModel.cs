@@ -213,7 +213,7 @@ namespace AltaRo.Framework.ViewModel
         /// Gets or sets the line dash array.
         /// </summary>
         /// <value>
-        /// The line dash array.
+        /// The line dash array. A value that doesn't parse throws before it is stored.
         /// </value>
         public string LineDashArray
         {
@@ -223,8 +223,8 @@ namespace AltaRo.Framework.ViewModel
             }
             set
             {
-                this.TestRecord.LineDashArray = value;
                 this.StrokeDashArray = value == null ? null : DoubleCollection.Parse(value).ToArray();
+                this.TestRecord.LineDashArray = value;
             }
         }
         #endregion

@@ -710,7 +710,10 @@ namespace AltaRo.Framework.ViewModel
             RaisePropertiesChanged("SelectedTestRecords");
         }
 
-        private void OnClearImage() => GeneralInfo.Icon = null;
+        /// <summary>
+        /// A cleared image is an empty array: the setup's comparison and copies read Icon as one.
+        /// </summary>
+        private void OnClearImage() => GeneralInfo.Icon = Array.Empty<byte>();
 
         /// <summary>
         /// Turning record on opens the auto-run dialog and arms the timer; each tick starts a new

@@ -1,5 +1,7 @@
 using AltaRo.Common;
+using AltaRo.Framework.Model;
 using AltaRo.Framework.ViewModel.Annotation;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,12 +13,31 @@ namespace AltaRo.Framework.Views
     public partial class AnnotationInfoView : UserControl
     {
 	    /// <summary>
-	    /// Code-behind only loads the XAML; everything the view shows comes from its bound data
-	    /// context.
+	    /// The view shows its bound annotation; the runs list of the dialog's annotations view
+	    /// model sets the annotation's runs here, as a list's chosen items can't be bound.
 	    /// </summary>
 	    public AnnotationInfoView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the runs the annotation already applies to as chosen.
+        /// </summary>
+        private void OnTestRecordsLoaded(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is IDataPointAnnotationProxyViewModel annotation && annotation.TestRecords != null)
+                annotation.TestRecords.Where(testRecordsListBox.Items.Contains).ToList().ForEach(p => testRecordsListBox.SelectedItems.Add(p));
+        }
+
+        /// <summary>
+        /// While the annotation doesn't apply to all tests, the runs chosen in the list are its
+        /// runs.
+        /// </summary>
+        private void OnTestRecordsChosen(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is IDataPointAnnotationProxyViewModel annotation && includeInAllTestCheckBox.IsChecked != true)
+                annotation.TestRecords = testRecordsListBox.SelectedItems.Cast<TestRecord>().ToArray();
         }
     }
 }
