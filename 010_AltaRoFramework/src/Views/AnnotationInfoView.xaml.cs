@@ -22,12 +22,14 @@ namespace AltaRo.Framework.Views
         }
 
         /// <summary>
-        /// Shows the runs the annotation already applies to as chosen.
+        /// Shows the runs the annotation already applies to as chosen, then follows the choice, so
+        /// an edit that keeps the runs keeps the annotation's own record array.
         /// </summary>
         private void OnTestRecordsLoaded(object sender, RoutedEventArgs e)
         {
             if (DataContext is IDataPointAnnotationProxyViewModel annotation && annotation.TestRecords != null)
                 annotation.TestRecords.Where(testRecordsListBox.Items.Contains).ToList().ForEach(p => testRecordsListBox.SelectedItems.Add(p));
+            testRecordsListBox.SelectionChanged += OnTestRecordsChosen;
         }
 
         /// <summary>
