@@ -115,16 +115,7 @@ namespace RALMEFEN.DeviceAgent.Common.TestResult
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                var hashCode = (_completeTestResult != null ? _completeTestResult.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (_resultData != null ? _resultData.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (TestName != null ? TestName.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ RunNumber;
-                hashCode = (hashCode * 397) ^ HasUserStopped.GetHashCode();
-                hashCode = (hashCode * 397) ^ IsPassed.GetHashCode();
-                return hashCode;
-            }
+            return _completeTestResult != null ? _completeTestResult.GetHashCode() : 0;
         }
     }
 
