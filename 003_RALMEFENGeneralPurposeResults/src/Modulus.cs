@@ -389,7 +389,7 @@ namespace RALMEFEN.GeneralPurposeResults
                     chordIntercept1 = null;
                     chordIntercept2 = null;
 
-                    // If the search fails, this case still returns NoError with a null slope and
+                    // If the search fails, this case returns InvalidCalculation with a null slope and
                     // modulus and no events.
                     if (GetSteepestSlopeTimes(source, limitStart, limitEnd, cfg.LoadDataSource,
                         cfg.ExtensionDataSource, cfg.UseGreatestSlopeThreshold, cfg.GreatestSlopeThreshold,
@@ -403,6 +403,10 @@ namespace RALMEFEN.GeneralPurposeResults
                         events.Add(new ResultEvent(chordIntercept2, eventNames[(int)EEventPoints.GreatestSlopePoint2]));
 
                         lines.Add(new ResultLine(chordIntercept1, chordIntercept2, false));
+                    }
+                    else
+                    {
+                        return EResultError.InvalidCalculation;
                     }
 
                     break;
