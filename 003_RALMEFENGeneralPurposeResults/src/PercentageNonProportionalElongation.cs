@@ -118,9 +118,9 @@ namespace RALMEFEN.GeneralPurposeResults
 
                 if (percStrain != null && stressVal != null)
                 {
-                    // Stress over modulus is turned into a plain number to subtract from percent
-                    // strain: 2 % minus 200 MPa / 20000 MPa gives 2 - 0.01.
-                    Amount vic = percStrain - (stressVal / mod).ConvertedTo(Unit.None);
+                    // Stress over modulus is turned into a percent number to subtract from percent
+                    // strain: 2 % minus 200 MPa / 20000 MPa gives 2 - 1.
+                    Amount vic = percStrain - (stressVal / mod).ConvertedTo(Unit.None) * 100;
 
                     if (retValues != null)
                     {
