@@ -128,7 +128,13 @@ namespace RALMEFEN.Communication
         /// </summary>
         public async Task<byte[]> ReadAsync(int numberOfBytes)
         {
-            var response = await _hidDevice.ReadAsync();
+            var readTask = _hidDevice.ReadAsync();
+            if (this.TimeOut > 0 && await Task.WhenAny(readTask, Task.Delay(this.TimeOut)) != readTask)
+            {
+                throw new TimeoutException("The device did not send a report in time");
+            }
+
+            var response = await readTask;
             return response.Data;
         }
 
