@@ -31,9 +31,9 @@ namespace RALMEFEN.Communication
             }
             else if (_dtStart != DateTime.MinValue && _dtStop != DateTime.MinValue)
             {
-                // The stop time is left set, so after a resume Elapsed and IsRunning still read as
-                // stopped until Reset.
+                // Stopped: shift the start time back by the elapsed span and clear the stop time to resume.
                 _dtStart = DateTime.UtcNow - (_dtStop - _dtStart);
+                _dtStop = DateTime.MinValue;
             }
         }
         public void Restart()
