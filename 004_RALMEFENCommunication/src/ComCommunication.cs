@@ -177,8 +177,7 @@ namespace RALMEFEN.Communication
             {
                 var buffer = new byte[numberOfBytes];
 
-                // On time-out the underlying read is not cancelled and keeps running on the
-                // stream.
+                // On time-out the port is closed so the pending read cannot consume the next reply.
                 var count =
                     await _port.BaseStream.ReadAsync(buffer, 0, buffer.Length).WithTimeOut(TimeOut).ConfigureAwait(false);
                 lock (_readBuffer)
@@ -197,6 +196,7 @@ namespace RALMEFEN.Communication
                     $"Attempt to read from {_port.PortName} timed out after {TimeOut} milliseconds. OperationCanceledException message: {e.Message}.";
 
                 Log.Error(e, message);
+                Close();
                 throw new CommunicationException(message, e);
             }
         }

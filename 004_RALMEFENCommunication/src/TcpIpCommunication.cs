@@ -121,8 +121,8 @@ namespace RALMEFEN.Communication
                     _client.ReceiveTimeout = TimeOut;
                     _client.SendTimeout = TimeOut;
 
-                    // A time-out throws OperationCanceledException, which the catch below does not
-                    // handle.
+                    // A time-out throws OperationCanceledException, which the catch below handles by
+                    // discarding the client.
                     var task = await _client.ConnectAsync(_host, _port).WithTimeOut(TimeOut).ConfigureAwait(false);
 
                     // WithTimeOut returns the connect task without awaiting it, so its failure is
@@ -146,6 +146,13 @@ namespace RALMEFEN.Communication
                     }
 
                     throw new CommunicationException($"Attempt to connect to {_host}:{_port} failed. Please see the log file for details.");
+                }
+                catch (OperationCanceledException e)
+                {
+                    _client.Dispose();
+                    _client = null;
+                    _log.Info(e, $"Attempt to connect to {_host}:{_port} timed out after {TimeOut} milliseconds.");
+                    throw new CommunicationException($"Attempt to connect to {_host}:{_port} failed. Please see the log file for details.", e);
                 }
             }
         }
@@ -204,11 +211,23 @@ namespace RALMEFEN.Communication
 
             try
             {
-                // Disposing the reader also closes the network stream, so later reads and writes
-                // fail until reopened.
-                using (var reader = new StreamReader(_stream))
+                // Reads one byte at a time so nothing past the line is consumed and the network
+                // stream stays open.
+                using (var line = new MemoryStream())
                 {
-                    return reader.ReadLine();
+                    int b;
+                    while ((b = _stream.ReadByte()) != -1 && b != '\n')
+                    {
+                        line.WriteByte((byte) b);
+                    }
+
+                    if (b == -1 && line.Length == 0)
+                    {
+                        return null;
+                    }
+
+                    var text = CommunicationEncoding.GetString(line.ToArray());
+                    return text.EndsWith("\r") ? text.Substring(0, text.Length - 1) : text;
                 }
             }
             catch (OperationCanceledException e)
@@ -246,7 +265,7 @@ namespace RALMEFEN.Communication
             {
                 var buffer = new byte[numberOfBytes];
 
-                // On time-out the pending read keeps running and may consume the next reply.
+                // On time-out the connection is closed so the pending read cannot consume the next reply.
                 var count =
                     await _stream.ReadAsync(buffer, 0, buffer.Length).WithTimeOut(TimeOut).ConfigureAwait(false);
                 var tempBytes = new byte[count];
@@ -263,6 +282,7 @@ namespace RALMEFEN.Communication
                     $"Attempt to read from {_host}:{_port} timed out after {TimeOut} milliseconds. OperationCanceledException message: {e.Message}.";
 
                 _log.Error(e, message);
+                Close();
                 throw new CommunicationException(message, e);
             }
         }
