@@ -213,7 +213,10 @@ namespace AltaRo.Common
             // Assigns a fresh Amount only when different, to avoid needless change notifications
             // and parameter writes.
             if (this.Amount != obj.Amount)
+            {
                 this.Amount = new Amount(obj.Value, obj.Unit);
+                UpdateQuantityInfo();
+            }
         }
         #endregion
 
