@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace AltaRo.Common
@@ -15,11 +16,18 @@ namespace AltaRo.Common
             DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            // Setting DialogResult on a window not shown as a dialog throws, so inactive windows
-            // are skipped.
+            // Setting DialogResult on a window not shown as a dialog throws, so that exception
+            // is ignored for such windows.
             if (d is Window window)
-                if (window.IsActive)
+            {
+                try
+                {
                     window.DialogResult = e.NewValue as bool?;
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
         }
         public static void SetDialogResult(Window target, bool? value)
         {
