@@ -218,8 +218,7 @@ namespace AltaRo.Common
         public RangeObservableCollection(IEnumerable<T> collection) : base(collection) { }
 
         /// <summary>
-        /// Items already in the collection are skipped, but the event lists every item passed in,
-        /// including the skipped ones.
+        /// Items already in the collection are skipped, and the event lists only the items added.
         /// </summary>
         public void AddRange(IEnumerable<T> list)
         {
@@ -228,14 +227,18 @@ namespace AltaRo.Common
 
             _suppressNotification = true;
 
+            var added = new List<T>();
             foreach (T item in list)
             {
                 if (!this.Contains(item))
+                {
                     Add(item);
+                    added.Add(item);
+                }
             }
             _suppressNotification = false;
 
-            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, list.ToList()));
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, added));
         }
 
         public void RemoveAll(IEnumerable<T> list)
