@@ -251,9 +251,8 @@ namespace ForceTestResults
                         double min = Math.Round(nominalLimit.Value.Value - (nominalLimit.Value.Value * nominalLimit.Percentage), nominalLimit.Value.QuantityInfo?.NoOfDecimals ?? 2);
                         double max = Math.Round(nominalLimit.Value.Value + (nominalLimit.Value.Value * nominalLimit.Percentage), nominalLimit.Value.QuantityInfo?.NoOfDecimals ?? 2);
                         if (min > max) (min, max) = (max, min);
-                        // This cast needs a boxed double; a float from Load throws here until
-                        // ChangePrecision has run.
-                        IsPassed = LimitCheck(min, max, (double)_formattedResultValue);
+                        // The stored value may be a boxed double or a float from Load.
+                        IsPassed = LimitCheck(min, max, Convert.ToDouble(_formattedResultValue));
                         break;
                     case EResultLimit.Range:
                         var rangeLimit = toLimit as RangeLimit;
