@@ -82,7 +82,7 @@ namespace ForceTestResults
         }
         public virtual string FormattedResultValueString
         {
-            get { return ResultValue.ToString(); }
+            get { return ResultValue?.ToString(); }
         }
 
         public virtual bool IsPassed { get { return true; } protected set { } }
