@@ -129,6 +129,10 @@ namespace ForceTestResults.FrictionResults
         {
             // Climbs while the next load is not smaller. Equal loads continue the climb, and the
             // cutoff index is returned if it is reached.
+            if (initialIndex >= cutOffIndex)
+            {
+                return initialIndex;
+            }
             while (readings[initialIndex].Load <= readings[++initialIndex].Load)
             {
                 if (cutOffIndex == initialIndex)
@@ -142,6 +146,10 @@ namespace ForceTestResults.FrictionResults
         public static int GetMinValueIndex(IGaugeReading[] readings, int initialIndex, int cutOffIndex)
         {
             // Mirrors GetMaxValueIndex: descends while loads do not rise, stopping at the cutoff.
+            if (initialIndex >= cutOffIndex)
+            {
+                return initialIndex;
+            }
             while (readings[initialIndex].Load >= readings[++initialIndex].Load)
             {
                 if (cutOffIndex == initialIndex)
