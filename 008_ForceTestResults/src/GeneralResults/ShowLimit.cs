@@ -104,9 +104,10 @@ namespace ForceTestResults.GeneralResults
                         // Load limit: time = t0 + (LLimit - L0) * Δt/ΔL. Example: L0=2, L1=4,
                         // t0=100, t1=200, limit 3 gives 150 ms. If ΔL is zero the division is not
                         // guarded.
-                        float deltaLoadDesired = (Convert.ToSingle(thresholdLimitVal.Value) - p1p2[0].Load.GetValueOrDefault()) * deltaTime / deltaVal;
+                        float limitLoad = Convert.ToSingle(thresholdLimitVal.ConvertedTo(dataSourceInfo.Unit).Value);
+                        float deltaLoadDesired = (limitLoad - p1p2[0].Load.GetValueOrDefault()) * deltaTime / deltaVal;
                         time = p1p2[0].Time + deltaLoadDesired;
-                        val = Convert.ToSingle(thresholdLimitVal.Value);
+                        val = limitLoad;
 
                     }
                     eventVal = new Amount(val, dataSourceInfo.Unit);
