@@ -102,8 +102,8 @@ namespace ForceTestResults
         /// </summary>
         public override object Clone()
         {
-            return new RangeLimit() { Start = new BindableAmount(Start.Value, Start.Unit),
-                                      End = new BindableAmount(End.Value, End.Unit),
+            return new RangeLimit(new BindableAmount(Start.Value, Start.Unit),
+                                  new BindableAmount(End.Value, End.Unit)) {
                                       IsEnabled = this.IsEnabled,
                                       ShowOnGraph = this.ShowOnGraph};
         }
@@ -143,7 +143,7 @@ namespace ForceTestResults
         {
             // Copies only when the values differ, which avoids change events that would have no
             // effect.
-            if (limit is RangeLimit rangeLimit && !AreEqualLimits(rangeLimit))
+            if (limit is RangeLimit rangeLimit && (!AreEqualLimits(rangeLimit) || rangeLimit.ShowOnGraph != this.ShowOnGraph))
             {
                 this.Start.CopyFrom(rangeLimit.Start);
                 this.End.CopyFrom(rangeLimit.End);
