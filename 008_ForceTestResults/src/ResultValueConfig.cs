@@ -291,6 +291,12 @@ namespace ForceTestResults
 
         private void RegisterAppQuantityChange(QuantityInfo qInfo)
         {
+            if (QuantityInfo != null && QuantityInfo != qInfo)
+            {
+                QuantityInfo.UnitChanged -= QInfo_UnitChanged;
+                QuantityInfo.DecimalPointChanged -= QInfo_DecimalPointChanged;
+            }
+
             QuantityInfo = qInfo;
 
             // Handlers are removed before being added so that registering the same QuantityInfo
@@ -408,7 +414,8 @@ namespace ForceTestResults
             if (quantity != EQuantity.NONE)
             {
                 var quantityInfo = QuantityHelper.GetAppQuantityInfo(quantity);
-                RegisterAppQuantityChange(quantityInfo);
+                if (quantityInfo != null)
+                    RegisterAppQuantityChange(quantityInfo);
             }
         }
 
@@ -471,6 +478,10 @@ namespace ForceTestResults
             // whatever it set up.
             var newObj = new ResultValueConfig();
             DeepClone(newObj);
+
+            newObj._baseUnit = _baseUnit;
+            if (QuantityInfo != null)
+                newObj.RegisterAppQuantityChange(QuantityInfo);
 
             newObj._displayUnit = _displayUnit;
             newObj._limitType = _limitType;
