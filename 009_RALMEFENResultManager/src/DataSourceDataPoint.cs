@@ -229,11 +229,11 @@ namespace RALMEFEN.ResultManager
                 {
                     EDataSource src = (EDataSource)Enum.Parse(typeof(EDataSource), dsType);
 
-                    reader.ReadElementString("DSName");
+                    string dsName = reader.ReadElementString("DSName");
                     string uname = reader.ReadElementString("DSUnit");
-                    // The descriptor is rebuilt from DisplayName and always as Force; the stored
-                    // name and unit are read only to advance the reader.
-                    DataSource = new DataSourceDescriptor(DisplayName, src, EQuantity.Force);
+                    // The descriptor is rebuilt from the stored name, with the quantity whose base
+                    // unit matches the stored unit.
+                    DataSource = new DataSourceDescriptor(dsName, src, QuantityFromUnit(uname, QuantityType));
                 }
 
                 reader.ReadEndElement();
@@ -242,6 +242,21 @@ namespace RALMEFEN.ResultManager
             {
                 _logger.Error(e, "ReadXml");
             }
+        }
+
+        /// <summary>
+        /// Finds the quantity whose base unit is written as the given unit name, preferring the given quantity.
+        /// </summary>
+        private static EQuantity QuantityFromUnit(string unitName, EQuantity preferred)
+        {
+            if (BaseUnits.GetBaseUnit(preferred)?.ToString() == unitName)
+                return preferred;
+            foreach (EQuantity q in Enum.GetValues(typeof(EQuantity)))
+            {
+                if (BaseUnits.GetBaseUnit(q)?.ToString() == unitName)
+                    return q;
+            }
+            return EQuantity.Force;
         }
 
         /// <summary>
