@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using RALMEFEN.GeneralPurposeResults;
@@ -94,6 +95,20 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(1000, at.Value, 3);
             // Of the two strain channels, the one of the same name: 1 mm of 100 mm is 1 %.
             Assert.Equal(1.0, curve.SelectCalculate(EQueryFunction.Max, ResultDataPointHelper.CrossheadPercentageStrainDataPoint, null, null, out _).Value, 3);
+
+            // Where the decimal separator is a comma, a 12.5 mm grip separation still makes 1 mm 8 %.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                curve = Curve.Of(101, x => 100 * x);
+                ((ForceTestConstraintData)curve.TestConstraintData).Values[ETestParameter.GripSeparation] = new Amount(12.5, LengthUnits.MilliMeter);
+                Assert.Equal(8.0, curve.SelectCalculate(EQueryFunction.Max, ResultDataPointHelper.CrossheadPercentageStrainDataPoint, null, null, out _).Value, 3);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

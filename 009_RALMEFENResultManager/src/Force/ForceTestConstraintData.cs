@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using RALMEFEN.Test.Common;
 using StandardUnits;
 using TypedUnits;
@@ -97,7 +98,7 @@ namespace RALMEFEN.ResultManager.Force
                                 "CrossheadStrain",
                                 EDataSource.Derived,
                                 EQuantity.Strain,
-                                ds.Name + " / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
+                                ds.Name + " / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture),
                                 false,
                                 ds);
 
@@ -106,7 +107,7 @@ namespace RALMEFEN.ResultManager.Force
                                 "CrossheadPercentageStrain",
                                 EDataSource.Derived,
                                 EQuantity.Strain,
-                                ds.Name + " * 100 / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
+                                ds.Name + " * 100 / " + GetValue(ETestParameter.GripSeparation).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture),
                                 false,
                                 ds);
                             // The parameter used is stored on each descriptor next to its
@@ -123,7 +124,7 @@ namespace RALMEFEN.ResultManager.Force
                             "Height",
                             EDataSource.Derived,
                             EQuantity.Displacement,
-                            GetValue(ETestParameter.SampleHeight).ConvertedTo(LengthUnits.MilliMeter).Value.ToString() + " - " + ds.Name,
+                            GetValue(ETestParameter.SampleHeight).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture) + " - " + ds.Name,
                             false,
                             ds);
 
@@ -141,7 +142,7 @@ namespace RALMEFEN.ResultManager.Force
                             ForceDataSourceDescriptor stress = new ForceDataSourceDescriptor(
                                 EDataSource.Derived,
                                 EQuantity.Stress,
-                                ds.Name + " / " + GetValue(ETestParameter.SampleArea).ConvertedTo(SurfaceUnits.Millimetre2).Value.ToString(),
+                                ds.Name + " / " + GetValue(ETestParameter.SampleArea).ConvertedTo(SurfaceUnits.Millimetre2).Value.ToString(CultureInfo.InvariantCulture),
                                 ds);
                             stress.Values.Add(ETestParameter.SampleArea, GetValue(ETestParameter.SampleArea));
                             tensionDataSources.Add(stress);
@@ -153,7 +154,7 @@ namespace RALMEFEN.ResultManager.Force
                                 "Strength",
                                     EDataSource.Derived,
                                     EQuantity.LoadPerUnitWidth,
-                                    ds.Name + " / " + GetValue(ETestParameter.SampleWidth).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
+                                    ds.Name + " / " + GetValue(ETestParameter.SampleWidth).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture),
                                     false,
                                     ds);
                             stress.Values.Add(ETestParameter.SampleWidth, GetValue(ETestParameter.SampleWidth));
@@ -170,7 +171,7 @@ namespace RALMEFEN.ResultManager.Force
                                 "ExtensometerStrain",
                                 EDataSource.Derived,
                                 EQuantity.Strain,
-                                ds.Name + " / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
+                                ds.Name + " / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture),
                                 false,
                                 ds);
 
@@ -179,7 +180,7 @@ namespace RALMEFEN.ResultManager.Force
                                 "ExtensometerPercentageStrain",
                                 EDataSource.Derived,
                                 EQuantity.Strain,
-                                ds.Name + " * 100 / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(),
+                                ds.Name + " * 100 / " + GetValue(ETestParameter.GaugeLength).ConvertedTo(LengthUnits.MilliMeter).Value.ToString(CultureInfo.InvariantCulture),
                                 false,
                                 ds);
                             strain.Values.Add(ETestParameter.GaugeLength, GetValue(ETestParameter.GaugeLength));
