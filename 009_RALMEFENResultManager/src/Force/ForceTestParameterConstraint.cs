@@ -61,8 +61,8 @@ namespace RALMEFEN.ResultManager.Force
 
         public override int GetHashCode()
         {
-            // The hash is taken from the array reference, not its contents.
-            return Parameters == null ? 0 : Parameters.GetHashCode();
+            // The hash is taken from the array contents, independent of their order.
+            return Parameters == null ? 0 : Parameters.Aggregate(0, (h, p) => unchecked(h + p.GetHashCode()));
         }
         #endregion
         #endregion
