@@ -41,6 +41,7 @@ namespace RALMEFEN.ResultManager
         // instance    
         DataTable _data = null;
         bool disposed = false;
+        uint _countedRows = 0;
         /// <summary>
         /// Allocation stays open only while the total is strictly below the limit; reaching it
         /// exactly closes the gate.
@@ -87,7 +88,8 @@ namespace RALMEFEN.ResultManager
                 lock (_updSync)
                 {
                     // Unsigned sum with no overflow check.
-                    _totalRows += RowCount;
+                    _countedRows = RowCount;
+                    _totalRows += _countedRows;
                     if (_totalRows > _maxTotal)
                         _maxTotal = _totalRows;
 
@@ -199,9 +201,9 @@ namespace RALMEFEN.ResultManager
                     // we are really freeing space now, so free up up the next request
                     lock (_updSync)
                     {
-                        // RowCount is read again at dispose, so rows added to or removed from the
-                        // table after construction change what is released.
-                        _totalRows -= RowCount;
+                        // Only the rows counted at construction are released, so rows added to or
+                        // removed from the table afterwards do not change what is released.
+                        _totalRows -= _countedRows;
 
                         // The gate opens again once the total drops below the limit, letting the
                         // single queued waiter continue.
@@ -209,7 +211,7 @@ namespace RALMEFEN.ResultManager
                             _event.Set();
                     }
 
-                    _logger.Trace(string.Format("LargeDataTable.Dispose - freeing {0}, total now {1}, thread {2}", RowCount, _totalRows, Thread.CurrentThread.ManagedThreadId));
+                    _logger.Trace(string.Format("LargeDataTable.Dispose - freeing {0}, total now {1}, thread {2}", _countedRows, _totalRows, Thread.CurrentThread.ManagedThreadId));
                 }
 
                 // Set even on the finalizer path, where no rows are released, so rows of a
