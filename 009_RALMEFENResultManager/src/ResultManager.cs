@@ -57,7 +57,7 @@ public class ResultManager : IResultManager , IDisposable
     /// </summary>
     private static string NormalizePath ( string path )
     {
-        return Path.GetFullPath( new Uri( path ).LocalPath ).TrimEnd( Path.DirectorySeparatorChar ,
+        return Path.GetFullPath( path ).TrimEnd( Path.DirectorySeparatorChar ,
             Path.AltDirectorySeparatorChar ).ToUpperInvariant();
     }
 
