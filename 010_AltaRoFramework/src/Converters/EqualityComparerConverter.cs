@@ -24,7 +24,7 @@ namespace AltaRo.Framework.Converters
 			{
 				// Any null or unset input makes the whole result UnsetValue rather than false, so
 				// the binding falls back until all sources are ready.
-				if (values.FirstOrDefault(p => p == null || p == DependencyProperty.UnsetValue) == null)
+				if (!values.Any(p => p == null || p == DependencyProperty.UnsetValue))
 				{
 					bool result = true;
 					// A single value skips the loop and yields true.
