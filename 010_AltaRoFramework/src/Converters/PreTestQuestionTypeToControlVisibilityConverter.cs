@@ -29,7 +29,7 @@ namespace AltaRo.Framework.Converters
                     if (preTestQuestion.InputType == EInputType.Range && parameter.GetHashCode() == typeof(ComboBox).GetHashCode())
                     {
                         visibility = Visibility.Visible;
-                    }else if(parameter.GetHashCode() == typeof(TextBox).GetHashCode())
+                    }else if(preTestQuestion.InputType != EInputType.Range && parameter.GetHashCode() == typeof(TextBox).GetHashCode())
                     {
                         visibility = Visibility.Visible;
                     }
