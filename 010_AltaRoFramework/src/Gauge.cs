@@ -128,8 +128,7 @@ namespace AltaRo.Framework
         }
 
         /// <summary>
-        /// Returns the index of the first equal capacity. With no match it returns Count - 1, the
-        /// last index, and -1 only for an empty list.
+        /// Returns the index of the first equal capacity, or -1 when no capacity matches.
         /// </summary>
         public int FindCapacityIndex(double capacity)
         {
@@ -138,17 +137,17 @@ namespace AltaRo.Framework
             {
                 i++;
                 // Exact double equality, compared against the integer Capacity values.
-                if (p.Capacity == capacity) break;
+                if (p.Capacity == capacity) return i;
             }
-            return i;
+            return -1;
         }
 
         /// <summary>
-        /// Marks only the first match and never clears other entries, so earlier selections stay
-        /// set.
+        /// Clears all selections, then marks only the first match.
         /// </summary>
         public void SetActiveCapacity(double capacity)
         {
+            foreach (var p in _gCapacity) p.IsSelected = false;
             foreach (var p in _gCapacity)
             {
                 if (p.Capacity == capacity)
