@@ -164,10 +164,15 @@ public class BreakDetector : ExtendedViewModelBase, ICopyable<BreakDetector>, IE
 
     public BreakDetector Copy()
     {
-        return new BreakDetector(new MtmDetectorChange(DataSource,
+        var copy = new BreakDetector(new MtmDetectorChange(DataSource,
                     DfTestBase.DataSourceToMtmParameter(DataSource, Threshold.Copy().Amount),
                     ChangeType,
                     DfTestBase.DataSourceToMtmParameter(DataSource, ChangeValue.Copy().Amount)));
+        copy.IsEnabled = IsEnabled;
+        copy.UseGaugeBreak = UseGaugeBreak;
+        copy._hasGaugeBreak = _hasGaugeBreak;
+        copy.ID = ID;
+        return copy;
     }
 
     public void CopyFrom(BreakDetector breakDetector)
