@@ -60,7 +60,7 @@ namespace AltaRo.Framework.Model
             // MemberwiseClone copies the fields; the gauge is then cloned separately so the copy
             // does not share the device object.
             var clone = MemberwiseClone() as CommunicationSettings;
-            clone.Gauge = clone.Gauge?.Clone() as SerialPortGaugeDevice;
+            clone.Gauge = clone.Gauge?.Clone() as AltaRo.Communication.GaugeDevice;
             return clone;
         }
 
