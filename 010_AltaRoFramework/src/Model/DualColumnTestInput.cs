@@ -119,9 +119,10 @@ namespace AltaRo.Framework.Model
 				return false;
 			}
 
-			// If obj is another UnitEnabledTestInput with the same unit, getobj is null and the
-			// next line throws.
+			// If obj is another UnitEnabledTestInput, getobj is null and the inputs are not equal.
 			var getobj = obj as FreeEntryNumericTestInput;
+			if (getobj == null)
+				return false;
 
 			return base.Equals(obj) && this.AllowedMinimum == getobj.AllowedMinimum &&
 				   this.AllowFloatEntry == getobj.AllowFloatEntry && this.AllowNegativeEntry == getobj.AllowNegativeEntry;
@@ -263,8 +264,8 @@ namespace AltaRo.Framework.Model
 			if (other == null)
 				return false;
 
-			// When only this default is null while the other's is not, the Equals call throws.
-			return this._defaultData == other._defaultData || this._defaultData.Equals(other._defaultData);
+			// When only one of the defaults is null, the inputs are not equal.
+			return object.Equals(this._defaultData, other._defaultData);
 		}
 
 		public override object Clone()
@@ -343,7 +344,7 @@ namespace AltaRo.Framework.Model
 				return false;
 
 			return base.Equals(obj) && _allowFloat == other._allowFloat && _allowNegative == other._allowNegative &&
-					(this._defaultData == other._defaultData || _defaultData.Equals(other._defaultData));
+					object.Equals(_defaultData, other._defaultData);
 		}
 
 		public override object Clone()
@@ -500,9 +501,12 @@ namespace AltaRo.Framework.Model
 
 		public override object Clone()
 		{
-			// The clone drops AllowFloatEntry and AllowNegativeEntry, so both become false even if
-			// the source had them set.
-			return new NumericRangeTestInput(_minimum, _maximum, _unit, _isNominal, _nominalValue);
+			// The clone keeps AllowFloatEntry and AllowNegativeEntry from the source.
+			return new NumericRangeTestInput(_minimum, _maximum, _unit, _isNominal, _nominalValue)
+			{
+				AllowFloatEntry = this.AllowFloatEntry,
+				AllowNegativeEntry = this.AllowNegativeEntry
+			};
 		}
 
 		public override bool Equals(DualColumnTestInput obj)
