@@ -581,7 +581,7 @@ namespace AltaRo.Framework.Model
             from CalculatedResult 
             join TestRecords on CalculatedResult.TestRecordID = TestRecords.TestRecordID 
             join ColumnConfig on CalculatedResult.ColumnConfigID = ColumnConfig.ColumnConfigID
-			join SelectedResults on CalculatedResult.ColumnConfigID = SelectedResults.ID";
+			join SelectedResults on ColumnConfig.SelectedResultID = SelectedResults.ID";
 
         public static string DeleteAllViews => @"DROP VIEW IF EXISTS TestUnitConversionTable;
             DROP VIEW IF EXISTS PreTestInformation;
