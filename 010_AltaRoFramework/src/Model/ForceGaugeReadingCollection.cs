@@ -261,10 +261,10 @@ namespace AltaRo.Framework.Model
 
         private void OnValueMapperChanged(EAxis eAxis)
         {
-            var column = (eAxis == EAxis.PrimaryX ? _xColumn : _yColumn);
-            var valueMapper = (eAxis == EAxis.PrimaryX ? _xValueMapper : _yValueMapper);
-
-            UpdateSeries(column, valueMapper);
+            // Both columns are rebuilt from all raw readings, which also covers any buffered batch.
+            _tempReadingBuffer.Clear();
+            UpdateSeries(_xColumn, _xValueMapper);
+            UpdateSeries(_yColumn, _yValueMapper);
         }
 
         /// <summary>
