@@ -618,11 +618,11 @@ namespace AltaRo.Framework.Model
                     _dbManager.AddParameters(7, "@Address", gaugeDevice.Address);
                     _dbManager.AddParameters(8, "@AccessCode", string.Empty);
                     _dbManager.AddParameters(9, "@TestID", testID);
-                }
 
-                if (_dbManager.ExecuteNonQuery(CommandType.Text, FTConstants.UpdateGaugeCommSettings) < 1)
-                {
-                    _dbManager.ExecuteNonQuery(CommandType.Text, FTConstants.SaveGaugeCommSettings);
+                    if (_dbManager.ExecuteNonQuery(CommandType.Text, FTConstants.UpdateGaugeCommSettings) < 1)
+                    {
+                        _dbManager.ExecuteNonQuery(CommandType.Text, FTConstants.SaveGaugeCommSettings);
+                    }
                 }
 
             }
@@ -832,6 +832,7 @@ namespace AltaRo.Framework.Model
         internal bool UpdateDB(string version)
         {
             var retVal = false;
+            EnableForeignKeyConstraint(false);
             try
             {
                 _dbManager.BeginTransaction();
@@ -928,6 +929,7 @@ namespace AltaRo.Framework.Model
                 _logger.Error("Update DB failed with exception: " + exp.Message);
                 _dbManager.RollbackTransaction();
             }
+            EnableForeignKeyConstraint(true);
 
             return retVal;
         }
@@ -1610,7 +1612,7 @@ namespace AltaRo.Framework.Model
         }
 
         internal void RemoveAnnotation(IAnnotationModel annotation) => _dbManager.ExecuteNonQuery(
-            CommandType.Text, string.Format(FTConstants.RemoveAnnotation, annotation.TestID, annotation.CreatedAt, annotation.Name));
+            CommandType.Text, string.Format(FTConstants.RemoveAnnotation, annotation.TestID, annotation.CreatedAt, annotation.Name?.Replace("'", "''")));
 
         internal void UpdateUnitConversionTable()
         {
