@@ -59,9 +59,9 @@ namespace AltaRo.Framework.Model
 
 		public void CopyFrom(GaugeFilter obj)
 		{
-			// The stage is replaced by a clone without raising Option or Value, so bindings will
-			// still show the old values.
-			this._initializeFilterStage = obj._initializeFilterStage.Clone();
+			// Option and Value are copied into the wrapped stage and raise their change notifications.
+			Option = obj.Option;
+			Value = obj.Value;
 		}
 
 		public void Load(DataRow dataRow)
