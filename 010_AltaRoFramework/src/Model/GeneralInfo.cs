@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using AltaRo.Common;
 
 namespace AltaRo.Framework.Model
@@ -56,9 +57,9 @@ namespace AltaRo.Framework.Model
 			if (ReferenceEquals(this, other))
 				return true;
 
-			// Icon is compared with Equals on the array, which checks the reference, not the
-			// bytes. A copy made by Copy compares unequal, and a null Icon throws.
-			return Name == other.Name && Description == other.Description && Icon.Equals(other.Icon);
+			// Icon is compared by its bytes, so a copy made by Copy compares equal; two null icons are equal.
+			return Name == other.Name && Description == other.Description
+				&& (Icon == other.Icon || (Icon != null && other.Icon != null && Icon.SequenceEqual(other.Icon)));
 		}
 
 		public GeneralInfo()
@@ -76,7 +77,7 @@ namespace AltaRo.Framework.Model
 		{
 			// The icon array is cloned here, but CopyFrom shares the same array, so after CopyFrom
 			// both objects point at one icon.
-			return new GeneralInfo(this.Name, this.Description, (byte[])Icon.Clone());
+			return new GeneralInfo(this.Name, this.Description, Icon == null ? null : (byte[])Icon.Clone());
 		}
 
 		/// <summary>

@@ -83,9 +83,8 @@ namespace AltaRo.Framework.Model
 
             var name = this.GeneralInfo.Name;
             var description = this.GeneralInfo.Description;
-            // The icon bytes are copied so editing the clone's icon does not change this one; Icon
-            // must not be null.
-            var icon = (byte[])this.GeneralInfo.Icon.Clone();
+            // The icon bytes are copied so editing the clone's icon does not change this one.
+            var icon = (byte[])this.GeneralInfo.Icon?.Clone();
             var generalInfo = new GeneralInfo(name, description, icon);
             return new TestSetup(this.TestInfo, generalInfo, clonedParams, Results, clonedQuestions);
         }
