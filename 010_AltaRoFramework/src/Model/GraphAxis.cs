@@ -492,9 +492,10 @@ namespace AltaRo.Framework.Model
 			}
 			if (_isAutoInterval != graphAxis._isAutoInterval)
 			{
-				// Setting IsAutoInterval resets a manual range to 0..10, which overrides the range
-				// copied above.
-				IsAutoInterval = graphAxis._isAutoInterval;
+				// Assigned to the field directly because the IsAutoInterval setter resets a manual
+				// range to 0..10, which would override the range copied above.
+				_isAutoInterval = graphAxis._isAutoInterval;
+				RaisePropertiesChanged("IsAutoInterval");
 			}
 			if (_lineWidth != graphAxis._lineWidth)
 			{
@@ -564,12 +565,12 @@ namespace AltaRo.Framework.Model
 					int.TryParse(dr["LineWidth"].ToString(), out lineWidth);
 					LineWidth = lineWidth;
 
-					// The unit is applied before the channel; setting DataChannel then replaces
-					// the unit with that channel's default unit.
-					UnitString = dr["Unit"].ToString();
+					// The channel is applied before the unit, so the stored unit replaces the
+					// channel's default unit set by DataChannel.
 					StandardUnits.EQuantity channel = StandardUnits.EQuantity.None;
 					Enum.TryParse<StandardUnits.EQuantity>(dr["DataChannel"].ToString(), out channel);
 					DataChannel = channel;
+					UnitString = dr["Unit"].ToString();
 
 					Title.Title = dr["Title"].ToString();
 					Title.IncludeUnit = dr["TitleIncludeUnit"].ToString() == "1";
