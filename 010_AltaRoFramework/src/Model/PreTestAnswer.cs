@@ -63,7 +63,7 @@ namespace AltaRo.Framework.Model
 				// A Boolean answer is stored as the option text and read back as true only when it
 				// equals Option1.
 				if (this.Question.AnswerDataType == EPreTestAnswer.Boolean)
-					return _answer.ToString() == ((BooleanTestInput)Question.PreTestInput).Option1;
+					return _answer?.ToString() == ((BooleanTestInput)Question.PreTestInput).Option1;
 
 				return _answer;
 			}
