@@ -211,7 +211,7 @@ namespace AltaRo.Framework.Model
                 {
                     // With no unit, quantity falls back to Unitless and the method returns before
                     // reading Unit.UnitType.
-                    if (_unit == null || _unit == TypedUnits.Unit.None)
+                    if (unitEnabledTestInput.Unit == null || unitEnabledTestInput.Unit == TypedUnits.Unit.None)
                     {
                         // Goes through the property setter, so change notification is raised even
                         // though the other fields here are set directly.
