@@ -182,10 +182,13 @@ namespace AltaRo.Framework.Model
 			SignificantDigits = significantFactor;
 			// get quantity info
 			UpdateQuantityInfo(ds.Unit.UnitType);
-			// set unit
-			_unit = _quantityInfo.BaseUnit;
-			// set decimal points
-			NumberOfDecimals = _quantityInfo.NoOfDecimals;
+			if (_quantityInfo != null)
+			{
+				// set unit
+				_unit = _quantityInfo.BaseUnit;
+				// set decimal points
+				NumberOfDecimals = _quantityInfo.NoOfDecimals;
+			}
 			//Setting Number format for the active culture
 			UpdateNumberFormat();
 			//Listening for Language change events
