@@ -115,6 +115,10 @@ namespace AltaRo.Framework.Model
         protected StatisticsData(SerializationInfo info, StreamingContext context)
 		: base(info, context)
         {
+            TotalRuns = info.GetInt32("TotalRuns");
+            RowsPassed = info.GetInt32("RowsPassed");
+            RowsFailed = info.GetInt32("RowsFailed");
+            NoRunTests = info.GetInt32("NoRunTests");
         }
 
         public StatisticsData()
