@@ -328,7 +328,7 @@ namespace AltaRo.Framework.Model
                     // exists in the last saved question set.
                     foreach (var question in CurrentTestSetup.PreTestQuestions)
                     {
-                        if (lastPreTestSetup.FirstOrDefault(x => x.Question == question.Question
+                        if (lastPreTestSetup?.FirstOrDefault(x => x.Question == question.Question
                         && x.AnswerDataType == question.AnswerDataType) == null)
                         {
                             try
@@ -966,7 +966,7 @@ namespace AltaRo.Framework.Model
             }
             
             // The copy starts with empty name and description but a copy of the icon bytes.
-            CurrentTestSetup.GeneralInfo.Load(string.Empty, string.Empty, setup.GeneralInfo.Icon.Clone() as byte[]);
+            CurrentTestSetup.GeneralInfo.Load(string.Empty, string.Empty, setup.GeneralInfo.Icon?.Clone() as byte[]);
 
             IEnumerable<IAnnotationModel> annotations = testRecord == null
                 ? test.UserDefinedAnnotations
