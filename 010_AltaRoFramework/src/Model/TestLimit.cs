@@ -78,7 +78,7 @@ namespace AltaRo.Framework.Model
             // reinterpreted in that quantity's base unit, e.g. 5 in a length unit becomes 5 of the
             // base force unit after a switch to force. The field is set directly, so the
             // LimitValue setter is bypassed.
-            if (_limitValue.Unit.UnitType != this.DataSource.Unit.UnitType)
+            if (this.DataSource != null && _limitValue.Unit.UnitType != this.DataSource.Unit.UnitType)
             {
                 QuantityInfo quantityInfo = QuantityHelper.GetAppQuantityInfo(this.DataSource.QuantityType);
                 _limitValue = new BindableAmount(new Amount(_limitValue.Value, quantityInfo.BaseUnit), this);
