@@ -1355,7 +1355,7 @@ namespace AltaRo.Framework.Model
             var tempTime = 0;
             // Bounds are swapped only when the end is set; an end of 0 means up to the last
             // reading.
-            if (startTime > endTime && endTime >= 0)
+            if (startTime > endTime && endTime > 0)
             {
                 tempTime = endTime;
                 endTime = startTime;
