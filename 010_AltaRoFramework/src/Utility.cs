@@ -61,7 +61,7 @@ namespace AltaRo.Framework
                 else if (!string.IsNullOrEmpty(childName))
                 {
                     // A matching-type child that is not a FrameworkElement, or has another name,
-                    // is skipped without searching below it.
+                    // is searched below in turn.
                     var frameworkElement = child as FrameworkElement;
                     // If the child's name is set for search
                     if (frameworkElement != null && frameworkElement.Name == childName)
@@ -70,6 +70,10 @@ namespace AltaRo.Framework
                         foundChild = (T)child;
                         break;
                     }
+
+                    // recursively drill down the tree
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {
