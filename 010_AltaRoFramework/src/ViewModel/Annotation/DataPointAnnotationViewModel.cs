@@ -284,17 +284,17 @@ public abstract class DataPointAnnotationViewModel : ExtendedViewModelBase, IDat
     /// <summary>
     ///     Gets string format for X Coordinate
     /// </summary>
-    public string XCoordinateStringFormat => $"{0:N2} {XQuantityInfo?.UnitSymbol}";
+    public string XCoordinateStringFormat => $"{{0:N2}} {XQuantityInfo?.UnitSymbol}";
 
     /// <summary>
     ///     Gets string format for Y Coordinate
     /// </summary>
-    public string YCoordinateStringFormat => $"{0:N2} {YQuantityInfo?.UnitSymbol}";
+    public string YCoordinateStringFormat => $"{{0:N2}} {YQuantityInfo?.UnitSymbol}";
 
     /// <summary>
     ///     Gets value indicating whether annotation can be limit to measurement
     /// </summary>
-    public bool CanLimitToMeasurement => !IncludeInAllTest && TestRecords.Count() == 1;
+    public bool CanLimitToMeasurement => !IncludeInAllTest && TestRecords?.Count() == 1;
 
     /// <summary>
     ///     Gets axis coordinates of annotation which stores annotation type
