@@ -7,6 +7,7 @@ namespace SciChart.Charting
     {
         None,
         XDirection,
+        YDirection,
         XYDirection
     }
 }

@@ -191,10 +191,10 @@ namespace AltaRo.Framework.ViewModel.Annotation
                             lineLabel.Stroke = new Color?(lineAnnotationModelBase.Background);
                             lineLabel.Foreground = new SolidColorBrush(Foreground);
                             lineLabel.StrokeThickness = lineAnnotationModelBase.Thickness;
-                            // Editable markers may move only along X; non-editable ones get both
-                            // directions.
-                            lineLabel.DragDirections = canEdit ? XyDirection.XDirection : XyDirection.XYDirection;
-                            lineLabel.IsEditable = true;
+                            // Horizontal lines may move only along Y and vertical lines only along
+                            // X.
+                            lineLabel.DragDirections = rangeType == ERange.Horizontal ? XyDirection.YDirection : XyDirection.XDirection;
+                            lineLabel.IsEditable = canEdit;
                             lineLabel.IsHidden = !lineAnnotationModelBase.IsVisible;
                             // First label, without text, shows the axis value at the line's
                             // placement; the second carries the marker text and is tagged true.
