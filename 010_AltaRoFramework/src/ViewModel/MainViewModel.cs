@@ -483,14 +483,14 @@ namespace AltaRo.Framework.ViewModel
         /// </summary>
         private void OnExportSetupToFile(object obj)
         {
-            SelectedTestViewModel = obj as TestViewModel;
-            if (SelectedTestViewModel != null)
+            TestViewModel exportTestViewModel = obj as TestViewModel;
+            if (exportTestViewModel != null)
             {
-                var testName = SelectedTestViewModel.GeneralInfo.Name;
-                var testrecord = SelectedTestViewModel.SelectedTestRecord != null ? SelectedTestViewModel.SelectedTestRecord.TestID.ToString() : string.Empty;
+                var testName = exportTestViewModel.GeneralInfo.Name;
+                var testrecord = exportTestViewModel.SelectedTestRecord != null ? exportTestViewModel.SelectedTestRecord.TestID.ToString() : string.Empty;
                 ForceTestDataSource ftSource = new ForceTestDataSource(string.Format("{0}-{1}", testName, testrecord));
                 ftSource.SetConnection(false);
-                SelectedTestViewModel.CloneSetup(false,ftSource).SaveTestInfo(ftSource);
+                exportTestViewModel.CloneSetup(false,ftSource).SaveTestInfo(ftSource);
                 ftSource.CloseConnection();
                 ftSource = null;
             }
@@ -776,7 +776,7 @@ namespace AltaRo.Framework.ViewModel
                     _logger.Trace("Gauge Default Unit: {0}", unit.BaseUnit);
                     LiveReadingViewModel.OnGaugeUpdated(gaugeDevice.IsActual ? gauge : null);
                     _logger.Trace("Live Unit changed: {0}", unit.BaseUnit);
-                    SelectedTestInfo = StandardTests.FirstOrDefault();
+                    SelectedTestInfo = StandardTests?.FirstOrDefault();
                     ConnectedGaugeQuantityType = gauge.Type;
                     GraphParamsViewModel?.OnGaugeChanged(gauge.Type);
                     if (SelectedTestViewModel != null)
