@@ -104,7 +104,7 @@ namespace AltaRo.Framework.ViewModel
 
                 var dataAnnotations = GetRecordSpecificDataAnnotations(lastActiveRecords);
                 if(dataAnnotations != null && dataAnnotations.Any())
-                    OnAnnotationRemoved(dataAnnotations);
+                    RemoveFromGraph(dataAnnotations);
             }
 
             if (currentActiveRecords != null && currentActiveRecords.Any())
@@ -132,8 +132,8 @@ namespace AltaRo.Framework.ViewModel
 
         public ObservableGraphAnnotations(GraphParamsViewModel graphParamsExtendedViewModel)
         {
-            _graphViewModel = graphParamsExtendedViewModel;
             _dataAnnotationsList = new List<ObservableCollection<IDataPointAnnotationProxyViewModel>>();
+            GraphParamsViewModel = graphParamsExtendedViewModel;
         }
 
         /// <summary>
@@ -161,6 +161,7 @@ namespace AltaRo.Framework.ViewModel
             if (annotationCollection != null)
             {
                 _dataAnnotationsList.Remove(annotationCollection);
+                annotationCollection.CollectionChanged -= OnCollectionChanged;
 
                 // All annotations in the collection are removed, record-free ones included, and
                 // any user-defined ones are dropped from the test.
@@ -194,10 +195,11 @@ namespace AltaRo.Framework.ViewModel
                 case NotifyCollectionChangedAction.Move:
                     OnAnnotationMoved(e.OldItems, e.NewItems);
                     break;
-                // For a Reset, OldItems is null, so nothing is removed here; base annotations
-                // already shown stay on the graph.
+                // For a Reset, OldItems is null, so shown base annotations that no attached
+                // collection still holds are removed instead.
                 case NotifyCollectionChangedAction.Reset:
                     OnAnnotationRemoved(e.OldItems);
+                    RemoveBaseAnnotations(Items.Except(_dataAnnotationsList.SelectMany(p => p).SelectMany(p => p.BaseAnnotationViewModels ?? Enumerable.Empty<IAnnotationViewModel>())).ToArray());
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -264,6 +266,15 @@ namespace AltaRo.Framework.ViewModel
 
                 //Update the TEst model when annotation is removed
                 UpdateUserDefinedAnnotation(annotations, false);
+            }
+        }
+
+        private void RemoveFromGraph(IList annotations)
+        {
+            foreach (IDataPointAnnotationProxyViewModel annotation in annotations)
+            {
+                RemoveBaseAnnotations(annotation.BaseAnnotationViewModels);
+                annotation.BaseAnnotationsReplaced -= OnBaseAnnotationReplaced;
             }
         }
 
