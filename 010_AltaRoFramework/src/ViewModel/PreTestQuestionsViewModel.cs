@@ -229,7 +229,7 @@ namespace AltaRo.Framework.ViewModel
         var index = preTestQuestions.IndexOf(SelectedQuestion);
         if (index != preTestQuestions.Count - 1)
         {
-          if (index < preTestQuestions.Count - 1)
+          if (index > -1 && index < preTestQuestions.Count - 1)
           {
             var question = preTestQuestions[index];
             preTestQuestions[index] = preTestQuestions[index + 1];
@@ -350,7 +350,7 @@ namespace AltaRo.Framework.ViewModel
       {
         var index = preTestQuestions.IndexOf(SelectedQuestion);
         preTestQuestions.Remove(SelectedQuestion);
-        if (preTestQuestions.Count > 0)
+        if (preTestQuestions.Count > 0 && index > -1)
         {
           if (index < preTestQuestions.Count)
           {
