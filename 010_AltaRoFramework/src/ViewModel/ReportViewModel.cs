@@ -436,12 +436,9 @@ public class ReportViewModel : TestExportViewModelBase
             if (PreviewReportSource != null && exportedFile != null)
             {
                 this.ShowProgress(LanguageManager.GetLocalizedString("LOCReport_ExportProgressMessage"));
-                // The task is not awaited, so OnExport returns while pages are still being built;
-                // the progress dialog stays up until AfterBuildPages or a cancel closes it.
-                CreateDocument().ConfigureAwait(false);
                 // The export runs inside AfterBuildPages, so the file is written only once the
-                // cached source has finished building every page; the handler is attached after
-                // CreateDocument has already been started, and a new source is created per export,
+                // cached source has finished building every page; the handler is attached before
+                // CreateDocument is started, and a new source is created per export,
                 // so each handler belongs to one export.
                 PreviewReportSource.AfterBuildPages += (s, e) =>
                 {
@@ -514,6 +511,9 @@ public class ReportViewModel : TestExportViewModelBase
                         }
                     }
                 };
+                // The task is not awaited, so OnExport returns while pages are still being built;
+                // the progress dialog stays up until AfterBuildPages or a cancel closes it.
+                CreateDocument().ConfigureAwait(false);
             }
         }
     }
@@ -872,6 +872,7 @@ public class ResultDependencyViewModel : DialogHelperObservableObject
                         // dependency.
                         UpdateAvailableDependencyResults();
                         _selectedDependencyResult = dependency;
+                        UpdateDependency();
                     }
                     else _selectedDependencyResult = null;
 
