@@ -105,6 +105,7 @@ namespace AltaRo.Framework.ViewModel
         {
             if (_selectedResultConfigBase is ResultValueConfig resultValueProperty &&
                 _selectedResultConfigBase.RangeCalculable &&
+                _selectedRangeDataSource is not null &&
                 _selectedRangeDataSource.Unit.UnitType != resultValueProperty.CalculationRange.Start.Unit.UnitType)
             {
                 var rangeStart = resultValueProperty.CalculationRange.Start;
