@@ -255,7 +255,7 @@ namespace AltaRo.Framework.ViewModel
             {
                 var result = ResultManager.CreateResult(forceResult, DataSources);
                 // disable result
-                _selectedResults.All(p => p.IsEnabled = false);
+                _selectedResults.ForEach(p => p.IsEnabled = false);
                 UpdateResultCustomProperty(result);
                 var selectableResult = new SelectableResult(result, true);
                 selectableResult.UpdateProperties(SelectedDataSourceDataPoints);
