@@ -146,10 +146,7 @@ namespace AltaRo.Framework.ViewModel
 			catch (Exception e)
 			{
 				_logger.Error(e, "Error occured while updating the results from ResultProperties ExtendedViewModel");
-			}
-			finally
-			{
-				// The in-progress flag is cleared even when an update throws, so the screen is not
+				// The in-progress flag is cleared when an update throws, so the screen is not
 				// left locked.
 				IsResultCalculationInProgress = false;
 			}
@@ -244,8 +241,8 @@ namespace AltaRo.Framework.ViewModel
 			// record's completion event.
 			Application.Current.Dispatcher.BeginInvoke(() =>
 			{
-				RemoveResults(ResultSelectionViewModel.RemovedResults.ToArray());
-				AppendResults(ResultSelectionViewModel.AddedResults.ToArray());
+				RemoveResults(ResultSelectionViewModel.AddedResults.ToArray());
+				AppendResults(ResultSelectionViewModel.RemovedResults.ToArray());
 			});
 		}
 
