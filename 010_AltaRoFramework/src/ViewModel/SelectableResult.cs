@@ -102,7 +102,7 @@ namespace AltaRo.Framework.ViewModel
 		///  or in result tab of selection properties view model 
 		/// </summary>
 		public bool HasDependencyChanged =>
-			Object.HasDependency && Dependency.DbReferenceId != ActualResult.Dependency.DbReferenceId;
+			Object.HasDependency && Dependency.DbReferenceId != ActualResult.Dependency?.DbReferenceId;
 		#endregion
 
 		#region Constructor
@@ -198,7 +198,7 @@ namespace AltaRo.Framework.ViewModel
 		public bool UpdateDbDependency(ForceTestDataSource forceTestDataSource)
 		{
 			bool modified = false;
-			if (Object.HasDependency && Object != ActualResult && Object.Dependency.DbReferenceId != ActualResult.Dependency.DbReferenceId)
+			if (Object.HasDependency && Object != ActualResult && Object.Dependency.DbReferenceId != ActualResult.Dependency?.DbReferenceId)
 			{
 				ActualResult.Dependency = Object.Dependency;
 				forceTestDataSource.UpdateSelectedResult(ActualResult.DbReferenceId, ActualResult.Dependency.DbReferenceId);
