@@ -95,7 +95,7 @@ namespace AltaRo.Framework.ViewModel
             this.Readings.SelectionChanged += (s, e) => { EnableActivePointAnnotation(e); };
             // Re-applies the current selection when the graph option changes, so the marker shows
             // or hides without a new selection.
-            _graphParamsViewModel.EnableActiveReadingAnnotationChanged += (s, e) => { EnableActivePointAnnotation(this.Readings.SelectedReading); };
+            _graphParamsViewModel.EnableActiveReadingAnnotationChanged += (s, e) => { if (this.TestRecord != null) EnableActivePointAnnotation(this.Readings.SelectedReading); };
             // Records loaded with results already calculated get their markers now, since
             // ResultAdded will not fire for those.
             if (this.TestRecord.HasCalculatedResult)
@@ -279,7 +279,7 @@ namespace AltaRo.Framework.ViewModel
         /// <param name="args">The <see cref="ResultPropertyEventArgs"/> instance containing the event data.</param>
         async void ColumnConfig_ColumnModified(object sender, ResultPropertyEventArgs args)
         {
-            if (!this.TestRecord.IsIgnored)
+            if (this.TestRecord != null && !this.TestRecord.IsIgnored)
             {
                 // A time range change makes the record recalculate the result itself, so the
                 // Updating and UpdateCompleted pair is raised only for other property changes.
