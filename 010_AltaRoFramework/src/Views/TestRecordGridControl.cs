@@ -225,7 +225,17 @@ namespace AltaRo.Framework.Views
                 {
                     var r = ResultItemsSource.ResultCollection.IndexOf(column.Tag as IDisplayResult);
                     if (r >= 0)
-                        column.Binding = GetValueBinding(column.Tag as IDisplayResult, r);
+                    {
+                        var oldBinding = column.Binding as Binding;
+                        var newBinding = GetValueBinding(column.Tag as IDisplayResult, r);
+                        if (oldBinding != null)
+                        {
+                            newBinding.Converter = oldBinding.Converter;
+                            newBinding.ConverterParameter = oldBinding.ConverterParameter;
+                            newBinding.StringFormat = oldBinding.StringFormat;
+                        }
+                        column.Binding = newBinding;
+                    }
                 }
             }
         }
