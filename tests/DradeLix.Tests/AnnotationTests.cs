@@ -6,7 +6,7 @@ using Xunit;
 namespace DradeLix.Tests
 {
     /// <summary>
-    /// Job 10. The annotation models, AnnotationsViewModel and TestRecord hold WPF colours and do not
+    /// The annotation models, AnnotationsViewModel and TestRecord hold WPF colours and do not
     /// load under Mono; a range annotation sets a run's tolerance limit, and TestRecord asks the data
     /// source whether every stored reading lies in it. These tests ask the data source as TestRecord does.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace DradeLix.Tests
 {
     /// <summary>
-    /// Job 17. GraphAxis holds WPF colours, so GraphParamsViewModel, GraphParameter and
+    /// GraphAxis holds WPF colours, so GraphParamsViewModel, GraphParameter and
     /// ForceTestDataSource.SaveAxisSettings do not load under Mono. These tests store an axis with the
     /// program's own insert and update SQL and the values SaveAxisSettings binds, and read it back
     /// through ForceTestDataSource as GraphAxis.Load does.

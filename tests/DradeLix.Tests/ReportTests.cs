@@ -8,7 +8,7 @@ using Xunit;
 namespace DradeLix.Tests
 {
     /// <summary>
-    /// Job 11. ReportViewModel holds TestRecord and TestViewModel, which hold WPF colours and do not
+    /// ReportViewModel holds TestRecord and TestViewModel, which hold WPF colours and do not
     /// load under Mono. These tests take the report setup rows, and the SQL views the report reads,
     /// which the preview creates first.
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace DradeLix.Tests
 {
     /// <summary>
-    /// Job 23: MainWindow.OnClosing's steps on the main view model (safe exit, the database closed, the
+    /// MainWindow.OnClosing's steps on the main view model (safe exit, the database closed, the
     /// configuration saved), and what the next start reads back. App, MainWindow and TestViewModel don't
     /// load under Mono, so no test is running; the view model gets the parts its constructor makes after
     /// the point where it stops under Mono, made the same way.

@@ -12,7 +12,7 @@ using Xunit;
 namespace DradeLix.Tests
 {
     /// <summary>
-    /// Jobs 8 and 9. Under Mono, TestRecord, TestViewModel and ResultValueConfig hold WPF colours and
+    /// Under Mono, TestRecord, TestViewModel and ResultValueConfig hold WPF colours and
     /// do not load, so StatisticManager.Calculate, DataExportViewModel and StringSeparatedReadingExport
     /// cannot run here; these tests go through StatisticsViewModel as MainViewModel makes it, the
     /// statistics' median, and the export settings' rows.

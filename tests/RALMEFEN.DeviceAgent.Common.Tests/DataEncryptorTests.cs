@@ -5,7 +5,7 @@ namespace RALMEFEN.DeviceAgent.Common.Tests
 {
     public class DataEncryptorTests
     {
-        // Job 24: a text encrypted for the device agent decrypts back to itself, and another text
+        // A text encrypted for the device agent decrypts back to itself, and another text
         // gives another cipher.
         [Fact]
         public void EncryptedText_DecryptsBack_AndAnotherTextGivesAnotherCipher()
