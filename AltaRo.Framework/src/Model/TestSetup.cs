@@ -81,11 +81,8 @@ namespace AltaRo.Framework.Model
             var clonedParams = this.TestSetupParams.Copy();
             var clonedQuestions = this.PreTestQuestions.Clone();
 
-            var name = this.GeneralInfo.Name;
-            var description = this.GeneralInfo.Description;
             // The icon bytes are copied so editing the clone's icon does not change this one.
-            var icon = (byte[])this.GeneralInfo.Icon?.Clone();
-            var generalInfo = new GeneralInfo(name, description, icon);
+            var generalInfo = this.GeneralInfo.Copy();
             return new TestSetup(this.TestInfo, generalInfo, clonedParams, Results, clonedQuestions);
         }
 
