@@ -258,11 +258,7 @@ namespace AltaRo.Framework.ViewModel
         {
             if (annotations != null)
             {
-                foreach (IDataPointAnnotationProxyViewModel annotation in annotations)
-                {
-                    RemoveBaseAnnotations(annotation.BaseAnnotationViewModels);
-                    annotation.BaseAnnotationsReplaced -= OnBaseAnnotationReplaced;
-                }
+                RemoveFromGraph(annotations);
 
                 //Update the TEst model when annotation is removed
                 UpdateUserDefinedAnnotation(annotations, false);
