@@ -71,7 +71,7 @@ namespace AltaRo.Framework.Model
                 // Changing the unit rebuilds the whole column from the raw readings, so earlier
                 // points are redrawn in the new unit.
                 _yValueMapper = QuantityHelper.GetGaugeReadingValueMapper(_yQuantityInfo.BaseUnit);
-                OnValueMapperChanged(EAxis.PrimaryY);
+                OnValueMapperChanged();
                 OnPropertyChanged(nameof(YQuantityInfo));
             }
         }
@@ -83,7 +83,7 @@ namespace AltaRo.Framework.Model
             {
                 _xQuantityInfo = value;
                 _xValueMapper = QuantityHelper.GetGaugeReadingValueMapper(_xQuantityInfo.BaseUnit);
-                OnValueMapperChanged(EAxis.PrimaryX);
+                OnValueMapperChanged();
                 OnPropertyChanged(nameof(XQuantityInfo));
             }
         }
@@ -94,7 +94,7 @@ namespace AltaRo.Framework.Model
             set
             {
                 _xValueMapper = value;
-                OnValueMapperChanged(EAxis.PrimaryX);
+                OnValueMapperChanged();
             }
         }
 
@@ -104,7 +104,7 @@ namespace AltaRo.Framework.Model
             set
             {
                 _yValueMapper = value;
-                OnValueMapperChanged(EAxis.PrimaryY);
+                OnValueMapperChanged();
             }
         }
 
@@ -259,7 +259,7 @@ namespace AltaRo.Framework.Model
             this.InvalidateParentSurface(RangeMode.ZoomToFit);
         }
 
-        private void OnValueMapperChanged(EAxis eAxis)
+        private void OnValueMapperChanged()
         {
             // Both columns are rebuilt from all raw readings, which also covers any buffered batch.
             _tempReadingBuffer.Clear();
