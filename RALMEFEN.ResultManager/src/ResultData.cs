@@ -480,9 +480,7 @@ namespace RALMEFEN.ResultManager
 
             //search forwards         
             Amount forwardsDP = null;
-            // Starts at 0.0, not null, so with acceptFirstExceeding the result is reference point
-            // 0 even when no row reached the target.
-            double? forwardsref = 0.0;
+            double? forwardsref = null;
 
             var fwQuery = _dataPovider.All().Where(where)
                 .OrderBy(GetReferenceDataSourceName() + " ascending")
@@ -738,7 +736,7 @@ namespace RALMEFEN.ResultManager
                 if (fReference)
                 {
                     if (!fResult.Rows[0].IsNull(GetReferenceDataSourceName() ?? ""))
-                        referencePoint = new Amount(Convert.ToInt32(fResult.Rows[0][GetReferenceDataSourceName() ?? ""]), _referencePointDefaultUnit);
+                        referencePoint = new Amount(Convert.ToDouble(fResult.Rows[0][GetReferenceDataSourceName() ?? ""]), _referencePointDefaultUnit);
                 }
                 if (!fResult.Rows[0].IsNull(0))
                 {

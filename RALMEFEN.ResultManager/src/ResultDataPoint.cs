@@ -19,7 +19,10 @@ public class ResultDataPoint : Dictionary<DataSourceDataPoint , Amount>
 
 	private readonly double _referencePointValue;
 
-	protected ResultDataPoint ( SerializationInfo info , StreamingContext context ) : base( info , context ) { }
+	protected ResultDataPoint ( SerializationInfo info , StreamingContext context ) : base( info , context )
+	{
+		_referencePointValue = info.GetDouble( "ReferencePointValue" );
+	}
 
 	public ResultDataPoint ( DataPointFieldMapper mapper ) : this( null , mapper ) { }
 
@@ -63,8 +66,8 @@ public class ResultDataPoint : Dictionary<DataSourceDataPoint , Amount>
 	public double ReferencePointValue => _referencePointValue ;
 
 	/// <summary>
-	/// The reference value is written beside the dictionary entries; the serialization constructor
-	/// does not read it back.
+	/// The reference value is written beside the dictionary entries and read back by the
+	/// serialization constructor.
 	/// </summary>
 	[SecurityPermission ( SecurityAction.Demand , SerializationFormatter = true )]
 	public override void GetObjectData ( SerializationInfo info , StreamingContext context )

@@ -141,6 +141,10 @@ namespace RALMEFEN.ResultManager.Tests
 
             Assert.Equal(100, Value(curve, upper), 3);
             Assert.Equal(90, Value(curve, lower), 3);
+
+            // A threshold the load never reaches gives no yield.
+            ((YieldConfig)definition.Properties[0].Value).Threshold = new Amount(150, "N");
+            Assert.NotEqual(EResultError.Success, upper.Calculate(curve, null, null));
         }
 
         [Fact]
