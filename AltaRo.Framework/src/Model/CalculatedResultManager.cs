@@ -108,11 +108,10 @@ namespace AltaRo.Framework.Model
 
                                 break;
                             case ResultPropertyChanged.EResultProperty.Precision:
-                                // Every entry is cast to CalculatedResult here, with no NullResult
-                                // check as in the unit and limit cases.
+                                // As in the unit and limit cases, placeholders are passed over.
                                 rColl.ForEach(p =>
                                 {
-                                    ((CalculatedResult)p).ChangePrecision(property.OldValue as ResultValuePrecision,
+                                    (p as CalculatedResult)?.ChangePrecision(property.OldValue as ResultValuePrecision,
                                         property.NewValue as ResultValuePrecision);
                                 });
                                 break;
@@ -160,13 +159,15 @@ namespace AltaRo.Framework.Model
                         }
 
                         // Results whose columns were not found become new columns, added to the
-                        // column list and to the new row at the same position.
+                        // column list and to the new row at the same position; the existing rows
+                        // get a NullResult there.
                         if (results.Count > 0)
                         {
                             foreach (var calcResult in results)
                             {
                                 coll.AddResult(calcResult);
                                 _resultCollection.AddResult(calcResult);
+                                _testRecordsResultCollections.ForEach(p => { p.AddResult(nr); });
                             }
                         }
                     }
@@ -176,6 +177,7 @@ namespace AltaRo.Framework.Model
                         {
                             this._resultCollection.AddResult(calcResult);
                             coll.AddResult(calcResult);
+                            _testRecordsResultCollections.ForEach(p => { p.AddResult(new NullResult()); });
                         }
                     }
 
@@ -362,13 +364,13 @@ namespace AltaRo.Framework.Model
         /// <inheritdoc />
         public double GetMinimumValue(int resultIndex)
         {
-            return this._testRecordsResultCollections.Select(p => p[resultIndex]).Max(p => p.ResultValueType == System.TypeCode.Double ? Convert.ToDouble(p.ResultValue) : 0);
+            return this._testRecordsResultCollections.Select(p => p[resultIndex]).Min(p => p.ResultValueType == System.TypeCode.Double ? Convert.ToDouble(p.ResultValue) : 0);
         }
 
         /// <inheritdoc />
         public double GetMaximumValue(int resultIndex)
         {
-            return this._testRecordsResultCollections.Select(p => p[resultIndex]).Min(p => p.ResultValueType == System.TypeCode.Double ? Convert.ToDouble(p.ResultValue) : 0);
+            return this._testRecordsResultCollections.Select(p => p[resultIndex]).Max(p => p.ResultValueType == System.TypeCode.Double ? Convert.ToDouble(p.ResultValue) : 0);
         }
 
         public bool ExportToCSV(string fileName, params DisplayResultCollection[] rows)
@@ -376,7 +378,7 @@ namespace AltaRo.Framework.Model
             bool result = true;
             try
             {
-                if (rows == null)
+                if (rows == null || rows.Length == 0)
                     File.WriteAllText(fileName, this.ToString());
                 else
                 {
