@@ -118,10 +118,16 @@ namespace AltaRo.Framework.ViewModel
                 _progressViewModel.ShowDialog();
 
                 // Files chosen by the user are overwritten. Auto-export names are passed with
-                // overwriteFile false.
-                await ExportAsCsv(records, filePath, dataType, (null == fileName));
-                result = true;
-                _progressViewModel.CloseDialog();
+                // overwriteFile false. The progress dialog closes even when the export fails.
+                try
+                {
+                    await ExportAsCsv(records, filePath, dataType, (null == fileName));
+                    result = true;
+                }
+                finally
+                {
+                    _progressViewModel.CloseDialog();
+                }
             }
 
             return result;
