@@ -799,6 +799,9 @@ namespace AltaRo.Framework.ViewModel
             {
                 // Set before the checks; every early exit below resets it to None.
                 RunningStatus = ETestStatus.Start;
+                // The last run's record is done with, so a failure before the new record exists
+                // rolls back nothing of it.
+                ExecutingTestRecord = null;
                 if (!CanRun())
                 {
                     _logger.Error("Couldn't start the test as the required datasources are unavailable in connected gauge " + _test.ConnectedGauge.Model);
@@ -897,14 +900,16 @@ namespace AltaRo.Framework.ViewModel
             try
             {
                 _logger.Debug("Test Data rollback");
-                _test.Rollback();
+                if (executingTestRecord != null)
+                    _test.Rollback();
                 ForceTestDataSource.RollbackTransaction();
                 executingTestRecord?.Ignore();
                 // Removes the field's record rather than the argument; both are the same when
                 // called from StartTest.
                 TestRecords.Remove(_executingTestRecord);
                 ExecutingTestRecord = null;
-                --_sequenceNo;
+                if (executingTestRecord != null)
+                    --_sequenceNo;
                 RunningStatus = ETestStatus.None;
                 _logger.Debug("Test cleanup completed");
                 TestRecordViewModel testRecordViewModel = null;
