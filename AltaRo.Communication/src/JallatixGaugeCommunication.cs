@@ -83,12 +83,11 @@ namespace AltaRo.Communication
         {
             try
             {
-                if (IsConnected)
+                // A device that lost its link is held too, so its access is released as well.
+                if (_device != null)
                 {
                     _device.Disconnect();
-                    // _gaugeDevice is dereferenced here without a null check, unlike on the next
-                    // line.
-                    _logger.Debug($"Disconnecting the device by closing the port {_gaugeDevice.Address}");
+                    _logger.Debug($"Disconnecting the device by closing the port {_gaugeDevice?.Address}");
                     _gaugeDevice?.ReleaseAccess();
                     // A simulated device counts as connected while it is held, so it is let go.
                     _device = null;
