@@ -148,6 +148,7 @@ namespace AltaRo.Framework.Model
             {
                 // Assigned directly with no property-changed notification; only the unit hook
                 // runs.
+                Unfollow(_xQuantityInfo);
                 _xQuantityInfo = value;
                 OnQuantityInfoChanged(EAxis.PrimaryX, value);
             }
@@ -158,6 +159,7 @@ namespace AltaRo.Framework.Model
             get { return _yQuantityInfo; }
             set
             {
+                Unfollow(_yQuantityInfo);
                 _yQuantityInfo = value;
                 OnQuantityInfoChanged(EAxis.PrimaryY, value);
             }
@@ -283,11 +285,23 @@ namespace AltaRo.Framework.Model
         /// <param name="qInfo"></param>
         private void OnQuantityInfoChanged(EAxis axis, QuantityInfo qInfo)
         {
-            // A non-null quantity on either axis refreshes both axes; null skips the refresh.
+            // A non-null quantity on either axis refreshes both axes and is followed for its unit
+            // and decimal changes; null skips the refresh.
             if (qInfo != null)
             {
+                qInfo.UnitChanged += QInfo_UnitChanged;
+                qInfo.DecimalPointChanged += QInfo_DecimalPointChanged;
                 OnUnitChanged(EAxis.PrimaryX);
                 OnUnitChanged(EAxis.PrimaryY);
+            }
+        }
+
+        private void Unfollow(QuantityInfo qInfo)
+        {
+            if (qInfo != null)
+            {
+                qInfo.UnitChanged -= QInfo_UnitChanged;
+                qInfo.DecimalPointChanged -= QInfo_DecimalPointChanged;
             }
         }
 

@@ -56,6 +56,9 @@ public class AutoZero : ExtendedViewModelBase, IEquatable<AutoZero>, ICopyable<A
 
     private void OnZeroOptionChanged()
     {
+        // Without data sources there are no channels to apply the option to yet.
+        if (AutoZeroDataSources == null)
+            return;
         // All channels are reset first so a single-channel option leaves only that channel
         // enabled.
         AutoZeroDataSources.ForEach(p => p.Item2 = EZero.Disabled);

@@ -221,8 +221,8 @@ public class BreakDetector : ExtendedViewModelBase, ICopyable<BreakDetector>, IE
         ChangeValue = new BindableAmount(amt, null);
 
         // The data source is the first one whose quantity matches the threshold unit; with none it
-        // becomes null.
-        DataSource = DataSources.FirstOrDefault(p => p.QuantityType == Threshold.Unit.UnitType.FromUnitType());
+        // stays the detector's own.
+        DataSource = DataSources.FirstOrDefault(p => p.QuantityType == Threshold.Unit.UnitType.FromUnitType()) ?? DataSource;
 
         OnDataSourceChanged();
 

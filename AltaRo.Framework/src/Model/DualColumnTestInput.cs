@@ -75,14 +75,8 @@ namespace AltaRo.Framework.Model
 
 		public override bool Equals(DualColumnTestInput obj)
 		{
-			if (obj==null)
-			{
-				return false;
-			}
-
-			// Every non-null input is equal, even one of another type, because this type has no
-			// state.
-			return true;
+			// Every free-entry input is equal, because this type has no state.
+			return obj is FreeEntryTestInput;
 		}
 
 		public override object Clone()

@@ -134,8 +134,8 @@ namespace AltaRo.Framework.ViewModel
 
         /// <summary>
         /// Keeps one reading source per group. With none, the first row of the same quantity is
-        /// picked, unless it is a TCM. With more than one, all are cleared and the first row of the
-        /// whole list is chosen, even when it is in another group.
+        /// picked, unless it is a TCM. With more than one, the group's are cleared and its first row
+        /// is chosen.
         /// </summary>
         private void SetDefaultReadingSource(DataSourceReadingViewModel ds)
         {
@@ -153,8 +153,8 @@ namespace AltaRo.Framework.ViewModel
                 {
                     if (DataSourceReadings.Count(p => p.AttachedDataSource.GroupName == ds.GroupName && p.ReadingFormat.IsReadingSource) > 1)
                     {
-                        DataSourceReadings.ForEach(p => p.ReadingFormat.IsReadingSource = false);
-                        DataSourceReadings.FirstOrDefault().ReadingFormat.IsReadingSource = true;
+                        DataSourceReadings.Where(p => p.AttachedDataSource.GroupName == ds.GroupName).ForEach(p => p.ReadingFormat.IsReadingSource = false);
+                        DataSourceReadings.First(p => p.AttachedDataSource.GroupName == ds.GroupName).ReadingFormat.IsReadingSource = true;
                     }
                 }
             }
