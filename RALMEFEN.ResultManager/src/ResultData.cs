@@ -408,8 +408,9 @@ namespace RALMEFEN.ResultManager
                     .OrderBy(GetReferenceDataSourceName() + " " + (isEnd ? "descending" : "ascending"))
                     .Select("new (" + GetReferenceDataSourceName() + " as " + GetReferenceDataSourceName() + ")")
                     .FirstOrDefault();
-            // An empty test makes data null, so property lookup fails; the value is cached by
-            // TestStart and TestEnd after the first call.
+            // An empty test has no limit yet; a found value is cached by TestStart and TestEnd.
+            if (data == null)
+                return null;
             return new Amount(Convert.ToDouble(GetPropertyValue(data, GetReferenceDataSourceName())), _referencePointDefaultUnit);
         }
 
@@ -675,8 +676,8 @@ namespace RALMEFEN.ResultManager
                                                     .OrderBy("CycleNo ascending")
                                                     .Select("new (CycleNo)")
                                                     .FirstOrDefault();
-                    // Selected is null when no rows fall in the limits, so reading CycleNo throws
-                    // here; the same holds for the other cycle functions.
+                    if (selected == null)
+                        break;
                     qResult = _dataPovider.All().Where(string.Format(nth, (int)selected.CycleNo))
                                                     .OrderBy(GetPrimaryFieldName(actualDp) + " descending")
                                                     .Select(select)
@@ -689,6 +690,8 @@ namespace RALMEFEN.ResultManager
                                                     .OrderBy("CycleNo descending")
                                                     .Select("new (CycleNo)")
                                                     .FirstOrDefault();
+                    if (selected == null)
+                        break;
                     qResult = _dataPovider.All().Where(string.Format(nth, (int)selected.CycleNo))
                                                     .OrderBy(GetPrimaryFieldName(actualDp) + (fn == EQueryFunction.LastMinimum ? " ascending" : " descending"))
                                                     .Select(select)
@@ -701,6 +704,8 @@ namespace RALMEFEN.ResultManager
                                                     .OrderBy("CycleNo ascending")
                                                     .Select("new (CycleNo)")
                                                     .FirstOrDefault();
+                    if (selected == null)
+                        break;
                     try
                     {
                         qResult = _dataPovider.All().Where(string.Format(nth, (int)selected.CycleNo))
@@ -720,6 +725,8 @@ namespace RALMEFEN.ResultManager
                                                     .OrderBy("CycleNo descending")
                                                     .Select("new (CycleNo)")
                                                     .FirstOrDefault();
+                    if (selected == null)
+                        break;
                     qResult = _dataPovider.All().Where(string.Format(nth, (int)selected.CycleNo))
                                                     .OrderBy(GetReferenceDataSourceName() + " ascending")
                                                     .Select(select)
@@ -829,9 +836,9 @@ namespace RALMEFEN.ResultManager
             }
             // return extrapolated values
             if (lookup <= f)
-                return f;
+                return Convert.ToDouble(data.Rows[0][minor]);
             else if (lookup >= l)
-                return l;
+                return Convert.ToDouble(data.Rows[n - 1][minor]);
 
             return 0;
         }

@@ -177,6 +177,10 @@ namespace RALMEFEN.ResultManager.Tests
             Assert.Equal(100, curve.GetCalculation(ResultsAtMax.CalculationId, max.GetUniqueName(ResultsAtMax.CalculationId)).Value.Value, 3);
             // A result without the one it depends on says so by the name TestRecord shows as no value.
             Assert.Equal(EResultError.NoDependentResult, Create(LoadAtUpperYieldResult.ResultId).Calculate(curve, null, null));
+            // A run with no readings yet has neither start nor end.
+            var empty = Curve.Of(0, x => 0);
+            Assert.Null(empty.TestStart);
+            Assert.Null(empty.TestEnd);
         }
     }
 }
