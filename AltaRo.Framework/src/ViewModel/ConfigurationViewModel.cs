@@ -401,13 +401,13 @@ namespace AltaRo.Framework.ViewModel
         {
             if (selectedGaugeCapacity != null)
             {
-                // The previously selected capacity of the current gauge is cleared so that only
-                // one capacity stays selected.
+                // The previously selected capacity of the current gauge and of the chosen one's
+                // gauge are cleared so that only one capacity stays selected.
                 var currCap = SelectedGauge?.Capacities.Find(p => p != selectedGaugeCapacity && p.IsSelected == true);
                 if(currCap != null)
                     currCap.IsSelected = false;
 
-                selectedGaugeCapacity.IsSelected = true;
+                selectedGaugeCapacity.Gauge.Capacities.ForEach(p => p.IsSelected = p == selectedGaugeCapacity);
 
                 // Setting SelectedGauge raises GaugeUpdated through OnGaugeUpdated.
                 SelectedGauge = selectedGaugeCapacity.Gauge;
