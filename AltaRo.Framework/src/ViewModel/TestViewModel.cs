@@ -717,7 +717,7 @@ namespace AltaRo.Framework.ViewModel
 
         /// <summary>
         /// Turning record on opens the auto-run dialog and arms the timer; each tick starts a new
-        /// run while the auto-run model allows it, and otherwise turns record off.
+        /// run while record is on and the auto-run model allows it, and otherwise turns record off.
         /// </summary>
         private void OnRecord(bool recordEnabled)
         {
@@ -729,7 +729,7 @@ namespace AltaRo.Framework.ViewModel
                     if (_testRunAutomation == null)
                         _testRunAutomation = new Timer(_ => Dispatcher.BeginInvoke(() =>
                         {
-                            if (_autoRunViewModel.CanRun())
+                            if (RecordEnabled && _autoRunViewModel.CanRun())
                                 OnStart(true);
                             else
                                 RecordEnabled = false;
